@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Web.Http;
+using System.Web.Mvc;
+using EntityFramework.Extensions;
+using Newtonsoft.Json;
+using TabletDirector.Models;
+using TabletDirector.Models.DatabaseModels;
+
+namespace TabletDirector.Controllers
+{
+    public class BatchController : Controller
+    {
+        private Site Site { get; set; }
+
+        public ActionResult AssignCartTypeSelected(List<string> orderHeaderIds, int cartTypeId)
+        {
+            using (var db = new DataContext(Site.ConnectionString))
+            {
+                var typ = db.CartTypes.First(c => c.Id == cartTypeId);
+                var ids = new ConcurrentBag<int>();
+                Parallel.ForEach(orderHeaderIds, oId =>
+                {
+                    ids.Add(int.Parse(oId));
+                });
+
+                var idList = ids.ToList();
+
+
+                db.OrderHeaders.Where(o => idList.Contains(o.Id))
+                    .Where(o =>
+                        o.OrderStatus != OrderStatus.InProcess &&
+                        o.OrderStatus != OrderStatus.Complete)
+                    .Update(oh => new OrderHeader {CartTypeId = typ.Id});
+
+                db.SaveChanges();
+                return Content(JsonConvert.SerializeObject(new ai<string>("Assigned " + orderHeaderIds.Count() + " orders to Cart Type: " + typ.Name)), "json/application");
+            }
+
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace TabletDirector.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class AddRequireLotAtPickAndPackFlags : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddRequireLotAtPickAndPackFlags));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201601141715375_AddRequireLotAtPickAndPackFlags"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

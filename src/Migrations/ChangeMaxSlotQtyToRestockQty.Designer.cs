@@ -1,0 +1,27 @@
+namespace TabletDirector.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class ChangeMaxSlotQtyToRestockQty : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(ChangeMaxSlotQtyToRestockQty));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201607211511570_ChangeMaxSlotQtyToRestockQty"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.CodeDom.Compiler;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Migrations;
+using System.Data.Entity.Migrations.Infrastructure;
+using System.Resources;
+    
+namespace TabletDirector.Migrations
+{
+    [GeneratedCode("EntityFramework.Migrations", "6.0.2-21211")]
+    public sealed partial class CleanUpDevice : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(CleanUpDevice));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201401291622406_CleanUpDevice"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

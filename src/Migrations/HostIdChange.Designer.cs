@@ -1,0 +1,27 @@
+namespace TabletDirector.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class HostIdChange : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(HostIdChange));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201601212311009_HostIdChange"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

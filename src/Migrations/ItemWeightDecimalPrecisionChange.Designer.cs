@@ -1,0 +1,24 @@
+namespace TabletDirector.Migrations {
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Infrastructure;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class ItemWeightDecimalPrecisionChange : IMigrationMetadata {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(ItemWeightDecimalPrecisionChange));
+        
+        string IMigrationMetadata.Id {
+            get { return "201712072312250_ItemWeightDecimalPrecisionChange"; }
+        }
+        
+        string IMigrationMetadata.Source {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

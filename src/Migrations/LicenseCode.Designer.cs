@@ -1,0 +1,28 @@
+namespace TabletDirector.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.0.0-0")]
+    public sealed partial class LicenseCode : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(LicenseCode));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201308192001352_LicenseCode"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

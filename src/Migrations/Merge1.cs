@@ -1,0 +1,18 @@
+namespace TabletDirector.Migrations
+{
+    using System.Data.Entity.Migrations;
+    
+    public partial class Merge1 : DbMigration
+    {
+        /// <summary>
+        /// Empty on purpose: this migration only records a model snapshot and changes no schema.
+        /// </summary>
+        public override void Up()
+        {
+        }
+        
+        public override void Down()
+        {
+        }
+    }
+}

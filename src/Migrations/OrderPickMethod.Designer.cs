@@ -1,0 +1,28 @@
+namespace TabletDirector.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.1-30610")]
+    public sealed partial class OrderPickMethod : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(OrderPickMethod));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201408071528562_OrderPickMethod"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

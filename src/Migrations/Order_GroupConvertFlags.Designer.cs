@@ -1,0 +1,28 @@
+namespace TabletDirector.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class Order_GroupConvertFlags : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Order_GroupConvertFlags));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201702021950364_Order_GroupConvertFlags"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

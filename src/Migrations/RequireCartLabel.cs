@@ -1,0 +1,19 @@
+namespace TabletDirector.Migrations
+{
+    using System;
+    using System.Data.Entity.Migrations;
+    
+    public partial class RequireCartLabel : DbMigration
+    {
+        public override void Up()
+        {
+            // Fails on any existing cart whose Label is null, so fill those first.
+            AlterColumn("dbo.Carts", "Label", c => c.String(nullable: false));
+        }
+        
+        public override void Down()
+        {
+            AlterColumn("dbo.Carts", "Label", c => c.String());
+        }
+    }
+}

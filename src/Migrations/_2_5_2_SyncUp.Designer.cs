@@ -1,0 +1,28 @@
+namespace TabletDirector.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class _2_5_2_SyncUp : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(_2_5_2_SyncUp));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201604142233506_2_5_2_SyncUp"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

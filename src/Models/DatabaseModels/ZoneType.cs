@@ -1,0 +1,10 @@
+using System.Web;
+
+namespace TabletDirector.Models.DatabaseModels
+{
+    public enum ZoneType
+    {
+        Pick,
+        Putaway
+    }
+}
