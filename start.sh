@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Starts the program on http://127.0.0.1:8080/: installs what is missing, starts PostgreSQL, builds,
+# then runs fastcgi-mono-server4 on the web root (src/) behind nginx.
+set -euo pipefail
+cd "$(dirname "$0")"
+bash .ci/setup
+dotnet build src/Web.csproj -v q -nologo
+run="$PWD/.run"; mkdir -p "$run"
+[ -f "$run/nginx.pid" ] && kill "$(cat "$run/nginx.pid")" 2>/dev/null || true
+[ -f "$run/fastcgi.pid" ] && kill "$(cat "$run/fastcgi.pid")" 2>/dev/null || true
+sleep 1
+sed -e "s|RUN|$run|g" -e "s|ROOT|$PWD/src|g" host/nginx.conf > "$run/nginx.conf"
+nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1 &
+echo $! > "$run/fastcgi.pid"
+nginx -c "$run/nginx.conf"
+echo "Tablet Director is starting at http://127.0.0.1:8080/"

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Web.Hosting;
+using Npgsql;
+using NUnit.Framework;
+
+namespace TabletDirector.Tests
+{
+    /// <summary>
+    /// Hosts a copy of the built web root in-process, with its databases renamed to fresh ones for this run;
+    /// the program's own start creates them.
+    /// </summary>
+    [SetUpFixture]
+    public class Web
+    {
+        public static Host Host;
+        public static string Root;
+        public static readonly string Suffix = "_test_" + System.Diagnostics.Process.GetCurrentProcess().Id;
+        public const string Server = "Host=127.0.0.1;Port=5432;Username=td;Password=td;";
+
+        [OneTimeSetUp]
+        public void Start()
+        {
+            var src = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "src"));
+            Root = Path.Combine(Path.GetTempPath(), "td" + Suffix);
+            if (Directory.Exists(Root)) Directory.Delete(Root, true);
+            Copy(Path.Combine(src, "bin"), Path.Combine(Root, "bin"));
+            Copy(Path.Combine(src, "Views"), Path.Combine(Root, "Views"));
+            File.Copy(Path.Combine(src, "Global.asax"), Path.Combine(Root, "Global.asax"));
+            File.WriteAllText(Path.Combine(Root, "Web.config"),
+                File.ReadAllText(Path.Combine(src, "Web.config")).Replace("Database=tabletdirector;", "Database=tabletdirector" + Suffix + ";").Replace("Database=tabletdirector_master;", "Database=tabletdirector" + Suffix + "_master;"));
+            foreach (var dll in new[] { "tests.dll", "nunit.framework.dll" })
+                File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, dll), Path.Combine(Root, "bin", dll), true);
+            Host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", Root);
+        }
+
+        [OneTimeTearDown]
+        public void Stop()
+        {
+            using (var conn = new NpgsqlConnection(Server + "Database=postgres"))
+            {
+                conn.Open();
+                foreach (var db in new[] { "tabletdirector" + Suffix, "tabletdirector" + Suffix + "_master" })
+                    using (var cmd = new NpgsqlCommand("DROP DATABASE IF EXISTS \"" + db + "\" WITH (FORCE)", conn))
+                        cmd.ExecuteNonQuery();
+            }
+            Directory.Delete(Root, true);
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
+            foreach (var d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
+        }
+
+        public static WebResponse Send(string method, string url, string body = null, Dictionary<string, string> headers = null, bool withoutLicenseGate = false)
+        {
+            var request = new WebRequest { Method = method, Url = url, WithoutLicenseGate = withoutLicenseGate };
+            if (headers != null) request.Headers = headers;
+            if (body != null) request.Body = Encoding.UTF8.GetBytes(body);
+            return Host.Process(request);
+        }
+    }
+}
