@@ -23,16 +23,15 @@ namespace TabletDirector.Tests
         [OneTimeSetUp]
         public void Start()
         {
-            var src = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "src"));
+            var bin = TestContext.CurrentContext.TestDirectory;
+            var src = Environment.GetEnvironmentVariable("TD_SRC") ?? Path.GetFullPath(Path.Combine(bin, "..", "..", "src"));
             Root = Path.Combine(Path.GetTempPath(), "td" + Suffix);
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
-            Copy(Path.Combine(src, "bin"), Path.Combine(Root, "bin"));
+            Copy(bin, Path.Combine(Root, "bin"));
             Copy(Path.Combine(src, "Views"), Path.Combine(Root, "Views"));
             File.Copy(Path.Combine(src, "Global.asax"), Path.Combine(Root, "Global.asax"));
             File.WriteAllText(Path.Combine(Root, "Web.config"),
                 File.ReadAllText(Path.Combine(src, "Web.config")).Replace("Database=tabletdirector;", "Database=tabletdirector" + Suffix + ";").Replace("Database=tabletdirector_master;", "Database=tabletdirector" + Suffix + "_master;"));
-            foreach (var dll in new[] { "tests.dll", "nunit.framework.dll" })
-                File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, dll), Path.Combine(Root, "bin", dll), true);
             Host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", Root);
         }
 
