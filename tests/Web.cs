@@ -27,6 +27,7 @@ namespace TabletDirector.Tests
             var src = Environment.GetEnvironmentVariable("TD_SRC") ?? Path.GetFullPath(Path.Combine(bin, "..", "..", "src"));
             Root = Path.Combine(Path.GetTempPath(), "td" + Suffix);
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
+            Copy(Path.Combine(src, "bin"), Path.Combine(Root, "bin"));
             Copy(bin, Path.Combine(Root, "bin"));
             Copy(Path.Combine(src, "Views"), Path.Combine(Root, "Views"));
             File.Copy(Path.Combine(src, "Global.asax"), Path.Combine(Root, "Global.asax"));
@@ -53,6 +54,28 @@ namespace TabletDirector.Tests
             Directory.CreateDirectory(to);
             foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
             foreach (var d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
+        }
+
+        /// <summary>Runs SQL with @p0, @p1 … on the site database (or the master one) and returns the first value.</summary>
+        public static object Scalar(string sql, params object[] values)
+        {
+            return Run(false, sql, values);
+        }
+
+        public static object MasterScalar(string sql, params object[] values)
+        {
+            return Run(true, sql, values);
+        }
+
+        static object Run(bool master, string sql, object[] values)
+        {
+            using (var conn = new NpgsqlConnection(Server + "Database=tabletdirector" + Suffix + (master ? "_master" : "")))
+            using (var cmd = new NpgsqlCommand(sql, conn))
+            {
+                conn.Open();
+                for (var i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                return cmd.ExecuteScalar();
+            }
         }
 
         public static WebResponse Send(string method, string url, string body = null, Dictionary<string, string> headers = null, bool withoutLicenseGate = false)

@@ -12,10 +12,8 @@ using TabletDirector.Models.ImportModels;
 using System.Web.Http;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using TabletDirector.Models.TableListModels;
 using EntityFramework.Extensions;
 using System.Data.Entity;
-using TabletDirector.Models.SerialModels;
 
 namespace TabletDirector.API
 {

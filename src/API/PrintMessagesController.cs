@@ -11,6 +11,8 @@ using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.ImportModels;
 using TabletDirector.Models.PushApiModels;
+using PrinterType = TabletDirector.Models.DatabaseModels.PrinterType;
+using DocumentType = TabletDirector.Models.Enums.DocumentType;
 
 namespace TabletDirector.API
 {

@@ -10,6 +10,10 @@ using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.ImportModels;
 using TabletDirector.Models.Enums;
+using UOM = TabletDirector.Models.Enums.UOM;
+using QueueOperation = TabletDirector.Models.DatabaseModels.QueueOperation;
+using QueueStatus = TabletDirector.Models.DatabaseModels.QueueStatus;
+using QueueRecordState = TabletDirector.Models.DatabaseModels.QueueRecordState;
 
 namespace TabletDirector.API
 {

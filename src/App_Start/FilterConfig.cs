@@ -1,4 +1,5 @@
 using System.Web.Mvc;
+using TabletDirector.Filters;
 
 namespace TabletDirector
 {
@@ -7,6 +8,8 @@ namespace TabletDirector
         public static void RegisterGlobalFilters(GlobalFilterCollection filters)
         {
             filters.Add(new HandleErrorAttribute());
+            filters.Add(new LicenseCheckAttribute());
+            filters.Add(new AlertAttribute());
         }
     }
 }

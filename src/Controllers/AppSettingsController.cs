@@ -28,7 +28,7 @@ namespace TabletDirector.Controllers
             IInventoryService invService,
             ISecurity security)
         {
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
             var mdc = new MasterDataContext();
             Site site;
             if(mdc.Sites.Count() > 1)
@@ -36,10 +36,10 @@ namespace TabletDirector.Controllers
                 site = mdc.Sites.FirstOrDefault(s => s.HostName == hostName);
                 if (site == null)
                 {
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription = "This site [" + hostName + "] is not yet setup.  Contact your support administrator.";
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription = "This site [" + hostName + "] is not yet setup.  Contact your support administrator.";
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }

@@ -7,10 +7,7 @@ using MvcPaging;
 using TabletDirector.Models;
 using Newtonsoft.Json;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.PartialModels;
 using TabletDirector.Models.ViewModels;
-using TabletDirector.Utilities;
-using Order = TabletDirector.Models.ChaosIntegration.Order;
 
 namespace TabletDirector.Controllers
 {

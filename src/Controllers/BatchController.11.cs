@@ -203,7 +203,7 @@ namespace TabletDirector.Controllers
                         {
                             i.PickRequired = i.QtyOrdered;
                         });
-                        if (order.OrderStatus == OrderStatus.Ready)
+                        if (order.OrderStatus == OrderStatus.Available)
                         {
                             order.OrderStatus = OrderStatus.InProcess;
                             order.InProcessDateTime =

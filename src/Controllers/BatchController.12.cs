@@ -129,10 +129,10 @@ namespace TabletDirector.Controllers {
 
                 // all details must have a pick location to start doing allocation
                 if (orderDetails.All(od => od.PickLocationId!=null)) {
-                    // Only New and InProcess lines are checked. If there are none, All() is true
+                    // Only Available and InProcess lines are checked. If there are none, All() is true
                     // and the batch shows "All Unknown". For example, three Complete lines give
                     // "All Unknown".
-                    if (orderDetails.Where(od => od.Status == OrderDetailStatus.New || od.Status == OrderDetailStatus.InProcess).All(od => od.PickLocationId == unknown.Id)) {
+                    if (orderDetails.Where(od => od.Status == OrderDetailStatus.Available || od.Status == OrderDetailStatus.InProcess).All(od => od.PickLocationId == unknown.Id)) {
                         return "All Unknown";
                     }
 

@@ -4,16 +4,10 @@ using System.Data;
 using System.Data.Entity;
 using System.Linq;
 using System.Web.Mvc;
-using TabletDirector.Attributes;
-using TabletDirector.Constants;
 using TabletDirector.Filters;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.ViewModel;
-using TabletDirector.Resources;
-using TabletDirector.Utilities;
-using BatchUi = TabletDirector.Models.ViewModel.BatchUi;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -137,11 +131,11 @@ namespace TabletDirector.Controllers
                 if (oh.OrderStatus == OrderStatus.Complete)
                     return "";
 
-                // Only lines still New or InProcess count here, so an order whose open lines all
+                // Only lines still Available or InProcess count here, so an order whose open lines all
                 // sit on the unknown location reads "All Unknown" even if finished lines were
                 // picked elsewhere; with no open lines at all, All is true and this also returns
                 // "All Unknown".
-                if (oh.OrderDetails.Where(od => od.Status == OrderDetailStatus.New || od.Status == OrderDetailStatus.InProcess).All(od => od.PickLocationId == unknown.Id && od.PickLocationId != null))
+                if (oh.OrderDetails.Where(od => od.Status == OrderDetailStatus.Available || od.Status == OrderDetailStatus.InProcess).All(od => od.PickLocationId == unknown.Id && od.PickLocationId != null))
                     return "All Unknown";
 
                 if (oh.OrderDetails.Any(od => od.PickLocationId == unknown.Id && od.PickLocationId != null))

@@ -8,10 +8,8 @@ using System.Net.Mail;
 using System.Web.Mvc;
 using System.Web.Security;
 using LogicNP.CryptoLicensing;
-using TabletDirector.Actions;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.ModelBuilders;
 using System.Data.Entity.Core;
 
 namespace TabletDirector.Controllers {

@@ -14,7 +14,6 @@ using TabletDirector.Services;
 using AutoMapper;
 using TabletDirector.Filters;
 using TabletDirector.Models.ViewModels;
-using TabletDirector.LocalServices.ViewModels;
 using System.Threading;
 
 namespace TabletDirector.Controllers

@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using TabletDirector.Services;
 using System.Web.Mvc;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using Microsoft.AspNet.Identity;
 using Quartz;
 using Quartz.Impl;

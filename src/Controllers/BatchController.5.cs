@@ -13,10 +13,8 @@ using TabletDirector.Models.DatabaseModels;
 
 namespace TabletDirector.Controllers
 {
-    public class BatchController : Controller
+    public partial class BatchController : Controller
     {
-        private Site Site { get; set; }
-
         public ActionResult AssignCartTypeSelected(List<string> orderHeaderIds, int cartTypeId)
         {
             using (var db = new DataContext(Site.ConnectionString))
@@ -38,7 +36,7 @@ namespace TabletDirector.Controllers
                     .Update(oh => new OrderHeader {CartTypeId = typ.Id});
 
                 db.SaveChanges();
-                return Content(JsonConvert.SerializeObject(new ai<string>("Assigned " + orderHeaderIds.Count() + " orders to Cart Type: " + typ.Name)), "json/application");
+                return Content(JsonConvert.SerializeObject(new { message = "Assigned " + orderHeaderIds.Count() + " orders to Cart Type: " + typ.Name }), "json/application");
             }
 
         }

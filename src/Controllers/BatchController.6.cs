@@ -2,16 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web;
 using System.Web.Mvc;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.SettingModels;
 using TabletDirector.Models.ViewModels;
 using AutoMapper;
 using TabletDirector.Helpers;
-using Utilities.Mvc.ActionResults;
 using DataAnnotationsExtensions;
 using EntityFramework.Extensions;
 
@@ -35,9 +33,9 @@ namespace TabletDirector.Controllers
             // Only orders that have no cart type and are neither complete, in process nor
             // single-pick-only are eligible. Orders that are already assigned never match again.
             var viewList = from o in headers
-                           where o.OrderStatus != (int)OrderStatus.Complete &&
-                           o.OrderStatus != (int)OrderStatus.InProcess &&
-                           o.OrderPickMethod != (int)OrderPickMethod.SinglePickOnly &&
+                           where o.OrderStatus != OrderStatus.Complete &&
+                           o.OrderStatus != OrderStatus.InProcess &&
+                           o.OrderPickMethod != OrderPickMethod.SinglePickOnly &&
                            o.CartTypeId == null
                            select new ViewCartTypeAssign
                            {

@@ -7,13 +7,9 @@ using System.Web.UI;
 using CsvHelper;
 using CsvHelper.Configuration;
 using Microsoft.AspNet.Identity;
-using TabletDirector.Controllers.ViewModels;
 using TabletDirector.Filters;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Services;
-using TabletDirector.Services.Exceptions;
-using TabletDirector.SignalR.Hubs;
-using JobStatus = TabletDirector.Models.DatabaseModels.JobStatus;
 using WebGrease.Css.Extensions;
 using System.Web.Http.Results;
 using Kendo.DynamicLinq;
@@ -24,8 +20,6 @@ using Newtonsoft.Json;
 using Microsoft.AspNet.SignalR;
 using EntityFramework.Extensions;
 using System.Data.Entity.SqlServer;
-using Microsoft.Owin;
-using Microsoft.AspNet.Identity.Owin;
 
 namespace TabletDirector.Controllers
 {

@@ -8,7 +8,7 @@ using TabletDirector.Models.ViewModels;
 using TabletDirector.Models.DatabaseModels;
 using System.Data.Entity;
 using System.Dynamic;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Net.Http.Formatting;
 
 namespace TabletDirector.Controllers

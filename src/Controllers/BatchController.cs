@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web;
 using System.Web.Mvc;
 using Microsoft.AspNet.Identity;
@@ -17,7 +17,7 @@ using DateTimeHelper = TabletDirector.Helpers.DateTimeHelper;
 
 namespace TabletDirector.Controllers
 {
-    public class BatchController : Controller
+    public partial class BatchController : Controller
     {
         #region  "Properties"
 

@@ -36,7 +36,7 @@ namespace TabletDirector.Controllers
     private static void RunSingleSiteMigration()
     {
       var masterDb = new MasterDataContext();
-      string hostName = HttpContext.Current.Request.Url.Host;
+      string hostName = System.Web.HttpContext.Current.Request.Url.Host;
 
       Models.DatabaseModels.Site site;
       if (masterDb.Sites.Count() > 1)

@@ -4,7 +4,6 @@ using System.Linq;
 using EntityFramework.Extensions;
 using TabletDirector.LocalServices;
 using TabletDirector.Filters;
-using TabletDirector.ActionResults;
 using System;
 using System.Web;
 using Microsoft.AspNet.Identity;

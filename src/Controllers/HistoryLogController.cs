@@ -15,10 +15,8 @@ using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.ViewModels;
 using Microsoft.AspNet.Identity;
 using TabletDirector.Services;
-using TabletDirector.Models.ViewModels.HostMessage;
 using EntityFramework.Extensions;
 using Kendo.DynamicLinq;
-using TabletDirector.Models.ViewModels.Import;
 using CsvHelper;
 using System.Net.Http;
 

@@ -15,14 +15,10 @@ namespace TabletDirector.Controllers
 
 	using BarCodeGenerator;
 
-	using ErrorHandler;
 
-	using Extensions;
 
 	using Models;
 	using Models.DatabaseModels;
-	using Models.MetricsModels;
-	using Models.ResultModels;
 
 	#endregion
 

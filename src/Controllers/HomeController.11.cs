@@ -27,6 +27,13 @@ namespace TabletDirector.Controllers
             public bool accent { get; set; }
             public bool accent_alt { get; set; }
             public string extraData1 { get; set; }
+            public string color { get; set; }
+            public string stackName { get; set; }
+            public int numericValue { get; set; }
+            public string category { get; set; }
+            public int numericCoordinate { get; set; }
+            public string displayOrder { get; set; }
+            public string formattedDate { get; set; }
         }
 
         private IEnumerable<GraphData> PoPutawayDetails()
@@ -420,6 +427,11 @@ namespace TabletDirector.Controllers
             }
 
             return converted;
+        }
+
+        public static DateTime ConvertToTimeZone(DateTime dateTime, string timeZoneId)
+        {
+            return TimeZoneInfo.ConvertTime(dateTime, TimeZoneInfo.FindSystemTimeZoneById(timeZoneId));
         }
 
         public ActionResult Support()

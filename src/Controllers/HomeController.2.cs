@@ -10,10 +10,8 @@ using System.Web.Mvc;
 using System.Web.WebPages;
 using TabletDirector.Membership;
 using TabletDirector.Models;
-using TabletDirector.Models.API;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Services;
-using TabletDirector.Services.Utils.Timezone;
 
 namespace TabletDirector.Controllers {
     public partial class HomeController : Controller {
@@ -23,7 +21,7 @@ namespace TabletDirector.Controllers {
             var total = 0;
             var backlog = 0;
             using (var Db = new DataContext(site.ConnectionString)) {
-                var query = Db.OrderHeaders.AsNoTracking().Where(o => o.OrderStatus != (int) OrderStatus.Complete && o.ShipDateTime != null);
+                var query = Db.OrderHeaders.AsNoTracking().Where(o => o.OrderStatus != OrderStatus.Complete && o.ShipDateTime != null);
                 total = query.Count();
                 // Backlog narrows the same open-order query, so it can never exceed total.
                 backlog = query.Where(o => o.ShipDateTime.Value < today).Count();
@@ -37,7 +35,7 @@ namespace TabletDirector.Controllers {
             var today = HomeController.ConvertToTimeZone(DateTime.Now, TabletDirectorContext._.UserTimeZone.Id);
             var graphdata = new ConcurrentBag<GraphData>();
             using (var Db = new DataContext(site.ConnectionString)) {
-                var query = Db.OrderHeaders.AsNoTracking().Where(o => o.OrderStatus != (int) OrderStatus.Complete && o.ShipDateTime != null);
+                var query = Db.OrderHeaders.AsNoTracking().Where(o => o.OrderStatus != OrderStatus.Complete && o.ShipDateTime != null);
                 // Grouping is by calendar day of the stored ship time, with no time zone
                 // conversion, while today is converted to the user's zone.
                 var output = query.Select(o => new { t = o, dt = o.ShipDateTime.Value }).GroupBy(t => new { t.dt.Year, t.dt.Month, t.dt.Day }, h => h.t, (dtd, cd) => new { year = dtd.Year, month = dtd.Month, day = dtd.Day, value = cd.Count() }).ToList();
@@ -64,7 +62,7 @@ namespace TabletDirector.Controllers {
             var graphdata = new ConcurrentBag<GraphData>();
             using (var Db = new DataContext(site.ConnectionString)) {
                 // Unlike the two date queries, orders with no ship date are counted here too.
-                var query = Db.OrderHeaders.AsNoTracking().Where(o => o.OrderStatus != (int)OrderStatus.Complete);
+                var query = Db.OrderHeaders.AsNoTracking().Where(o => o.OrderStatus != OrderStatus.Complete);
                 var output = query.Select(t => new { t, pz = t.Area.Name }).GroupBy(h => h.pz, h => h.t, (orderPickAreaName, order) => new { name = orderPickAreaName, value = order.Count() }).ToList();
                 Parallel.ForEach(output, (order) => {
                     var currentData = new GraphData { name = order.name, group = order.name, value = order.value };

@@ -10,7 +10,6 @@ using AutoMapper;
 using MvcPaging;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.DataTableModel;
 using System.Web;
 using BarCodeGenerator;
 

@@ -15,24 +15,10 @@ using Microsoft.AspNet.Identity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using TabletDirector.Models;
-using TabletDirector.Models.Enums;
-using TabletDirector.Models.Schedule;
-using TabletDirector.Models.HttpResponses;
 using TabletDirector.Models.ViewModels;
 using TabletDirector.Models.ServiceModels;
-using TabletDirector.Models.ServiceModels.DevLights;
-using TabletDirector.Models.ServiceModels.QcApp;
-using TabletDirector.Models.ServiceModels.PowerBiModels;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.DatabaseModels.Foyer;
-using TabletDirector.Models.DatabaseModels.FoyerWriters;
-using TabletDirector.Models.DatabaseModels.FoyerCustomViewModels;
-using TabletDirector.Models.i18n;
 using TabletDirector.LocalServices;
-using TabletDirector.Models.ScheduleServices.Events;
-using TabletDirector.Models.ScheduleServices.Contacting;
-using TabletDirector.Models.ServiceModels.PLW;
-using TabletDirector.Models.ServiceModels.QcApp.ItemQc;
 
 namespace TabletDirector.Controllers
 {

@@ -11,7 +11,6 @@ using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
 using System.Net.Mail;
 using System.Security.Cryptography;
-using Microsoft.Ajax.Utilities;
 using AutoMapper;
 
 namespace TabletDirector.Controllers

@@ -33,16 +33,16 @@ namespace TabletDirector.Controllers
                 // This is only a query; each enumeration below runs it against the database again.
                 var logs = Db.HistoryLogs.AsNoTracking()
                     .Where(hl =>
-                        (hl.Type == (int)HistoryLogRecordType.OrderComplete || hl.Type == (int)HistoryLogRecordType.OrderCreated) &&
+                        (hl.Type == HistoryLogRecordType.OrderComplete || hl.Type == HistoryLogRecordType.OrderCreated) &&
                         hl.RecordDateTime < endDate &&
                         hl.RecordDateTime > startDate);
 
-                var completeOrders = logs.Where(co => co.Type == (int)HistoryLogRecordType.OrderComplete)
+                var completeOrders = logs.Where(co => co.Type == HistoryLogRecordType.OrderComplete)
                 .GroupBy(co => new { month = co.RecordDateTime.Month, year = co.RecordDateTime.Year })
                 .Select(o => new { o.Key.month, o.Key.year, count = o.Count() })
                 .ToList();
 
-                var createdOrders = logs.Where(co => co.Type == (int)HistoryLogRecordType.OrderCreated)
+                var createdOrders = logs.Where(co => co.Type == HistoryLogRecordType.OrderCreated)
                 .GroupBy(co => new { month = co.RecordDateTime.Month, year = co.RecordDateTime.Year })
                 .Select(o => new { o.Key.month, o.Key.year, count = o.Count() })
                 .ToList();
@@ -61,10 +61,10 @@ namespace TabletDirector.Controllers
 
 
                     var currentOrders = logs.Where(hl =>
-                        hl.Type == (int)HistoryLogRecordType.OrderCreated &&
+                        hl.Type == HistoryLogRecordType.OrderCreated &&
                         hl.RecordDateTime.Year == date.Year &&
                         date.Month == hl.RecordDateTime.Month)
-                        .Select(hl => hl.OrderId).ToArray();
+                        .Select(hl => hl.OrderNumber).ToArray();
 
                     // A month with no created orders gets no completed point, even when
                     // completions were logged in that month.

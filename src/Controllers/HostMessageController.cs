@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity.Validation;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Net.Http;
 using System.Reflection;
 using System.Web;
@@ -18,11 +18,9 @@ using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.ViewModels;
-using TabletDirector.Models.ViewModels.HostMessage;
 using TabletDirector.Services;
 using System.Configuration;
 using CsvHelper;
-using TabletDirector.Models.ViewModels.Import;
 using Newtonsoft.Json;
 
 namespace TabletDirector.Controllers

@@ -28,7 +28,7 @@ namespace TabletDirector.Controllers
         {
             Logger = logger;
 
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
             //Get the connection string for our site from the Master Database..
             MasterDataContext masterDb = new MasterDataContext();
             Site thissite;
@@ -37,10 +37,10 @@ namespace TabletDirector.Controllers
                 thissite = masterDb.Sites.FirstOrDefault(s => s.HostName == hostName);
                 if (thissite == null)
                 {
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }

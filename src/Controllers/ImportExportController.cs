@@ -7,7 +7,7 @@ using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.ImportModels;
 using TabletDirector.Services;
 using Kendo.DynamicLinq;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using NLog;
 using System;
@@ -49,7 +49,7 @@ namespace TabletDirector.Controllers
             LicenseService = licenseService;
 
             // Get the HostName of the current request
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
 
             //Get the collection of all sites
             MasterDataContext mDb = new MasterDataContext();
@@ -63,11 +63,11 @@ namespace TabletDirector.Controllers
                 // If the site is null, then it's not setup, send the "friendly" error
                 if (site == null)
                 {
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription =
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription =
                         $"This site [{hostName}] is not yet setup.  Contact your support administrator.";
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }
@@ -468,10 +468,10 @@ namespace TabletDirector.Controllers
             // Having to use CSV helper
             CsvReader csv = new CsvReader(new StringReader(csvdata));
             csv.Configuration.HasHeaderRecord = true;
-            csv.Configuration.IsHeaderCaseSensitive = false;
-            csv.Configuration.TrimHeaders = true;
-            csv.Configuration.TrimFields = true;
-            csv.Configuration.WillThrowOnMissingField = false;
+            csv.Configuration.PrepareHeaderForMatch = header => header.Trim().ToLower();
+            csv.Configuration.TrimOptions = CsvHelper.Configuration.TrimOptions.Trim;
+            csv.Configuration.MissingFieldFound = null;
+            csv.Configuration.HeaderValidated = null;
             int Counter = 0;
             List<ImportResponse> responses = new List<ImportResponse>();
             switch (messageType)

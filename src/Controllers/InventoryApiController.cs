@@ -13,6 +13,7 @@ using TabletDirector.Models.ImportModels;
 using TabletDirector.Controllers;
 using System.Data.Entity;
 using System.Configuration;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {

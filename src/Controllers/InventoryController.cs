@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web.Mvc;
 using TabletDirector.Models.DatabaseModels;
 using MvcPaging;
@@ -19,6 +19,7 @@ using TabletDirector.Helpers;
 using TabletDirector.Services;
 using TabletDirector.Models.ImportModels;
 using EntityFramework.Extensions;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -76,7 +77,7 @@ namespace TabletDirector.Controllers
         {
             ViewBag.PageSize = ((AppSettings)HttpContext.Items["settings"]).ReportPageSize.ToString();
 
-            var customFieldLabels = Db.CustomFieldLabels.Where(c => c.FieldType == (int)CustomFieldType.ItemMaster).ToList();
+            var customFieldLabels = Db.CustomFieldLabels.Where(c => c.FieldType == CustomFieldType.ItemMaster).ToList();
 
             var customField1 = customFieldLabels.FirstOrDefault(c => c.Field == 1);
             if (customField1 != null)
@@ -395,7 +396,7 @@ namespace TabletDirector.Controllers
         {
             if (ModelState.IsValid)
             {
-                InventoryService.AdjustInventory(inventory.LocationId, inventory.ItemMasterId, inventory.Quantity);
+                InventoryService.AdjustInventory(inventory.LocationId, inventory.ItemMasterId, inventory.Quantity, null, null);
                 return RedirectToAction("Edit", new { id = inventory.Id });
             }
 
@@ -571,7 +572,7 @@ namespace TabletDirector.Controllers
                                 Db.SetDetached(inventory);
                             }
 
-                            InventoryService.AdjustInventory(cc.LocationId, cc.ItemMasterId, newQuantity, cc.User.Id);
+                            InventoryService.AdjustInventory(cc.LocationId, cc.ItemMasterId, newQuantity, cc.User.Id, null);
 
                             var cycleCountComplete = new TabletDirector.Models.PushApiModels.CycleCountComplete
                             {

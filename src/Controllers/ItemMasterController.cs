@@ -18,10 +18,13 @@ using System.Data.Entity;
 using System.Threading;
 using Microsoft.AspNet.Identity;
 using MvcPaging;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Data.Entity.Infrastructure;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.DatabaseModels;
+using QueueOperation = TabletDirector.Models.DatabaseModels.QueueOperation;
+using QueueRecordState = TabletDirector.Models.DatabaseModels.QueueRecordState;
+using QueueStatus = TabletDirector.Models.DatabaseModels.QueueStatus;
 
 namespace TabletDirector.Controllers
 {
@@ -40,7 +43,7 @@ namespace TabletDirector.Controllers
             this.Logger = logger;
             this.HostService = hostService;
 
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
             MasterDataContext masterDb = new MasterDataContext();
 
             if (masterDb.Sites.Count() > 1)
@@ -48,10 +51,10 @@ namespace TabletDirector.Controllers
                 this.site = masterDb.Sites.FirstOrDefault(s => s.HostName == hostName);
                 if (this.site == null)
                 {
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription = String.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription = String.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }
@@ -277,7 +280,7 @@ namespace TabletDirector.Controllers
             return Content(JsonConvert.SerializeObject(json), "application/json");
         }
 
-        public ActionResult ItemListTestKendo(int take, int skip, IEnumerable<Sort> sort, Filter filter)
+        public ActionResult ItemListTestKendo(int take, int skip, IEnumerable<Sort> sort, Kendo.DynamicLinq.Filter filter)
         {
             IQueryable<ItemMasterDisplay> list = Db.ItemMasters
                 .OrderBy(i => i.ItemNumber)

@@ -24,7 +24,7 @@ namespace TabletDirector.Controllers
         public LabelController(ILoggerService logger, DataContext _db, HostService hostService)
         {
             Logger = logger;
-            var hostName = HttpContext.Current.Request.Url.Host;
+            var hostName = System.Web.HttpContext.Current.Request.Url.Host;
             var masterDb = new MasterDataContext();
             Site site;
             if (masterDb.Sites.Count() > 1)
@@ -34,11 +34,11 @@ namespace TabletDirector.Controllers
 
                 if (site == null)
                 {
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription =
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription =
                         $"This site [{hostName}] is not yet setup.  Contact your support administrator.";
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }

@@ -24,7 +24,7 @@ namespace TabletDirector.Controllers
         {
             {
                 Logger = logger;
-                var hostName = HttpContext.Current.Request.Url.Host;
+                var hostName = System.Web.HttpContext.Current.Request.Url.Host;
                 var ctx = new MasterDataContext();
 
                 Site sDetails;
@@ -33,11 +33,11 @@ namespace TabletDirector.Controllers
                     sDetails = ctx.Sites.FirstOrDefault(s => s.HostName == hostName);
                     if (sDetails == null)
                     {
-                        HttpContext.Current.Response.StatusCode = 500;
-                        HttpContext.Current.Response.StatusDescription =
+                        System.Web.HttpContext.Current.Response.StatusCode = 500;
+                        System.Web.HttpContext.Current.Response.StatusDescription =
                             $"This site [{hostName}] is not yet setup.  Contact your support administrator.";
-                        HttpContext.Current.Response.SuppressContent = true;
-                        HttpContext.Current.ApplicationInstance.CompleteRequest();
+                        System.Web.HttpContext.Current.Response.SuppressContent = true;
+                        System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                         return;
                     }
                 }

@@ -11,11 +11,9 @@ using EntityFramework.Extensions;
 using NLog;
 using TabletDirector.Helpers;
 using TabletDirector.LocalServices;
-using TabletDirector.LocalServices.Entity_Services;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.ImportModels;
-using TabletDirector.Models.MasterData;
 using ImportLocationType = TabletDirector.Models.ImportModels.ImportLocationType;
 using LocationSize = TabletDirector.Models.DatabaseModels.LocationSize;
 

@@ -4,11 +4,8 @@ using System.Web.Mvc;
 using TabletDirector.Filters;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
-using A = DocumentServices.Modules.Readers.WordReader.Attributes;
-using DocumentServices.Modules.Document;
 using System.Web;
 using System.IO;
-using TabletDirector.Utility;
 using MvcPaging;
 
 namespace TabletDirector.Controllers

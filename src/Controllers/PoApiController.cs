@@ -15,6 +15,7 @@ using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.ImportModels;
 using System.Configuration;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 
 namespace TabletDirector.Controllers

@@ -28,17 +28,17 @@ namespace TabletDirector.Controllers
 
         public PoDetailController(DataContext _Db, ISecurity security, HostService hostService)
         {
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
             var masterDb = new MasterDataContext();
             if (masterDb.Sites.Count() > 1)
             {
                 site = masterDb.Sites.FirstOrDefault(s => s.HostName == hostName);
                 if (site == null)
                 {
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }

@@ -9,7 +9,6 @@ using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using Microsoft.AspNet.Identity;
-using Microsoft.Practices.ObjectBuilder2;
 using Newtonsoft.Json;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
@@ -33,7 +32,7 @@ namespace TabletDirector.Controllers
         {
             Logger = logger;
             HostService = hostService;
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
 
             using (var db = new MasterDataContext())
             {
@@ -43,10 +42,10 @@ namespace TabletDirector.Controllers
                     site = db.Sites.FirstOrDefault(s => s.HostName == hostName);
                     if (site == null)
                     {
-                        HttpContext.Current.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
-                        HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
-                        HttpContext.Current.Response.SuppressContent = true;
-                        HttpContext.Current.ApplicationInstance.CompleteRequest();
+                        System.Web.HttpContext.Current.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                        System.Web.HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
+                        System.Web.HttpContext.Current.Response.SuppressContent = true;
+                        System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                         return;
                     }
                 }
@@ -453,7 +452,7 @@ namespace TabletDirector.Controllers
                     break;
                 case Models.Enums.DocumentType.ZPL:
                     Byte[] bytes = Convert.FromBase64String(doc.DocumentData);
-                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://api.labelary.com/v1/printers/8dpmm/labels/4x6/0/"); //<-------<< change according to desired output (printing or pdf) change also the accept attribute
+                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["LabelRenderingUrl"] ?? "http://api.labelary.com/v1/printers/8dpmm/labels/4x6/0/"); //<-------<< change according to desired output (printing or pdf) change also the accept attribute
                     request.Method = "POST";
                     request.Accept = "application/pdf"; //<-------<< change from pdf to image/png for image - see the api for further options <<<<<<<<
                     request.ContentType = "application/x-www-form-urlencoded";
@@ -514,7 +513,7 @@ namespace TabletDirector.Controllers
 
             if (responses.Any(r => r.HasError == true))
             {
-                string errorMessage = responses.Where(r => r.HasError == true).Select(r => r.ErrorMessage).JoinStrings(",");
+                string errorMessage = string.Join(",", responses.Where(r => r.HasError == true).Select(r => r.ErrorMessage));
                 return Content(JsonConvert.SerializeObject(new { ErrorMessage = errorMessage, HasError = true }));
             }
             string errorMessageSuccess = "Success";

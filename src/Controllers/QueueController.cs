@@ -7,7 +7,6 @@ using System.Net;
 using System.Web;
 using System.Web.Mvc;
 using Microsoft.AspNet.Identity;
-using TabletDirector.ControllerMethods;
 using TabletDirector.Filters;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
@@ -18,6 +17,9 @@ using TabletDirector.Models.ImportModels;
 using TabletDirector.Services;
 using Device = TabletDirector.Models.DatabaseModels.Device;
 using Location = TabletDirector.Models.DatabaseModels.Location;
+using QueueOperation = TabletDirector.Models.DatabaseModels.QueueOperation;
+using QueueStatus = TabletDirector.Models.DatabaseModels.QueueStatus;
+using QueueRecordState = TabletDirector.Models.DatabaseModels.QueueRecordState;
 
 namespace TabletDirector.Controllers
 {
@@ -33,7 +35,7 @@ namespace TabletDirector.Controllers
         {
             _logger = logService;
             
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
 
             var sites = new MasterDataContext();
 
@@ -46,10 +48,10 @@ namespace TabletDirector.Controllers
                 if (site == null)
                 {
                     //view doesn't exist to route to so return a error
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription = "This site [" + hostName + "] is not yet setup.  Contact your support administrator.";
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription = "This site [" + hostName + "] is not yet setup.  Contact your support administrator.";
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }

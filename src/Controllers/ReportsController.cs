@@ -17,6 +17,10 @@ using TabletDirector.Models.Enums;
 using TabletDirector.Models.ServiceModels;
 
 using TabletDirector.Models.ModelAttributes;
+using QueueOperation = TabletDirector.Models.DatabaseModels.QueueOperation;
+using QueueRecordState = TabletDirector.Models.DatabaseModels.QueueRecordState;
+using QueueStatus = TabletDirector.Models.DatabaseModels.QueueStatus;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -30,7 +34,7 @@ namespace TabletDirector.Controllers
         {
             InventoryService = service;
 
-            string hostName = HttpContext.Current.Request.Url.Host;
+            string hostName = System.Web.HttpContext.Current.Request.Url.Host;
             MasterDataContext mdc = new MasterDataContext();
             if (mdc.Sites.Count() > 1)
             {
@@ -38,11 +42,11 @@ namespace TabletDirector.Controllers
 
                 if (site == null)
                 {
-                    HttpContext.Current.Response.StatusCode = 500;
-                    HttpContext.Current.Response.StatusDescription =
+                    System.Web.HttpContext.Current.Response.StatusCode = 500;
+                    System.Web.HttpContext.Current.Response.StatusDescription =
                     $"This site [{hostName}] is not yet setup.  Contact your support administrator.";
-                    HttpContext.Current.Response.SuppressContent = true;
-                    HttpContext.Current.ApplicationInstance.CompleteRequest();
+                    System.Web.HttpContext.Current.Response.SuppressContent = true;
+                    System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                     return;
                 }
             }

@@ -31,7 +31,7 @@ namespace TabletDirector.Controllers
                 Logger = logger;
 
                 // define database based on site
-                string hostName = HttpContext.Current.Request.Url.Host;
+                string hostName = System.Web.HttpContext.Current.Request.Url.Host;
                 MasterDataContext context = new MasterDataContext();
                 Site site;
                 if (context.Sites.Count() > 1)
@@ -39,10 +39,10 @@ namespace TabletDirector.Controllers
                     site = context.Sites.FirstOrDefault(s => s.HostName == hostName);
                     if (site == null)
                     {
-                        HttpContext.Current.Response.StatusCode = 500;
-                        HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
-                        HttpContext.Current.Response.SuppressContent = true;
-                        HttpContext.Current.ApplicationInstance.CompleteRequest();
+                        System.Web.HttpContext.Current.Response.StatusCode = 500;
+                        System.Web.HttpContext.Current.Response.StatusDescription = string.Format("This site [{0}] is not yet setup.  Contact your support administrator.", hostName);
+                        System.Web.HttpContext.Current.Response.SuppressContent = true;
+                        System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
                         return;
                     }
                 }

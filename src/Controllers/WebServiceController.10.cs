@@ -18,6 +18,7 @@ using System.Data;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using TabletDirector.Filters;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -34,8 +35,8 @@ namespace TabletDirector.Controllers
                     device = VerifyDevice(deviceKey, macAddr);
                 }
 
-                Mapper.CreateMap<SmPick, OrderDetailPick>()
-                .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.OrderDetailId));
+                var mapper = new MapperConfiguration(cfg => cfg.CreateMap<SmPick, OrderDetailPick>()
+                .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.OrderDetailId))).CreateMapper();
 
                 var service = this.InventoryService;
                 service.Db = SiteDb;
@@ -194,7 +195,7 @@ namespace TabletDirector.Controllers
 
                         });
                         //Create OrderDetailPick
-                        var odPick = Mapper.Map<SmPick, OrderDetailPick>(pick);
+                        var odPick = mapper.Map<SmPick, OrderDetailPick>(pick);
 
                         var localPickTime = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById(this.Settings.TimeZone));
                         odPick.PickedDateTime = localPickTime;

@@ -1,13 +1,11 @@
 using TabletDirector.Filters;
 using TabletDirector.Helpers;
-using TabletDirector.Hubs;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.ControllerModels;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.PushApiModels;
-using TabletDirector.Models.RequestModels;
 using TabletDirector.Models.ServiceModels;
 using System;
 using System.Collections.Generic;
@@ -24,12 +22,9 @@ using Mail = System.Net.Mail;
 using System.Security.Cryptography;
 using System.Dynamic;
 using AutoMapper.QueryableExtensions;
-using Kendo.Mvc.Extensions;
-using Microsoft.Owin;
 using MvcPaging;
-using Kendo.Mvc.UI;
 using Newtonsoft.Json;
-using TabletDirector.LocalServices.AzureOperations;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 
 namespace TabletDirector.Controllers
@@ -45,8 +40,8 @@ namespace TabletDirector.Controllers
                 if (!string.IsNullOrEmpty(deviceKey) && !string.IsNullOrEmpty(macAddr))
                     deviceCheck = VerifyDevice(deviceKey, macAddr);
 
-                Mapper.CreateMap<SmPick, OrderDetailPick>()
-                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.OrderDetailId));
+                var mapper = new MapperConfiguration(cfg => cfg.CreateMap<SmPick, OrderDetailPick>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.OrderDetailId))).CreateMapper();
 
                 var orderLines = new List<SmOrderLine>();
 
@@ -226,7 +221,7 @@ namespace TabletDirector.Controllers
                     }).Start();
 
 
-                    var p = Mapper.Map<SmPick, OrderDetailPick>(pick);
+                    var p = mapper.Map<SmPick, OrderDetailPick>(pick);
                     p.PickedDateTime = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById(Settings.TimeZone));
                     p.UOM = od.UnitOfMeasure;
                     db.OrderDetailPicks.Add(p);

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Web.Mvc;
 using AutoMapper;
-using DocumentServices.Modules.Mvc.Grid.Runtime;
 using TabletDirector.Filters;
 using TabletDirector.Helpers;
 using TabletDirector.LocalServices;
@@ -15,11 +14,10 @@ using TabletDirector.Models;
 using TabletDirector.Models.ControllerModels;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
-using TabletDirector.Models.GridModels;
 using TabletDirector.Models.PushApiModels;
 using TabletDirector.Models.ServiceModels;
 using TabletDirector.Models.ViewModels;
-using CycleCountsParams = TabletDirector.Models.GridModels.CycleCountsParams;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -45,7 +43,7 @@ namespace TabletDirector.Controllers
                 deviceFromKey = siteDb.Devices.Find(valid.Data.Id);
 
                 var picklist = new List<SmOrderLine>();
-                Mapper.CreateMap<SmPick, OrderDetailPick>().ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.OrderDetailId));
+                var mapper = new MapperConfiguration(cfg => cfg.CreateMap<SmPick, OrderDetailPick>().ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.OrderDetailId))).CreateMapper();
 
                 foreach (var pick in pickHeader.Picks)
                 {
@@ -298,7 +296,7 @@ namespace TabletDirector.Controllers
                         }
                     }).Start();
 
-                    var odPick = Mapper.Map<SmPick, OrderDetailPick>(pick);
+                    var odPick = mapper.Map<SmPick, OrderDetailPick>(pick);
                     odPick.PickedDateTime = TimeZoneInfo.ConvertTime(DateTime.Now,
                             TimeZoneInfo.FindSystemTimeZoneById(Settings.TimeZone));
                     odPick.UOM = odv.UnitOfMeasure;

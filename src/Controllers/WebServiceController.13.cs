@@ -21,6 +21,7 @@ using ShippingBox = TabletDirector.Models.DatabaseModels.ShippingBox;
 using OrderDetailPick = TabletDirector.Models.DatabaseModels.OrderDetailPick;
 using OrderHeader = TabletDirector.Models.DatabaseModels.OrderHeader;
 using HistoryLog = TabletDirector.Models.DatabaseModels.HistoryLog;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {

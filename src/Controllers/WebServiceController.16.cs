@@ -18,17 +18,15 @@ using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.ServiceModels;
 using TabletDirector.Services;
-using TabletDirector.Services.Mrp;
-using TabletDirector.Services.LayoutManager;
 using System.Web.Hosting;
-using TabletDirector.Services.MessageBoard;
-using TabletDirector.Services.PrintService;
 using System.Security.Claims;
 using RestSharp;
 using TabletDirector.Models;
-using TabletDirector.Services.TabletDirectorSetting;
 using Quartz.Util;
 using Zone = TabletDirector.Models.DatabaseModels.Zone;
+using QueueOperation = TabletDirector.Models.DatabaseModels.QueueOperation;
+using QueueRecordState = TabletDirector.Models.DatabaseModels.QueueRecordState;
+using QueueStatus = TabletDirector.Models.DatabaseModels.QueueStatus;
 
 namespace TabletDirector.Controllers
 {

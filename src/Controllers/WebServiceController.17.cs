@@ -112,7 +112,7 @@ namespace TabletDirector.Controllers
             var loc = Db.Locations.Find(complete.LocationId);
             
             InventoryService.Db = Db;
-            var locInvs = InventoryService.GetInventory(loc.Id);
+            var locInvs = InventoryService.GetInventory(loc.Id, null);
 
             List<ItemMaster> caseItemMasterList;
             if (Settings.MultipleUOM)
@@ -179,7 +179,7 @@ namespace TabletDirector.Controllers
 
                     var itemMaster = Db.ItemMasters.Find(completeItem.ItemMasterId);
 
-                    if (InventoryService.AdjustInventory(loc.Id, completeItem.ItemMasterId, completeItem.Quantity, user == null ? null : (int?)user.Id))
+                    if (InventoryService.AdjustInventory(loc.Id, completeItem.ItemMasterId, completeItem.Quantity, user == null ? null : (int?)user.Id, null))
                     {
                         var inv = InventoryService.GetInventory(loc.Id, completeItem.ItemMasterId).FirstOrDefault();
 
@@ -194,9 +194,6 @@ namespace TabletDirector.Controllers
                             NewQuantity = completeItem.Quantity,
                             UOM = completeItem.UOM
                         };
-
-                        var thread = new System.Threading.Thread(() => HostService.SendItemChange(cmpMessage));
-                        thread.Start();
 
                         var response = HostService.SendCycleCountComplete(cmpMessage);
 
@@ -350,9 +347,6 @@ namespace TabletDirector.Controllers
                                 NewQuantity = 0,
                                 UOM = Models.Enums.UOM.Each
                             };
-
-                            var thread = new System.Threading.Thread(() => HostService.SendItemChange(cmpMessage));
-                            thread.Start();
 
                             var response = HostService.SendCycleCountComplete(cmpMessage);
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using TabletDirector.Filters;
-using TabletDirector.Helper;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.ControllerModels;

@@ -48,7 +48,8 @@ namespace TabletDirector.Controllers
                 return Json(JsonResponse.Error("Device is not assigned to a Shipping Location"), JsonRequestBehavior.AllowGet);
             }
 
-            Mapper.CreateMap<OrderDetail,SmVerifyLine>()
+            var mapper = new MapperConfiguration(cfg => {
+            cfg.CreateMap<OrderDetail,SmVerifyLine>()
                 .ForMember(dest => dest.OrderDetailId, opt => { opt.MapFrom(src => src.Id); })
                 .ForMember(dest => dest.OrderNumber, opt => { opt.MapFrom(src => src.OrderHeader.OrderNumber); })
                 .ForMember(dest => dest.CartLabel, opt => { opt.MapFrom(src => src.CurrentCart.Label); })
@@ -64,13 +65,14 @@ namespace TabletDirector.Controllers
                 .ForMember(dest => dest.Notes, opt => { opt.MapFrom(src => src.Notes); })
                 ;
 
-            Mapper.CreateMap<ItemAlias, string>().ConvertUsing(ia => ia.Value);
+            cfg.CreateMap<ItemAlias, string>().ConvertUsing(ia => ia.Value);
 
-            Mapper.CreateMap<OrderDetailLotSerial, SmVerifyLot>().ConvertUsing(lot => new SmVerifyLot
+            cfg.CreateMap<OrderDetailLotSerial, SmVerifyLot>().ConvertUsing(lot => new SmVerifyLot
             {
                 LotNumber = !string.IsNullOrEmpty(lot.LotNumber)?lot.LotNumber:(!string.IsNullOrEmpty(lot.SerialNumber)?lot.SerialNumber:""),
                 Quantity = lot.Quantity
             });
+            }).CreateMapper();
 
             List<OrderDetail> detailList = new List<OrderDetail>();
 
@@ -90,7 +92,7 @@ namespace TabletDirector.Controllers
 
             detailList.AddRange(details2);
 
-            List<SmVerifyLine> smLines = Mapper.Map<List<OrderDetail>, List<SmVerifyLine>>(detailList);
+            List<SmVerifyLine> smLines = mapper.Map<List<OrderDetail>, List<SmVerifyLine>>(detailList);
 
             return Json(smLines, JsonRequestBehavior.AllowGet);
         }

@@ -9,6 +9,10 @@ using TabletDirector.Models.ControllerModels;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.ServiceModels;
+using QueueOperation = TabletDirector.Models.DatabaseModels.QueueOperation;
+using QueueRecordState = TabletDirector.Models.DatabaseModels.QueueRecordState;
+using QueueStatus = TabletDirector.Models.DatabaseModels.QueueStatus;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 
 namespace TabletDirector.Controllers

@@ -15,20 +15,12 @@ using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.ControllerModels;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.ErpModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.PushApiModels;
-using TabletDirector.Models.RequestModels;
-using TabletDirector.Models.ResponseModels;
 using TabletDirector.Models.ServiceModels;
-using TabletDirector.Models.ViewModels.MarketPlace;
-using OpenProjectXmlToTabletDirectorXml.DynamicsAxModel;
 using System.Xml.Serialization;
-using TabletDirector.Services.Callback.Sfdc;
 using Microsoft.AspNet.SignalR;
-using TabletDirector.Hubs;
-using TabletDirector.Services.Callback.Sap;
-using static TabletDirector.Models.Enums.AxOrderStatus;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {

@@ -16,7 +16,7 @@ using TabletDirector.Models.ServiceModels;
 using TabletDirector.LocalServices;
 using System.Threading;
 using System.Web.Helpers;
-using Microsoft.Practices.ObjectBuilder2;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -125,7 +125,7 @@ namespace TabletDirector.Controllers
         private string GetChaosOrderNotes(OrderHeader order)
         {
             var notes = (order.Notes != null ? order.Notes : " ") + " " + "\r\n";
-            var detailNotes = order.OrderDetails.Where(d => !String.IsNullOrEmpty(d.Notes)).Select(d => d.Notes).JoinStrings("\r\n");
+            var detailNotes = string.Join("\r\n", order.OrderDetails.Where(d => !String.IsNullOrEmpty(d.Notes)).Select(d => d.Notes));
             return notes + detailNotes;
         }
 

@@ -7,8 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using LogicNP.CryptoLicensing;
 using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
 using TabletDirector.Filters;
 using TabletDirector.Helpers;
 using TabletDirector.LocalServices;
@@ -19,6 +17,7 @@ using TabletDirector.Models.Enums;
 using TabletDirector.Models.PushApiModels;
 using TabletDirector.Models.ServiceModels;
 using WebGrease.Css.Extensions;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -330,6 +329,21 @@ namespace TabletDirector.Controllers
                 if (poDetail.ItemMaster.CaseQuantity.HasValue)
                 {
                     eachCount = eachCount + (poDetail.ExpectedQuantity * poDetail.ItemMaster.CaseQuantity.Value);
+                }
+            }
+
+            return eachCount;
+        }
+
+        private int EachCountPoReceipts(IEnumerable<PoDetail> poDetails)
+        {
+            var receipts = poDetails.Where(d => d.PoDetailReceipts != null).SelectMany(d => d.PoDetailReceipts).ToList();
+            var eachCount = receipts.Where(r => r.UOM == UOM.Each).Sum(r => r.ReceivedQuantity);
+            foreach (var receipt in receipts.Where(r => r.UOM == UOM.Case))
+            {
+                if (receipt.PoDetail.ItemMaster.CaseQuantity.HasValue)
+                {
+                    eachCount = eachCount + (receipt.ReceivedQuantity * receipt.PoDetail.ItemMaster.CaseQuantity.Value);
                 }
             }
 

@@ -13,9 +13,9 @@ using TabletDirector.Models;
 using TabletDirector.Models.ControllerModels;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
-using TabletDirector.Models.NonMappedModels;
 using TabletDirector.Models.PushApiModels;
 using TabletDirector.Models.ServiceModels;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -130,9 +130,7 @@ namespace TabletDirector.Controllers
                         PutawaySequence = i.Location.PutawaySequence,
                         CreateDateTime = i.CreateDateTime,
                         IsHomeLocation = false,
-                        HasConflicts = item.PreventLandingOnNonemptyLocation && i.Quantity > Decimal.Zero,
-                        MixedItemUom = Item_UOM_Mixed(item, i.Location),
-                        MixedZones = Item_Zone_Mixed(item, i.Location)
+                        HasConflicts = item.PreventLandingOnNonemptyLocation && i.Quantity > Decimal.Zero
                     }).ToList();
             } else
             {
@@ -147,14 +145,12 @@ namespace TabletDirector.Controllers
                         PutawaySequence = i.Location.PutawaySequence,
                         CreateDateTime = i.CreateDateTime,
                         IsHomeLocation = false,
-                        HasConflicts = item.PreventLandingOnNonemptyLocation && i.Quantity > Decimal.Zero,
-                        MixedItemUom = item.CaseQuantity != null ? Item_UOM_Mixed_With_CS(item, i.Location).ToString() : WType.Either.ToString() ,
-                        MixedZones = Item_Zone_Mixed(item, i.Location)
+                        HasConflicts = item.PreventLandingOnNonemptyLocation && i.Quantity > Decimal.Zero
                     }).ToList();
             }
 
             if (item.HomeLocation != null &&
-                item.HomeLocation.Inventories.Count(i => i.Item == item) == 0)
+                item.HomeLocation.Inventories.Count(i => i.ItemMasterId == item.Id) == 0)
             {
                 SmPutawayLocation loc = new SmPutawayLocation
                 {
@@ -176,7 +172,7 @@ namespace TabletDirector.Controllers
             {
                 foreach (var loc in item.DedicatedLocations)
                 {
-                    if ((loc.Inventories.Count(i => i.Item == item) == 0))
+                    if ((loc.Inventories.Count(i => i.ItemMasterId == item.Id) == 0))
                     { 
                         SmPutawayLocation newLoc = new SmPutawayLocation
                         {

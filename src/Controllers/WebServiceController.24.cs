@@ -195,5 +195,44 @@ namespace TabletDirector.Controllers
             order.UnavailableCarts = Db.OrderDetails.Where(od => od.OrderHeader.OrderNumber != order.OrderNumber && od.CurrentCart != null).AsNoTracking().Select(od => od.CurrentCart.Label).Distinct().ToList();
             return Json(order, JsonRequestBehavior.AllowGet);
         }
+
+        private List<SmPackCart> GetPackOrdersByOrderNumber(string orderNumber, AppSettings settings, List<SmPackCart> results, Device device, string cartScan)
+        {
+            var orderHeader = Db.OrderHeaders.FirstOrDefault(oh => oh.OrderNumber == orderNumber);
+            if (orderHeader == null)
+                return results;
+
+            // Lines still on a cart give that cart's label; lines already taken off a cart give
+            // "Packed - " and the label of the cart they left.
+            foreach (var od in orderHeader.OrderDetails)
+            {
+                var curCart = od.CurrentCart ?? od.PreviousCart;
+                if (curCart == null)
+                    continue;
+                var label = od.CurrentCart != null ? curCart.Label : "Packed - " + curCart.Label;
+                if (results.Any(r => r.OrderHeaderId == orderHeader.Id && r.CartLabel == label))
+                    continue;
+
+                results.Add(new SmPackCart
+                {
+                    CartLabel = label,
+                    OrderHeaderId = orderHeader.Id,
+                    OrderNumber = orderHeader.OrderNumber,
+                    OrderNotes = orderHeader.Notes,
+                    CompartmentName = orderHeader.CartCompartment == null ? "" : orderHeader.CartCompartment.CompartmentName,
+                    TotalCube = orderHeader.OrderDetails.Sum(oh => oh.CubeTotal),
+                    TotalWeight = orderHeader.OrderDetails.Sum(oh => oh.WeightTotal),
+                    BoxType = "",
+                    AdditionalCarts = new List<String> { label },
+                    PromptForLPN = !settings.CreateShippingLPN,
+                    HasShorts = orderHeader.OrderStatus == OrderStatus.Complete,
+                    ShipMethod = orderHeader.ShipMethod,
+                    Country = orderHeader.CustomerCountry,
+                    IsBatch = orderHeader.Batch != null,
+                    StagingLocation = curCart.StagingLocation
+                });
+            }
+            return results;
+        }
     }
 }

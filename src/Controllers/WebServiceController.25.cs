@@ -306,7 +306,7 @@ namespace TabletDirector.Controllers
 
             var inProcessOrder = from d in Db.Devices
                           join so in Db.ShippingBoxes on d.DeviceKey equals so.Device
-                          where so.BoxNumber == "1"
+                          where so.BoxNumber == 1
                           && so.Status == ShippingBoxStatus.InProcess
                           && d.DeviceKey == deviceKey
                           select so.OrderHeader;

@@ -8,7 +8,6 @@ namespace TabletDirector.Controllers
 	using System.Web;
 	using System.Web.Mvc;
 	using Microsoft.AspNet.Identity;
-	using Microsoft.AspNet.Identity.Owin;
 	using Models;
 	using Models.DatabaseModels;
 	using Models.Enums;
@@ -16,6 +15,7 @@ namespace TabletDirector.Controllers
 	using Newtonsoft.Json;
 
 	using Filters;
+	using UOM = TabletDirector.Models.Enums.UOM;
 
 	public partial class WebServiceController : Controller
 	{

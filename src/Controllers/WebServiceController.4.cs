@@ -8,16 +8,13 @@ using TabletDirector.Filters;
 using TabletDirector.Models;
 using TabletDirector.Models.ServiceModels;
 using TabletDirector.LocalServices;
-using System.Data.Objects.SqlClient;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.ControllerModels;
 using Kendo.DynamicLinq;
 using System.Text.RegularExpressions;
 using System.Data.Entity.Infrastructure;
-using TabletDirector.LocalServices.QuartzJobs;
 using System.Drawing.Printing;
 using BarCodeGenerator;
-using SharpPDFLabel;
 
 namespace TabletDirector.Controllers
 {

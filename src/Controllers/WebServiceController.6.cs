@@ -30,13 +30,14 @@ namespace TabletDirector.Controllers
                return Json(JsonResponse.Error("User is not assigned to any zones"), JsonRequestBehavior.AllowGet);
             }
 
-            PrePickService.BuildAvailablePrePicks(userZoneIds);
+            PrePickService.BuildAvailablePrePicks(userZoneIds, null);
 
             var query = Db.OrderDetails.Where(od => od.PrePickStatus == OrderDetailPrePickStatus.InProcess
                 && od.HomeLocation != null && (userZoneIds.Contains((int)od.HomeLocation.ZoneId) || od.HomeLocation.ZoneId == null))
                 .OrderBy(od => od.OrderHeader.Sequence).ThenBy(od => od.HomeLocation.PickSequence);
 
-            Mapper.CreateMap<OrderDetail, SmPrePick>()
+            var mapper = new MapperConfiguration(cfg => {
+            cfg.CreateMap<OrderDetail, SmPrePick>()
                 .ForMember(dest => dest.OrderDetailId, opt => opt.MapFrom(src => src.Id))
                 .ForMember(dest => dest.HomeLocation, opt => opt.MapFrom(src => src.HomeLocation.Name))
                 .ForMember(dest => dest.HomeLocationDisplay, opt => opt.MapFrom(src => src.HomeLocation.DisplayName))
@@ -47,9 +48,10 @@ namespace TabletDirector.Controllers
                 .ForMember(dest => dest.ItemAliases, opt => opt.MapFrom(src => src.ItemMaster.ItemAliases))
                 .ForMember(dest => dest.Notes, opt => opt.MapFrom(src => src.Notes));
 
-            Mapper.CreateMap<ItemAlias, string>().ConvertUsing(a => a.Value);
+            cfg.CreateMap<ItemAlias, string>().ConvertUsing(a => a.Value);
+            }).CreateMapper();
 
-            var smOrderDetails = Mapper.Map<List<OrderDetail>, List<SmPrePick>>(query.ToList());
+            var smOrderDetails = mapper.Map<List<OrderDetail>, List<SmPrePick>>(query.ToList());
 
             if (smOrderDetails == null || smOrderDetails.Count == 0)
             {

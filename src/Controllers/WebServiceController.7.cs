@@ -12,13 +12,12 @@ namespace TabletDirector.Controllers
   using Models;
   using Models.ControllerModels;
   using Models.DatabaseModels;
+  using Models.Enums;
   using Models.PushApiModels;
   using Models.ServiceModels;
+  using UOM = TabletDirector.Models.Enums.UOM;
 
-  [NoCache]
-  [AllowAnonymous]
-  [ApiKeyMvcCheckFilter]
-  public class WebServiceController : Controller {
+  public partial class WebServiceController : Controller {
     public ActionResult NextOrder(string deviceKey, string macAddr, int userId, string orderNumber, bool reallocate = false)
     {
       var sw = Stopwatch.StartNew();
@@ -82,7 +81,7 @@ namespace TabletDirector.Controllers
 
         var inOrders = new List<int>();
 
-        lock (this.LocksDictionary[this.Request.Url.Host])
+        lock (LocksDictionary[this.Request.Url.Host])
         {
 
           List<OrderHeader> orders = null;

@@ -83,11 +83,9 @@ namespace TabletDirector.Controllers
                         // offered, even if filtering leaves this list empty.
                         if (availableAndInProcess.Count > 0)
                         {
-                            // Keeps only batches whose type name appears in the cart's
-                            // comma-separated TypeNames. First throws if a batch's type is not
-                            // among the cart's CartTypes.
+                            // Keeps only batches with an order of one of the cart's types.
                             var filteredBatches = availableAndInProcess.Where(b =>
-                                !string.IsNullOrEmpty(dbCart.TypeNames()) && dbCart.TypeNames().Split(',').Contains(dbCart.CartTypes.First(t => t.BatchType.Id == b.BatchTypeId).BatchType.Name)).ToList();
+                                b.OrderHeaders.Any(o => dbCart.CartTypes.Any(t => t.Id == o.CartTypeId))).ToList();
 
                             // Drops batches with any order detail already on a cart. The ToList
                             // copy lets the loop remove items from filteredBatches safely.
@@ -101,9 +99,9 @@ namespace TabletDirector.Controllers
                             return NextBatchLogic(deviceKey, macAddr, userId, batches, reallocate);
                         }
 
-                        // Filtering by cart type runs after ToList, in memory, because TypeNames()
-                        // and the CartTypes lookup are evaluated on loaded objects rather than by
-                        // the database.
+                        // Filtering by cart type runs after ToList, in memory, because the
+                        // CartTypes lookup is evaluated on loaded objects rather than by the
+                        // database.
                         var unassignedBatches = Db.Batches
                                                 .Where(b => (b.Status == BatchStatus.Available || b.Status == BatchStatus.InProcess)
                                                       && b.OrderHeaders.Count > 0
@@ -112,7 +110,7 @@ namespace TabletDirector.Controllers
                                                 .ThenBy(b => b.Sequence)
                                                 .ThenBy(b => b.CreateDateTime)
                                                 .ToList()
-                                                .Where(b => !string.IsNullOrEmpty(dbCart.TypeNames()) && dbCart.CartTypes.Any(t => t.BatchType.Id == b.BatchTypeId))
+                                                .Where(b => b.OrderHeaders.Any(o => dbCart.CartTypes.Any(t => t.Id == o.CartTypeId)))
                                                 .Select(b => b.Id)
                                                 .ToList();
 

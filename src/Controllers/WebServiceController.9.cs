@@ -8,6 +8,7 @@ using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.ServiceModels;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 
 namespace TabletDirector.Controllers

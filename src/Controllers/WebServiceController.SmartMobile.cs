@@ -111,7 +111,7 @@ namespace TabletDirector.Controllers
                 }
                 db.SaveChanges();
 
-                var lastShippingBox = oh.ShippingBoxes.OrderByDescending(sb => sb.BoxNumber).FirstOrDefault();
+                var lastShippingBox = oh.ShippingBoxes.OrderByDescending(b => b.BoxNumber).FirstOrDefault();
                 int newBoxNumber = 1;
                 if (lastShippingBox != null) newBoxNumber = lastShippingBox.BoxNumber + 1;
 

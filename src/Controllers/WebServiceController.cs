@@ -12,6 +12,7 @@ using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
 using TabletDirector.Models.PushApiModels;
 using TabletDirector.Models.ServiceModels;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {
@@ -72,7 +73,7 @@ namespace TabletDirector.Controllers
             {
                 header.Location = loc.DisplayName;
 
-                Inventory = InventoryService.GetInventory(locationId: loc.Id);
+                Inventory = InventoryService.GetInventory(loc.Id, null);
 
                 if (loc.HomeForItems.Count > 0)
                     HomeLocation = loc;
@@ -102,7 +103,7 @@ namespace TabletDirector.Controllers
                     header.ItemRequiresProductionDate = item.RequireProductionDate;
                     header.ItemRequiresAttributes = item.RequireLotNumber ? item.RequireLotNumber : item.HasAttributes;
 
-                    Inventory = InventoryService.GetInventory(itemId: item.Id);
+                    Inventory = InventoryService.GetInventory(null, item.Id);
 
                     if (item.HomeLocation != null)
                         HomeLocation = item.HomeLocation;
@@ -340,7 +341,7 @@ namespace TabletDirector.Controllers
             if (op.Quantity == 0 && (Settings.TrackInventory || Settings.ReportInventoryQuantities))
                 return Json(JsonResponse.Error("Invalid Quantity"), JsonRequestBehavior.AllowGet);
 
-            Inventory invIn = InventoryService.GetInventory(locationId: location.Id, itemId:item.Id).FirstOrDefault();
+            Inventory invIn = InventoryService.GetInventory(location.Id, item.Id).FirstOrDefault();
 
             int quantity = op.Quantity;
             if (op.UOM == UOM.Case)

@@ -16,6 +16,7 @@ using System.Net.Http;
 
 using TabletDirector.Helpers;
 using TabletDirector.Filters;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Controllers
 {

@@ -12,6 +12,7 @@ using TabletDirector.Models.Enums;
 using TabletDirector.Models.PushApiModels;
 using TabletDirector.Services;
 using System.Data.Entity;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.LocalServices
 {

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
+using TabletDirector.Models.Enums;
 using TabletDirector.Services;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.LocalServices
 {
@@ -56,8 +58,8 @@ namespace TabletDirector.LocalServices
 
             foreach (var line in lines)
             {
-                // Lines ordered in PK units are never allocated here.
-                if (line.UnitOfMeasure != OrderDetail.UnitOfMeasureCode.PK)
+                // Lines ordered in cases are never allocated here.
+                if (line.UnitOfMeasure != UOM.Case)
                 {
                     var qty = line.Quantity;
                     // Only stock with a positive quantity is considered for this line's item.

@@ -4,21 +4,12 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
-using TabletDirector.Constant;
 using TabletDirector.Models;
-using TabletDirector.Models.Abstract;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.StoredProcedureEntityTypes;
-using TabletDirector.Models.StoredProcedureResultTypes;
-using TabletDirector.Models.WcsModels;
-using TabletDirector.Properties;
 using TabletDirector.Services;
-using TabletDirector.Services.Filter;
-using TabletDirector.Services.TabletCommunication.Messaging;
-using TabletDirector.ViewModels;
-using TabletDirector.Services.Models;
+using TabletDirector.Models.Enums;
 using System.Data.SqlClient;
-using TabletDirector.Models.WcfContracts;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 
 namespace TabletDirector.LocalServices
@@ -96,7 +87,7 @@ namespace TabletDirector.LocalServices
                                     var orderdetail = pdt.OrderDetails.Find(id);
                                     // Lines with any other unit of measure are left unchanged and
                                     // never reach the placeholder.
-                                    if (orderdetail.UnitOfMeasure == DatabaseConstants.LineUnitOfMeasure.Quantity)
+                                    if (orderdetail.UnitOfMeasure == UOM.Each)
                                     {
                                         int Qty = orderdetail.Quantity;
                                         var allInv = GetAllAvailableInventories(new List<int> { orderdetail.ItemMasterId }, false);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TabletDirector.Models;
-using TabletDirector.Models.AppModels;
 using TabletDirector.Models.DatabaseModels;
 
 namespace TabletDirector.LocalServices

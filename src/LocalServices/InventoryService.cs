@@ -16,6 +16,10 @@ using TabletDirector.Models.ServiceModels;
 using TabletDirector.Services;
 using EntityFramework.Extensions;
 using System.Data.Entity;
+using UOM = TabletDirector.Models.Enums.UOM;
+using QueueOperation = TabletDirector.Models.DatabaseModels.QueueOperation;
+using QueueStatus = TabletDirector.Models.DatabaseModels.QueueStatus;
+using QueueRecordState = TabletDirector.Models.DatabaseModels.QueueRecordState;
 
 namespace TabletDirector.LocalServices
 {

@@ -14,6 +14,7 @@ using TabletDirector.Models.PushApiModels;
 using TabletDirector.Services;
 using EntityFramework.Extensions;
 using System.Data;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.LocalServices
 {

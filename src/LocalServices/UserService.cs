@@ -10,7 +10,7 @@ namespace TabletDirector.LocalServices
         /// </summary>
         public static string GetLoggedInUser()
         {
-            var provider = Membership.GetUser();
+            var provider = System.Web.Security.Membership.GetUser();
             return provider.ProviderUserKey.ToString();
         }
     }

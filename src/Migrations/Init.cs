@@ -123,6 +123,17 @@ namespace TabletDirector.Migrations
             DropTable("dbo.OrderDetails");
         }
         
+        private readonly System.Resources.ResourceManager Resources = new System.Resources.ResourceManager(typeof(Init));
+
+        public override void Up()
+        {
+        }
+
+        string System.Data.Entity.Migrations.Infrastructure.IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+
         /// <summary>
         /// The migration framework records this identifier in its history table to track whether
         /// this migration has been applied. Changing it makes an already migrated database look as

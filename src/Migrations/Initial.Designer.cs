@@ -8,6 +8,8 @@ namespace TabletDirector.Migrations
 {
     public sealed partial class Initial : IMigrationMetadata
     {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Initial));
+
         string IMigrationMetadata.Id
         {
             get { return "201308081738035_Initial"; }

@@ -62,6 +62,7 @@ namespace TabletDirector.MigrationsMaster
 namespace TabletDirector.MigrationsMaster
 {
     using System.Data.Entity.Migrations;
+    using System.Linq;
 
     internal sealed class Configuration : DbMigrationsConfiguration<MasterDataContext>
     {
@@ -71,8 +72,24 @@ namespace TabletDirector.MigrationsMaster
             MigrationsDirectory = "MigrationsMaster";
         }
 
+        /// <summary>
+        /// Adds the standalone LOCAL site the Initial migration would have inserted, pointing at the
+        /// "DataContext" database.
+        /// </summary>
         protected override void Seed(MasterDataContext context)
         {
+            if (!context.Sites.Any())
+            {
+                context.Sites.Add(new Site
+                {
+                    SiteName = "LOCAL",
+                    IsStandalone = true,
+                    HostName = "localhost",
+                    ApiKey = Guid.NewGuid().ToString("N"),
+                    ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["DataContext"].ConnectionString
+                });
+                context.SaveChanges();
+            }
         }
     }
 }

@@ -18,14 +18,14 @@ namespace TabletDirector.Models
         }
 
         /// <summary>
-        /// Applies every pending identity migration to the database named by the connection string,
-        /// using the SQL Server provider.
+        /// Applies every pending identity migration to the database named by the connection string;
+        /// where the identity tables are new they come from the model first.
         /// </summary>
         public static void MigrateContext(string connectionString)
         {
             var configuration = new Configuration();
 
-            configuration.TargetDatabase = new DbConnectionInfo(connectionString, "System.Data.SqlClient");
+            ModelDatabase.CreateIfNew(configuration, connectionString);
 
             var migrator = new DbMigrator(configuration);
 

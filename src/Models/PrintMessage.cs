@@ -18,7 +18,7 @@ namespace TabletDirector.Models
 
         public string DocumentName { get; set; }
         public string DocumentData { get; set; }
-        public DocumentType DocumentType { get; set; }
+        public Enums.DocumentType DocumentType { get; set; }
 
         public string ReferenceNumber { get; set; }
         public string Queue { get; set; }

@@ -5,12 +5,13 @@ using System.Data.Entity;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using TabletDirector.Enums;
+using TabletDirector.Models.Enums;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
 using System.Diagnostics;
 using TabletDirector.Hubs;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Services
 {
@@ -68,9 +69,9 @@ namespace TabletDirector.Services
                                 foreach (var oID in id)
                                 {
                                     var detail = thdb.OrderDetails.Find(oID);
-                                    // Only case lines are allocated here; other units of measure
-                                    // keep their current location.
-                                    if (detail.UnitOfMeasure == UnitOfMeasure.Case)
+                                    // Only each lines are allocated here (the service does nothing
+                                    // with MultipleUOM on); other units of measure keep their location.
+                                    if (detail.UnitOfMeasure == UOM.Each)
                                     {
                                         var available = GetAllAvailableInventories(new List<int> { detail.ItemMasterId }); 
                                         List<AvailableInventory> sortedAvailableInventories = new System.Collections.Generic.List<AvailableInventory>();

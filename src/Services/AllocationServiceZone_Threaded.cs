@@ -11,11 +11,9 @@ using TabletDirector.Helpers;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.DataModels;
 using TabletDirector.Models.Enums;
-using TabletDirector.Services.Sybetro;
-using TabletDirector.Services.Pdf;
 using Site = TabletDirector.Models.DatabaseModels.Site;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Services
 {
@@ -81,7 +79,7 @@ namespace TabletDirector.Services
                                 {
                                     OrderDetail li = threadContext.OrderDetails.Find(linenum);
 
-                                    if (li.UnitOfMeasure == UnitOfMeasure.Eaches)
+                                    if (li.UnitOfMeasure == UOM.Each)
                                     {
                                         // Inventory is reloaded per line, so quantities taken by
                                         // an earlier line in this task show up only if

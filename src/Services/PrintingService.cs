@@ -8,11 +8,7 @@ using TabletDirector.Helpers;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.DataModels;
 using TabletDirector.Models.Enums;
-using TabletDirector.Services.Sybetro;
-using TabletDirector.Services.Pdf;
-using TabletDirector.Areas.Print.Models;
 
 namespace TabletDirector.Services
 {

@@ -53,12 +53,12 @@ namespace TabletDirector.Services
                     { "quartz.jobStore.tablePrefix", "QRTZ_" },
                     { "quartz.jobStore.driverDelegateType", "Quartz.Impl.AdoJobStore.SqlServerDelegate, Quartz" },
                     { "quartz.dataSource.default.connectionString", connectionString },
-                    { "quartz.dataSource.default.provider", "SqlServer-20" } // SqlServer-20 or SqlServer-411 - See: Quartz.Impl.AdoJobStore.StdAdoDelegate
+                    { "quartz.dataSource.default.provider", "SqlServer" } // See: Quartz.Impl.AdoJobStore.StdAdoDelegate
                                   };
 
                 _factory = new StdSchedulerFactory(schedConfig);
  
-                _scheduler = _factory.GetScheduler();
+                _scheduler = _factory.GetScheduler().Result;
             }
         }
 
@@ -77,7 +77,7 @@ namespace TabletDirector.Services
        CronScheduleBuilder.CronSchedule("0 0/" + interval + " * * * ?"))
     .Build();
 
-            _scheduler.ScheduleJob(job, trigger);
+            _scheduler.ScheduleJob(job, trigger).Wait();
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace TabletDirector.Services
    .WithSchedule(
        CronScheduleBuilder.CronSchedule(cronSchedule.Trim()))
     .Build();
-            _scheduler.ScheduleJob(job, trigger);
+            _scheduler.ScheduleJob(job, trigger).Wait();
         }
 
         /// <summary>
@@ -102,12 +102,12 @@ namespace TabletDirector.Services
         public void StopJobs()
         {
   
-           _scheduler.Shutdown();
+           _scheduler.Shutdown().Wait();
         }
 
         public void StartJobs()
         {
-           _scheduler.Start();
+           _scheduler.Start().Wait();
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace TabletDirector.Services
         /// </summary>
         public void DeleteAllJobs()
         {
-            _scheduler.Clear();
+            _scheduler.Clear().Wait();
         }
 
         /// <summary>
@@ -126,46 +126,46 @@ namespace TabletDirector.Services
         public void DeleteJob(string jobName)
         {
             jobName = jobName + "_job";
-            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup())
+            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result
                                    .FirstOrDefault(j => j.Name == jobName);
 
-            _scheduler.DeleteJob(jobKey);
+            _scheduler.DeleteJob(jobKey).Wait();
         }
 
         public void ExecuteNow(string jobName)
         {
             jobName = jobName + "_job";
-            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup())
+            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result
                                    .FirstOrDefault(j => j.Name == jobName);
 
-            _scheduler.TriggerJob(jobKey);
+            _scheduler.TriggerJob(jobKey).Wait();
         }
 
         public void PauseJob(string jobName)
         {
             jobName = jobName + "_job";
-            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup())
+            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result
                                    .FirstOrDefault(j => j.Name == jobName);
             
-            _scheduler.PauseJob(jobKey);
+            _scheduler.PauseJob(jobKey).Wait();
         }
 
         public void PauseAllJobs()
         {
-            _scheduler.PauseAll();
+            _scheduler.PauseAll().Wait();
         }
 
         public void ResumeJob(string jobName)
         {
             jobName = jobName + "_job";
-            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup())
+            var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result
                                    .FirstOrDefault(j => j.Name == jobName);
-            _scheduler.ResumeJob(jobKey);
+            _scheduler.ResumeJob(jobKey).Wait();
         }
 
         public void ResumeAllJobs()
         {
-            _scheduler.ResumeAll();
+            _scheduler.ResumeAll().Wait();
         }
     }
 }

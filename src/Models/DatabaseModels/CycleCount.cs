@@ -23,7 +23,7 @@ namespace TabletDirector.Models.DatabaseModels
 
         public int Quantity { get; set; }
 
-        public UOM UOM { get; set; }
+        public Enums.UOM UOM { get; set; }
 
         public int OldQuantity { get; set; }
 

@@ -29,6 +29,7 @@ namespace TabletDirector.Models.DatabaseModels
         Available = 0,
         Assigned = 1,
         Complete = 3,
+        Hold = 4,
     }
 
     public enum UOM

@@ -8,13 +8,13 @@ namespace TabletDirector.Models.DatabaseModels
         /// <summary>
         /// Only Each and Case have short codes; any other value falls back to its enum name.
         /// </summary>
-        public static string ToUOMString(this UOM me)
+        public static string ToUOMString(this Enums.UOM me)
         {
             switch (me)
             {
-                case UOM.Each:
+                case Enums.UOM.Each:
                     return "EA";
-                case UOM.Case:
+                case Enums.UOM.Case:
                     return "CS";
                 default:
                     return me.ToString();
@@ -34,18 +34,18 @@ namespace TabletDirector.Models.DatabaseModels
         /// Matching ignores case, and unknown codes become Each rather than failing. A null
         /// argument throws at ToUpper.
         /// </summary>
-        public static UOM StringToUom(string uom)
+        public static Enums.UOM StringToUom(string uom)
         {
             uom = uom.ToUpper();
 
             switch (uom)
             {
                 case "EA":
-                    return UOM.Each;
+                    return Enums.UOM.Each;
                 case "CS":
-                    return UOM.Case;
+                    return Enums.UOM.Case;
                 default:
-                    return UOM.Each;
+                    return Enums.UOM.Each;
             }
         }
     }

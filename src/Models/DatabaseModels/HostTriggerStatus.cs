@@ -18,6 +18,11 @@ namespace TabletDirector.Models.DatabaseModels
         /// <summary>
         /// Use a queue to send to URL
         /// </summary>
-        SendToQueue = 2
+        SendToQueue = 2,
+
+        /// <summary>
+        /// Same as Disabled.
+        /// </summary>
+        None = Disabled
     }
 }

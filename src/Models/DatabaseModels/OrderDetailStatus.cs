@@ -11,6 +11,9 @@ namespace TabletDirector.Models.DatabaseModels
         Available,
         InProcess,
         Complete,
-        Packed
+        Packed,
+        Open = Available,
+        New = Available,
+        Unfulfilled = Available
     }
 }

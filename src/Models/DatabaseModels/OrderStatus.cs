@@ -10,6 +10,8 @@ namespace TabletDirector.Models.DatabaseModels
         Available,
         InProcess,
         Complete,
-        Hold
+        Hold,
+        Ready = Available,
+        Unassigned = Available
     }
 }

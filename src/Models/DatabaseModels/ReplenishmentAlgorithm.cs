@@ -5,14 +5,9 @@ using System.ComponentModel.DataAnnotations;
 using DataAnnotationsExtensions;
 using AutoMapper;
 using TabletDirector.Models.DatabaseModels;
-using TabletDirector.Models.DatabaseModels.Configuration;
-using TabletDirector.Models.DatabaseModels.Settings;
-using TabletDirector.Models.DatabaseModels.Views;
-using TabletDirector.Models.DatabaseModels.Workflows;
 using System.Security.Claims;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
-using TabletDirector.Models.DatabaseModels.System;
 
 namespace TabletDirector.Models.DatabaseModels
 {

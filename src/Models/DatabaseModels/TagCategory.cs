@@ -1,4 +1,3 @@
-using TabletDirector.Models.Descriptor;
 
 namespace TabletDirector.Models.DatabaseModels
 {

@@ -3,6 +3,7 @@ namespace TabletDirector.Models.Enums
     public enum UOM
     {
         Each,
-        Case
+        Case,
+        Zone
     }
 }

@@ -10,9 +10,7 @@ using System.Text;
 using System.Xml.Serialization;
 
 using AutoMapper;
-using TabletDirector.Models.Data;
 using TabletDirector.Models.Enums;
-using TabletDirector.Models.Responses;
 using TabletDirector.Models.ModelAttributes;
 
 namespace TabletDirector.Models.ImportModels
@@ -172,7 +170,7 @@ namespace TabletDirector.Models.ImportModels
         /// </summary>
         private List<FlatImportItem> ToFlatImportItems()
         {
-            Mapper.CreateMap<ImportItemMaster, FlatImportItem>();
+            var Mapper = new MapperConfiguration(cfg => cfg.CreateMap<ImportItemMaster, FlatImportItem>()).CreateMapper();
 
             var returnValue = new List<FlatImportItem>();
 
@@ -266,11 +264,14 @@ namespace TabletDirector.Models.ImportModels
         {
             var items = new List<ImportItemMaster>();
 
-            Mapper.CreateMap<FlatImportItem, ImportItemMaster>();
+            var Mapper = new MapperConfiguration(cfg =>
+            {
+                cfg.CreateMap<FlatImportItem, ImportItemMaster>();
 
-            // Every mapped string is trimmed and null becomes empty, so a missing column reads as
-            // empty string rather than null.
-            Mapper.CreateMap<string, string>().ConvertUsing(s => s != null ? s.Trim() : "");
+                // Every mapped string is trimmed and null becomes empty, so a missing column reads as
+                // empty string rather than null.
+                cfg.CreateMap<string, string>().ConvertUsing(s => s != null ? s.Trim() : "");
+            }).CreateMapper();
 
             foreach (var flat in flatList)
             {
@@ -590,24 +591,26 @@ namespace TabletDirector.Models.ImportModels
         {
             // The enums are written as their integer values because the flat model holds them as
             // int?.
-            Mapper.CreateMap<ImportOrderHeader, FlatImportOrder>()
+            var Mapper = new MapperConfiguration(cfg => {
+            cfg.CreateMap<ImportOrderHeader, FlatImportOrder>()
                 .ForMember(dest => dest.OrderStatus, opt => opt.MapFrom(src => (int)src.OrderStatus))
                 .ForMember(dest => dest.PickMethod, opt => opt.MapFrom(src => (int)src.PickMethod));
 
 
-            Mapper.CreateMap<ImportOrderDetail, FlatImportOrder>()
+            cfg.CreateMap<ImportOrderDetail, FlatImportOrder>()
                .ForMember(dest => dest.ItemUPC, opt => opt.MapFrom(src => src.ItemAliases != null ? src.ItemAliases.FirstOrDefault() : null));
 
-            Mapper.CreateMap<ImportOrderHeader, List<FlatImportOrder>>().ConvertUsing(orh =>
+            cfg.CreateMap<ImportOrderHeader, List<FlatImportOrder>>().ConvertUsing((orh, dest, ctx) =>
             {
                 return orh.OrderDetails.Select(od =>
                 {
                     // The detail is mapped first into a new flat row and the header is then mapped
                     // onto that same object, so any property both types share ends up with the
                     // header's value.
-                    return Mapper.Map<ImportOrderHeader, FlatImportOrder>(orh,Mapper.Map<FlatImportOrder>(od));
+                    return ctx.Mapper.Map<ImportOrderHeader, FlatImportOrder>(orh,ctx.Mapper.Map<FlatImportOrder>(od));
                 }).ToList();
             });
+            }).CreateMapper();
 
             return Mapper.Map<ImportOrderHeader, List<FlatImportOrder>>(this);
         }
@@ -691,15 +694,17 @@ namespace TabletDirector.Models.ImportModels
 
             var headers = new List<ImportOrderHeader>();
 
-            Mapper.CreateMap<FlatImportOrder, ImportOrderHeader>();
-            Mapper.CreateMap<FlatImportOrder, ImportOrderDetail>();
+            var Mapper = new MapperConfiguration(cfg => {
+            cfg.CreateMap<FlatImportOrder, ImportOrderHeader>();
+            cfg.CreateMap<FlatImportOrder, ImportOrderDetail>();
 
             // Unlike the item import, null strings stay null here; non-null strings are trimmed.
-            Mapper.CreateMap<string, string>().ConvertUsing(s =>
+            cfg.CreateMap<string, string>().ConvertUsing((s, d) =>
             {
                 if (s == null) { return null; }
                 return s.Trim();
             });
+            }).CreateMapper();
 
             foreach (FlatImportOrder flat in flatList)
             {

@@ -11,7 +11,7 @@ namespace TabletDirector.Models.ImportModels
         public int Id { get; set; }
         public string Name { get; set; }
         public string ExternalId { get; set; }
-        public Enums.PrinterType PrinterType { get; set; }
+        public DatabaseModels.PrinterType PrinterType { get; set; }
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ namespace TabletDirector.Models.ImportModels
         public string DocumentName { get; set; }
         public string DocumentData { get; set; }
         public string PrintQueue { get; set; }
-        public DocumentType DocumentType { get; set; }
+        public Enums.DocumentType DocumentType { get; set; }
         public string ReferenceNumber { get; set; }
         public string Printer { get; set; }
         public string eCommerceStore { get; set; }

@@ -4,7 +4,7 @@ namespace TabletDirector.Services.AllocationServices
     using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Linq.Dynamic;
+    using System.Linq.Dynamic.Core;
     using System.Linq.Expressions;
     using System.Threading.Tasks;
     using System.Web;
@@ -13,6 +13,7 @@ namespace TabletDirector.Services.AllocationServices
     using TabletDirector.Models;
     using TabletDirector.Models.DatabaseModels;
     using TabletDirector.Models.Enums;
+    using UOM = TabletDirector.Models.Enums.UOM;
 
     public class AllocationServiceInventoryCases : AllocationServiceBase
     {

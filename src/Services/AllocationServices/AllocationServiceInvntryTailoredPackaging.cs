@@ -3,10 +3,11 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Entity.Core;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 namespace TabletDirector.Services.AllocationServices
 {
@@ -88,7 +89,7 @@ namespace TabletDirector.Services.AllocationServices
 
                                     // Each-unit lines pass false and all other units pass true, so
                                     // the inventory lookup differs by unit of measure.
-                                    if (line.UnitOfMeasure == UnitsOfMeasure.EA)
+                                    if (line.UnitOfMeasure == UOM.Each)
                                     {
                                         availableInventories = GetAllAvailableInventories(new List<int> { line.ItemMasterId }, false);
                                     }

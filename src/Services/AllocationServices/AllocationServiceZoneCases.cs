@@ -7,6 +7,7 @@ using TabletDirector.LocalServices;
 using TabletDirector.Models;
 using TabletDirector.Models.DatabaseModels;
 using TabletDirector.Models.Enums;
+using UOM = TabletDirector.Models.Enums.UOM;
 
 /// <summary>
 /// Allocation Service which uses Zone and Case UOM only

@@ -1,0 +1,7 @@
+namespace TabletDirector.Models.DatabaseModels
+{
+    public class OrderDetailTag
+    {
+        public int Id { get; set; }
+    }
+}

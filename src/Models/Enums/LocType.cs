@@ -1,0 +1,7 @@
+namespace TabletDirector.Models.Enums
+{
+    public enum LocType
+    {
+        Undefined = -1
+    }
+}

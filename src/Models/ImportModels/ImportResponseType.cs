@@ -1,0 +1,8 @@
+namespace TabletDirector.Models.ImportModels
+{
+    public enum ImportResponseType
+    {
+        OK = 0,
+        ERROR = 1
+    }
+}
