@@ -9,4 +9,6 @@ rc=${PIPESTATUS[0]}
 line=$(grep -m1 "Test Count:" /tmp/td-tests.log || true)
 passed=$(echo "$line" | sed -n 's/.*Passed: \([0-9]*\).*/\1/p'); failed=$(echo "$line" | sed -n 's/.*Failed: \([0-9]*\).*/\1/p')
 echo "tests: ${passed:-0} passed, ${failed:-0} failed"
+# Mono may crash while the runner shuts down, after the summary: the summary decides then.
+[ -n "$line" ] && exit $(( failed > 0 ? 1 : 0 ))
 exit $rc

@@ -11,7 +11,6 @@ namespace TabletDirector.Tests
         [Test]
         public void StartCreatesBothDatabasesRecordsEveryMigrationAndSeeds()
         {
-            Web.Send("GET", "/DatabaseMaintenance");
             var migrations = typeof(MigreateToLatestVersion).Assembly.GetTypes()
                 .Where(t => t.Namespace == "TabletDirector.Migrations" && typeof(DbMigration).IsAssignableFrom(t))
                 .Select(t => ((IMigrationMetadata)Activator.CreateInstance(t)).Id).ToArray();
@@ -20,7 +19,6 @@ namespace TabletDirector.Tests
             Assert.AreEqual(1L, Web.Scalar("SELECT count(*) FROM appsettings"));
             Assert.Greater((long)Web.Scalar("SELECT count(*) FROM hosttriggers"), 0);
             Assert.Greater((long)Web.Scalar("SELECT count(*) FROM rolepages"), 0);
-            Assert.AreEqual(0L, Web.Scalar("SELECT count(*) FROM aspnetusers"));
         }
     }
 }

@@ -34,6 +34,7 @@ namespace TabletDirector.Tests
             File.WriteAllText(Path.Combine(Root, "Web.config"),
                 File.ReadAllText(Path.Combine(src, "Web.config")).Replace("Database=tabletdirector;", "Database=tabletdirector" + Suffix + ";").Replace("Database=tabletdirector_master;", "Database=tabletdirector" + Suffix + "_master;"));
             Host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", Root);
+            Send("GET", "/DatabaseMaintenance");
         }
 
         [OneTimeTearDown]

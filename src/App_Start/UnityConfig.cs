@@ -33,6 +33,8 @@ namespace TabletDirector
             container.RegisterType<IInventoryService, InventoryService>();
             container.RegisterType<IBatchService, BatchService>();
             container.RegisterType<ISecurity, SecurityService>();
+            // HostService picks the allocation service by the site's AppSettings.AllocationMethod.
+            container.RegisterFactory<IAllocationService>(c => c.Resolve<HostService>().AllocationService);
             Container = container;
 
             var resolver = new UnityResolver(container);

@@ -43,9 +43,9 @@ namespace TabletDirector.Controllers
             var graphData = new ConcurrentBag<GraphData>();
             using (var context = new DataContext(site.ConnectionString))
             {
-                // Only orders that are not complete are loaded. Details and their receipts are
-                // loaded eagerly, so the parallel loop below does not query per order.
-                var poHeaders = Db.PoHeaders.Include(i => i.PoDetails).Include("PoDetails.PoDetailReceipts").Where(p => p.Status != PoHeaderStatus.Complete).ToList();
+                // Only orders that are not complete are loaded. Details, their receipts and
+                // putaways are loaded eagerly, so the parallel loop below does not query per order.
+                var poHeaders = Db.PoHeaders.Include(i => i.PoDetails).Include("PoDetails.PoDetailReceipts.Putaways").Where(p => p.Status != PoHeaderStatus.Complete).ToList();
                 Parallel.ForEach(poHeaders, ph =>
                 {
                     var total = 0;

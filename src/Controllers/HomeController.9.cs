@@ -48,9 +48,9 @@ namespace TabletDirector.Controllers
                 .ToList();
 
 
-                // The months run in parallel, so results arrive in any order; the ConcurrentBag
-                // takes the adds safely and the sort below restores date order.
-                Parallel.ForEach(EachMonth(startDate, endDate), (date) =>
+                // The months run one at a time: each queries the same context, which takes one
+                // command at a time. The sort below restores date order.
+                Parallel.ForEach(EachMonth(startDate, endDate), new ParallelOptions { MaxDegreeOfParallelism = 1 }, (date) =>
                 {
 
                     var c = createdOrders.FirstOrDefault(or => or.year == date.Date.Year && or.month == date.Date.Month);

@@ -84,11 +84,6 @@ namespace TabletDirector.Controllers
                     }).ToList()
                 };
 
-                new Thread(() =>
-                {
-                    HostService.SendPackingBoxComplete(boxComplete);
-                }).Start();
-
                 HostServiceResponse res = HostService.SendPackingBoxComplete(boxComplete);
                 if (!res.Successful)
                 {
@@ -140,11 +135,6 @@ namespace TabletDirector.Controllers
                             };
                             orderHeader.IsPacked = true;
                             db.SaveChanges();
-
-                            new Thread(() =>
-                            {
-                                HostService.SendPackingComplete(orderComplete);
-                            }).Start();
 
                             HostServiceResponse res2 = HostService.SendPackingComplete(orderComplete);
                             if (!res2.Successful)

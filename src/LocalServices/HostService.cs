@@ -19,7 +19,7 @@ namespace TabletDirector.LocalServices
     {
         private ILoggerService Logger { get; set; }
         private DataContext Db { get; set; }
-        private IAllocationService AllocationService { get; set; }
+        public IAllocationService AllocationService { get; private set; }
         private IPrePickService PrePickService { get; set; }
         private IHttpContextWrapper RequestContext { get; set; }
         private Site Site { get; set; }

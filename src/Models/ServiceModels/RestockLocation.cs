@@ -27,5 +27,6 @@ namespace TabletDirector.Models.ServiceModels
         public bool IsDedicatedLocation { get; set; }
         public decimal? CaseQuantity { get; set; }
         public string UOM { get; set; }
+        public int RecordId { get; set; }
     }
 }
