@@ -4,11 +4,12 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build tests/Tests.csproj -v q -nologo || exit 1
 cd tests/bin
-mono "$HOME/.nuget/packages/nunit.consolerunner/3.16.3/tools/nunit3-console.exe" tests.dll --noresult --workers=1 | tee /tmp/td-tests.log
-rc=${PIPESTATUS[0]}
-line=$(grep -m1 "Test Count:" /tmp/td-tests.log || true)
-passed=$(echo "$line" | sed -n 's/.*Passed: \([0-9]*\).*/\1/p'); failed=$(echo "$line" | sed -n 's/.*Failed: \([0-9]*\).*/\1/p')
+result="$PWD/TestResult.xml"; rm -f "$result"
+mono "$HOME/.nuget/packages/nunit.consolerunner/3.16.3/tools/nunit3-console.exe" tests.dll --result="$result" --workers=1
+rc=$?
+# Mono may crash while the runner shuts down, after the results are written: the result file decides then.
+count() { sed -n "s/.*<test-run [^>]* $1=\"\([0-9]*\)\".*/\1/p" "$result" 2>/dev/null | head -1; }
+total=$(count total); passed=$(count passed); failed=$(count failed)
 echo "tests: ${passed:-0} passed, ${failed:-0} failed"
-# Mono may crash while the runner shuts down, after the summary: the summary decides then.
-[ -n "$line" ] && exit $(( failed > 0 ? 1 : 0 ))
-exit $rc
+[ -n "$total" ] && [ "$total" -gt 0 ] && exit $(( failed > 0 ? 1 : 0 ))
+exit $(( rc == 0 ? 1 : rc ))

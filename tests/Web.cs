@@ -32,7 +32,8 @@ namespace TabletDirector.Tests
             Copy(Path.Combine(src, "Views"), Path.Combine(Root, "Views"));
             File.Copy(Path.Combine(src, "Global.asax"), Path.Combine(Root, "Global.asax"));
             File.WriteAllText(Path.Combine(Root, "Web.config"),
-                File.ReadAllText(Path.Combine(src, "Web.config")).Replace("Database=tabletdirector;", "Database=tabletdirector" + Suffix + ";").Replace("Database=tabletdirector_master;", "Database=tabletdirector" + Suffix + "_master;"));
+                File.ReadAllText(Path.Combine(src, "Web.config")).Replace("Database=tabletdirector;", "Database=tabletdirector" + Suffix + ";").Replace("Database=tabletdirector_master;", "Database=tabletdirector" + Suffix + "_master;")
+                    .Replace("<system.web>", "<system.web><httpModules><add name=\"TestUser\" type=\"TabletDirector.Tests.TestUserModule, tests\" /></httpModules>"));
             Host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", Root);
             Send("GET", "/DatabaseMaintenance");
         }
@@ -79,10 +80,12 @@ namespace TabletDirector.Tests
             }
         }
 
-        public static WebResponse Send(string method, string url, string body = null, Dictionary<string, string> headers = null, bool withoutLicenseGate = false)
+        /// <summary>Runs one request; user: the signed-in user's id (an AspNetUsers row).</summary>
+        public static WebResponse Send(string method, string url, string body = null, Dictionary<string, string> headers = null, bool withoutLicenseGate = false, string user = null)
         {
             var request = new WebRequest { Method = method, Url = url, WithoutLicenseGate = withoutLicenseGate };
-            if (headers != null) request.Headers = headers;
+            if (headers != null) request.Headers = new Dictionary<string, string>(headers);
+            if (user != null) request.Headers["X-Test-User"] = user;
             if (body != null) request.Body = Encoding.UTF8.GetBytes(body);
             return Host.Process(request);
         }

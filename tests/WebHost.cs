@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -59,6 +60,26 @@ namespace TabletDirector.Tests
                 if (gate != null) GlobalFilters.Filters.Add(gate.Instance);
             }
             return response;
+        }
+    }
+
+    /// <summary>
+    /// The test host's stand-in for the sign-in the program leaves to its host: the request runs as the user id in
+    /// its X-Test-User header. Only the tests' copy of Web.config registers it.
+    /// </summary>
+    public class TestUserModule : IHttpModule
+    {
+        public void Init(HttpApplication app)
+        {
+            app.PostAuthenticateRequest += (sender, e) =>
+            {
+                var id = app.Request.Headers["X-Test-User"];
+                if (id != null) app.Context.User = new GenericPrincipal(new GenericIdentity(id, "Test"), new string[0]);
+            };
+        }
+
+        public void Dispose()
+        {
         }
     }
 
