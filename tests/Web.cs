@@ -80,6 +80,22 @@ namespace TabletDirector.Tests
             }
         }
 
+        static string admin;
+
+        /// <summary>The id of a signed-in user (an AspNetUsers row) whose role is the seeded Admin role.</summary>
+        public static string Admin
+        {
+            get
+            {
+                if (admin == null)
+                {
+                    Scalar("INSERT INTO aspnetusers (id, username, roleid) SELECT 'admin', 'admin', id FROM roles WHERE name = 'Admin'");
+                    admin = "admin";
+                }
+                return admin;
+            }
+        }
+
         /// <summary>Runs one request; user: the signed-in user's id (an AspNetUsers row).</summary>
         public static WebResponse Send(string method, string url, string body = null, Dictionary<string, string> headers = null, bool withoutLicenseGate = false, string user = null)
         {

@@ -1,4 +1,5 @@
 using System.Web.Http;
+using TabletDirector.Filters;
 
 namespace TabletDirector
 {
@@ -6,6 +7,7 @@ namespace TabletDirector
     {
         public static void Register(HttpConfiguration config)
         {
+            config.Filters.Add(new ApiKeyCheckFilterAttribute());
             config.Routes.MapHttpRoute(
                 name: "DefaultApi",
                 routeTemplate: "api/{controller}/{action}/{id}",
