@@ -8,7 +8,7 @@ namespace TabletDirector.Filters
     /// <summary>
     /// Lets the request through only when the user's role has at least Level for the page: the
     /// given controller and permission, or else the route's controller and action. Others are sent
-    /// to Home/Error.
+    /// to Home/Error. Like an authorization filter, it lets [AllowAnonymous] actions and controllers through.
     /// </summary>
     public class RolePermissionAttribute : ActionFilterAttribute
     {
@@ -41,6 +41,11 @@ namespace TabletDirector.Filters
 
         public override void OnActionExecuting(ActionExecutingContext filterContext)
         {
+            if (filterContext.ActionDescriptor.IsDefined(typeof(AllowAnonymousAttribute), true)
+                || filterContext.ActionDescriptor.ControllerDescriptor.IsDefined(typeof(AllowAnonymousAttribute), true))
+            {
+                return;
+            }
             var controller = (Controller ?? filterContext.ActionDescriptor.ControllerDescriptor.ControllerName).ToUpper();
             var method = (Permission ?? filterContext.ActionDescriptor.ActionName).ToUpper();
             var userId = filterContext.HttpContext.User.Identity.GetUserId();
