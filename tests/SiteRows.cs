@@ -112,6 +112,21 @@ namespace TabletDirector.Tests
             }
         }
 
+        /// <summary>Makes the master's site a hosted one with the given API key on the test database until disposed.</summary>
+        public static IDisposable HostedSite(string apiKey)
+        {
+            var old = Web.MasterScalar("SELECT row_to_json(s)::text FROM sites s");
+            Web.MasterScalar("UPDATE sites SET isstandalone = false, hostname = 'localhost', apikey = @p0, connectionstring = @p1", apiKey, Connection);
+            return new Restore(() => Web.MasterScalar("UPDATE sites SET isstandalone = o.isstandalone, hostname = o.hostname, apikey = o.apikey, connectionstring = o.connectionstring FROM json_populate_record(NULL::sites, @p0::json) o", old));
+        }
+
+        public class Restore : IDisposable
+        {
+            readonly Action action;
+            public Restore(Action action) { this.action = action; }
+            public void Dispose() { action(); }
+        }
+
         public static Dictionary<string, string> Form = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
         public static Dictionary<string, string> Json = new Dictionary<string, string> { { "Content-Type", "application/json" } };
     }

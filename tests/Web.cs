@@ -33,6 +33,7 @@ namespace TabletDirector.Tests
             File.Copy(Path.Combine(src, "Global.asax"), Path.Combine(Root, "Global.asax"));
             File.WriteAllText(Path.Combine(Root, "Web.config"),
                 File.ReadAllText(Path.Combine(src, "Web.config")).Replace("Database=tabletdirector;", "Database=tabletdirector" + Suffix + ";").Replace("Database=tabletdirector_master;", "Database=tabletdirector" + Suffix + "_master;")
+                    .Replace("127.0.0.1:8095", "127.0.0.1:" + (20000 + System.Diagnostics.Process.GetCurrentProcess().Id % 10000))
                     .Replace("<system.web>", "<system.web><httpModules><add name=\"TestUser\" type=\"TabletDirector.Tests.TestUserModule, tests\" /></httpModules>"));
             Host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", Root);
             Send("GET", "/DatabaseMaintenance");

@@ -23,6 +23,16 @@ namespace TabletDirector.Services.AllocationServices
         {
         }
 
+        /// <summary>
+        /// Lowest allocation sequence first, then oldest stock (newest with LIFO).
+        /// </summary>
+        protected virtual List<AvailableInventory> OrderToPick(IEnumerable<AvailableInventory> inventories, bool lifo)
+        {
+            return lifo
+                ? inventories.OrderBy(i => i.AllocationSequence).ThenByDescending(i => i.CreateDateTime).ToList()
+                : inventories.OrderBy(i => i.AllocationSequence).ThenBy(i => i.CreateDateTime).ToList();
+        }
+
         public override IEnumerable<int> AllocateAllOrderLines(List<int> orderDetailIds)
         {
             if (Db.AppSettings.First().MultipleUOM)
@@ -67,9 +77,7 @@ namespace TabletDirector.Services.AllocationServices
                                     {
                                         var inventories = GetAllAvailableInventories(new List<int>() { li.ItemMasterId }, false)
                                             .Where(i => i.ItemMasterId == li.ItemMasterId && i.Quantity > 0);
-                                        var inventoriesToPickFrom = li.OrderHeader.UseLIFO
-                                            ? inventories.OrderBy(i => i.AllocationSequence).ThenByDescending(i => i.CreateDateTime).ToList()
-                                            : inventories.OrderBy(i => i.AllocationSequence).ThenBy(i => i.CreateDateTime).ToList();
+                                        var inventoriesToPickFrom = OrderToPick(inventories, li.OrderHeader.UseLIFO);
 
                                         var qtyNeeded = li.Quantity;
                                         foreach (var invent in inventoriesToPickFrom)
