@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 dotnet build tests/Tests.csproj -v q -nologo || exit 1
 cd tests/bin
 result="$PWD/TestResult.xml"; rm -f "$result"
-mono "$HOME/.nuget/packages/nunit.consolerunner/3.16.3/tools/nunit3-console.exe" tests.dll --result="$result" --workers=1
+mono "$HOME/.nuget/packages/nunit.consolerunner/3.16.3/tools/nunit3-console.exe" tests.dll --result="$result" --workers=1 --inprocess 2>&1
 rc=$?
 # Mono may crash while the runner shuts down, after the results are written: the result file decides then.
 count() { sed -n "s/.*<test-run [^>]* $1=\"\([0-9]*\)\".*/\1/p" "$result" 2>/dev/null | head -1; }
