@@ -126,11 +126,13 @@ namespace TabletDirector.Tests
             Web.Send("POST", "/Batch/BatchBuildSelected", "orderHeaderIds=" + order, SiteRows.Form, true);
             var batch = (int)SiteRows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", order);
             WebResponse r;
-            using (Rows.Settings(new { allocationmethod = method, multipleuom = multipleUom }))
+            using (HostTests.Trigger(103, 2, ""))
+            using (Rows.Settings(new { allocationmethod = method, multipleuom = multipleUom, ecommerce = true }))
                 r = Web.Send("GET", "/Batch/AllocateBatch/" + batch, null, null, true);
 
             Assert.That(r.Header("Location"), Does.Contain("/Batch/Edit/" + batch).And.Not.Contain("errorMessage"));
             Assert.That(SiteRows.Scalar("SELECT picklocationid FROM orderdetails WHERE orderheaderid = @p0", order), Is.EqualTo(location));
+            Assert.That(SiteRows.Scalar("SELECT m.message FROM hostmessages m JOIN orderheaders h ON h.ordernumber = m.ordernumber WHERE m.messagetype = 103 AND h.id = @p0", order), Does.Contain("\"Status\":\"Allocated\""));
         }
 
         [Test]

@@ -12,14 +12,14 @@ namespace TabletDirector.Tests
     [TestFixture]
     public class HostTests
     {
-        /// <summary>A host started by the test: records each request as "METHOD path body" and answers a ServiceResponse.</summary>
+        /// <summary>A host started by the test: records each request as "METHOD path?query body" and answers a ServiceResponse (or the given answer).</summary>
         internal class HostListener : IDisposable
         {
             readonly HttpListener listener = new HttpListener();
             public readonly BlockingCollection<string> Requests = new BlockingCollection<string>();
             public readonly string Url;
 
-            public HostListener()
+            public HostListener(string answer = "{\"ErrorCode\":0,\"Message\":\"OK\"}")
             {
                 var free = new TcpListener(IPAddress.Loopback, 0);
                 free.Start();
@@ -35,10 +35,10 @@ namespace TabletDirector.Tests
                         {
                             var c = listener.GetContext();
                             using (var reader = new StreamReader(c.Request.InputStream))
-                                Requests.Add(c.Request.HttpMethod + " " + c.Request.Url.AbsolutePath + " " + reader.ReadToEnd());
-                            var answer = System.Text.Encoding.UTF8.GetBytes("{\"ErrorCode\":0,\"Message\":\"OK\"}");
+                                Requests.Add(c.Request.HttpMethod + " " + c.Request.Url.PathAndQuery + " " + reader.ReadToEnd());
+                            var bytes = System.Text.Encoding.UTF8.GetBytes(answer);
                             c.Response.ContentType = "application/json";
-                            c.Response.OutputStream.Write(answer, 0, answer.Length);
+                            c.Response.OutputStream.Write(bytes, 0, bytes.Length);
                             c.Response.Close();
                         }
                     }
@@ -80,8 +80,10 @@ namespace TabletDirector.Tests
         {
             using (var host = new HostListener())
             using (Trigger(105, 1, host.Url + "batch"))
+            using (Trigger(109, 1, host.Url + "lock"))
             {
                 var batch = BuiltBatch();
+                StringAssert.IsMatch("^POST /host/lock .*\"LockStatus\":true", host.Next());
                 var name = (string)SiteRows.Scalar("SELECT name FROM batches WHERE id = @p0", batch);
 
                 var r = Web.Send("GET", "/Batch/CompleteBatch/" + batch, null, null, true);

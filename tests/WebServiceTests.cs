@@ -42,6 +42,31 @@ namespace TabletDirector.Tests
         }
 
         [Test]
+        public void UnknownPasskeyPullsTheUserFromTheHost()
+        {
+            using (var host = new HostTests.HostListener("{\"UserName\":\"HU1\",\"Passkey\":\"9876\"}"))
+            using (HostTests.Trigger(100, 1, host.Url))
+            {
+                Assert.AreEqual("HU1", (string)Get("Login", "passkey=9876&version=3.4")["UserName"]);
+                StringAssert.Contains("?userId=9876", host.Next());
+            }
+            Assert.AreEqual("9876", Sql("SELECT passkey FROM users WHERE username = 'HU1'"));
+        }
+
+        [Test]
+        public void UnknownOrderScannedForABatchIsPulledFromTheHost()
+        {
+            Item("DLITEM");
+            using (var host = new HostTests.HostListener("{\"OrderNumber\":\"DLO1\",\"OrderDetails\":[{\"LineNumber\":1,\"ItemNumber\":\"DLITEM\",\"Quantity\":4}]}"))
+            using (HostTests.Trigger(102, 1, host.Url))
+            {
+                Assert.AreEqual(true, (bool)Get("ValidateBatchOrder", "orderNumber=DLO1")["IsValid"]);
+                StringAssert.Contains("?orderNumber=DLO1", host.Next());
+            }
+            Assert.AreEqual(4, Int("SELECT d.quantity FROM orderdetails d JOIN orderheaders h ON h.id = d.orderheaderid JOIN itemmasters i ON i.id = d.itemmasterid WHERE h.ordernumber = 'DLO1' AND i.itemnumber = 'DLITEM'"));
+        }
+
+        [Test]
         public void RefusesUnknownDeviceAndDeviceKeyOfAnotherDevice()
         {
             StringAssert.Contains("Max devices", (string)Get("Login", "passkey=1234&version=3.3", "NEWKEY", "NEWMAC")["Message"]);
@@ -67,8 +92,13 @@ namespace TabletDirector.Tests
             Inv(loc, item, 50);
             Assert.AreEqual(50, (int)Get("GetSlots", "scan=SL1&userId=" + user)["Slots"][0]["Quantity"]);
             Assert.AreEqual("SL1", (string)Get("GetSlots", "scan=SLITEM&userId=" + user)["Slots"][0]["Location"]);
-            var r = Post("SlotPull", new { op = new { UserId = user, Item = "SLITEM", Location = "SL1", Quantity = 20 } });
-            Assert.AreEqual(0, (int)r["ErrorCode"], r.ToString());
+            using (var host = new HostTests.HostListener())
+            using (HostTests.Trigger(4, 1, host.Url + "pull"))
+            {
+                var r = Post("SlotPull", new { op = new { UserId = user, Item = "SLITEM", Location = "SL1", Quantity = 20 } });
+                Assert.AreEqual(0, (int)r["ErrorCode"], r.ToString());
+                StringAssert.IsMatch("^POST /host/pull .*\"ItemNumber\":\"SLITEM\".*\"Quantity\":20", host.Next());
+            }
             Assert.AreEqual(30, Int("SELECT quantity FROM inventories WHERE locationid = @p0", loc));
             History(2, "SLITEM");
         }
@@ -95,10 +125,12 @@ namespace TabletDirector.Tests
             var c = Get("GetCycleCountLocations", "userId=" + user).Single(l => (string)l["LocationName"] == "CC1");
             Assert.AreEqual(5, (int)c["TotalQuantity"]);
             JToken r;
+            using (HostTests.Trigger(8, 2, ""))
             using (Rows.Settings(new { autoapplycyclecounts = true }))
                 r = Post("CompleteCount", new { complete = new { UserId = user, LocationId = loc, ByItem = true, Items = new[] { new { ItemMasterId = item, Quantity = 7, UOM = 0 } } } });
             Assert.AreEqual(0, (int)r["ErrorCode"], r.ToString());
             Assert.AreEqual(7, Int("SELECT quantity FROM inventories WHERE locationid = @p0", loc));
+            StringAssert.Contains("\"NewQuantity\":7", (string)Sql("SELECT message FROM hostmessages WHERE messagetype = 8 AND ordernumber = 'CCITEM'"));
         }
 
         [Test]
@@ -119,10 +151,12 @@ namespace TabletDirector.Tests
 
             using (var host = new HostTests.HostListener())
             using (HostTests.Trigger(1, 1, host.Url))
+            using (HostTests.Trigger(0, 1, host.Url + "order"))
             {
                 var pick = new { pickHeader = new { Picks = new[] { new { OrderDetailId = line, UserId = user, Quantity = 3, CartLabel = "CART1" } } } };
                 Assert.AreEqual(0, (int)Post("CompletePick", pick)["ErrorCode"]);
                 StringAssert.Contains("BO1", host.Next());
+                StringAssert.IsMatch("^POST /host/order .*\"OrderNumber\":\"BO1\"", host.Next());
                 StringAssert.Contains("already been picked", (string)Post("CompletePick", pick)["Message"]);
             }
             Assert.AreEqual(3, Int("SELECT quantity FROM orderdetailpicks WHERE orderdetailid = @p0", line));
@@ -139,8 +173,13 @@ namespace TabletDirector.Tests
             var o = Get("GetVerifyOrders", "scan=VCART")[0];
             Assert.AreEqual("VO1", (string)o["OrderNumber"]);
             Assert.AreEqual(2, (int)Get("GetVerifyLines", "orderHeaderId=" + order)[0]["PickQuantity"]);
-            var r = Post("CompleteVerify", new { verifyCompleteList = new[] { new { OrderDetailId = line, UserId = user, Status = 2 } } });
-            Assert.AreEqual("ORDER_COMPLETE", (string)r["Message"], r.ToString());
+            using (var host = new HostTests.HostListener())
+            using (HostTests.Trigger(2, 1, host.Url + "verify"))
+            {
+                var r = Post("CompleteVerify", new { verifyCompleteList = new[] { new { OrderDetailId = line, UserId = user, Status = 2 } } });
+                Assert.AreEqual("ORDER_COMPLETE", (string)r["Message"], r.ToString());
+                StringAssert.IsMatch("^POST /host/verify .*\"OrderNumber\":\"VO1\"", host.Next());
+            }
             Assert.AreEqual(2, Int("SELECT verifystatus FROM orderdetails WHERE id = @p0", line));
             Assert.AreEqual(true, Sql("SELECT isverified FROM orderheaders WHERE id = @p0", order));
             History(9, "VO1", "ordernumber");
@@ -151,13 +190,22 @@ namespace TabletDirector.Tests
         {
             int order = Order("PKO1", 2), line = Line(order, Item("PKITEM"), 2, Ins("carts", new { Label = "PCART" }));
             Assert.AreEqual("PCART", (string)Get("GetPackOrders", "cartScan=PKO1")[0]["CartLabel"]);
-            Assert.AreEqual(0, (int)Post("AddShippingBox", new { orderHeaderId = order, lpnString = "PKO1-BOX" })["ErrorCode"]);
-            var box = Get("GetShippingBoxes", "orderHeaderId=" + order)[0];
-            Assert.AreEqual("PKO1-BOX", (string)box["Label"]);
-            StringAssert.Contains("not available", (string)Post("PackOrderLine", new { orderDetailId = line, quantity = 3 })["Message"]);
-            Post("PackOrderLine", new { orderDetailId = line, quantity = 2 });
-            Assert.AreEqual(2, Int("SELECT quantity FROM shippingboxitems WHERE orderdetailid = @p0", line));
-            Assert.AreEqual(0, (int)Post("CloseShippingBox", new { shippingBoxId = (int)box["ShippingBoxId"] })["ErrorCode"]);
+            using (var host = new HostTests.HostListener())
+            using (HostTests.Trigger(10, 1, host.Url + "added"))
+            using (HostTests.Trigger(11, 1, host.Url + "box"))
+            using (HostTests.Trigger(9, 1, host.Url + "packed"))
+            {
+                Assert.AreEqual(0, (int)Post("AddShippingBox", new { orderHeaderId = order, lpnString = "PKO1-BOX" })["ErrorCode"]);
+                StringAssert.IsMatch("^POST /host/added .*PKO1-BOX", host.Next());
+                var box = Get("GetShippingBoxes", "orderHeaderId=" + order)[0];
+                Assert.AreEqual("PKO1-BOX", (string)box["Label"]);
+                StringAssert.Contains("not available", (string)Post("PackOrderLine", new { orderDetailId = line, quantity = 3 })["Message"]);
+                Post("PackOrderLine", new { orderDetailId = line, quantity = 2 });
+                Assert.AreEqual(2, Int("SELECT quantity FROM shippingboxitems WHERE orderdetailid = @p0", line));
+                Assert.AreEqual(0, (int)Post("CloseShippingBox", new { shippingBoxId = (int)box["ShippingBoxId"] })["ErrorCode"]);
+                StringAssert.IsMatch("^POST /host/box .*\"Quantity\":2", host.Next());
+                StringAssert.IsMatch("^POST /host/packed .*\"OrderNumber\":\"PKO1\"", host.Next());
+            }
             Assert.AreEqual(2, Int("SELECT status FROM shippingboxes WHERE orderheaderid = @p0", order));
             Assert.AreEqual(true, Sql("SELECT ispacked FROM orderheaders WHERE id = @p0", order));
         }
@@ -170,7 +218,12 @@ namespace TabletDirector.Tests
             Line(order, Item("P1ITEM"), 1, Ins("carts", new { Label = "P1CART" }));
             var c = Get("GetChaosOrdersByCart", "scan=P1CART")["Orders"][0];
             Assert.AreEqual("P1O", (string)c["OrderNumber"]);
-            Assert.AreEqual(2, (int)Get("VerifyPackOneOrderComplete", "orderId=" + order + "&userId=" + user)["ErrorCode"]);
+            using (var host = new HostTests.HostListener())
+            using (HostTests.Trigger(110, 1, host.Url))
+            {
+                Assert.AreEqual(2, (int)Get("VerifyPackOneOrderComplete", "orderId=" + order + "&userId=" + user)["ErrorCode"]);
+                StringAssert.Contains("\"OrderNumber\":\"P1O\"", host.Next());
+            }
             Assert.AreEqual(true, Sql("SELECT isverified FROM orderheaders WHERE id = @p0", order));
             History(36, "P1O", "ordernumber");
         }
@@ -189,11 +242,14 @@ namespace TabletDirector.Tests
             Assert.AreEqual(10, (int)h["TotalReceivedQuantity"]);
             Assert.AreEqual(receipt, (int)Get("GetPutaways", "fromLocationOrCart=RECV1&userId=" + user)[0]["PoDetailReceiptId"]);
             Assert.AreEqual(true, (bool)Get("GetPutawayLocations", "itemNumber=PWITEM&uom=EA")[0]["IsHomeLocation"]);
-            var r = Post("CompletePutaway", new { putComplete = new { PoDetailReceiptId = receipt, UserId = user, ToLocationName = "PUT1", Quantity = 10 } });
+            JToken r;
+            using (HostTests.Trigger(7, 2, ""))
+                r = Post("CompletePutaway", new { putComplete = new { PoDetailReceiptId = receipt, UserId = user, ToLocationName = "PUT1", Quantity = 10 } });
             Assert.AreEqual(0, (int)r["ErrorCode"], r.ToString());
             Assert.AreEqual(10, Int("SELECT quantity FROM inventories WHERE locationid = @p0", put));
             Assert.AreEqual(2, Int("SELECT status FROM podetailreceipts WHERE id = @p0", receipt));
             History(12, "PWITEM");
+            StringAssert.Contains("\"ItemNumber\":\"PWITEM\"", (string)Sql("SELECT message FROM hostmessages WHERE messagetype = 7 AND ordernumber = 'PO1'"));
         }
 
         [Test]
