@@ -10,29 +10,29 @@ namespace TabletDirector.Tests
     {
         internal static int CartType(int compartments)
         {
-            var id = SiteRows.Insert("carttypes", new { name = Rows.Unique("CT") });
+            var id = Rows.Insert("carttypes", new { name = Rows.Unique("CT") });
             for (var i = 1; i <= compartments; i++)
-                SiteRows.Insert("cartcompartments", new { carttypeid = id, compartmentname = "A" + i, sequence = i, rowidx = 1, colidx = i });
+                Rows.Insert("cartcompartments", new { carttypeid = id, compartmentname = "A" + i, sequence = i, rowidx = 1, colidx = i });
             return id;
         }
 
         internal static int Location(int? zoneId = null)
         {
             var name = Rows.Unique("LOC");
-            return SiteRows.Insert("locations", new { name, displayname = name, zoneid = zoneId });
+            return Rows.Insert("locations", new { name, displayname = name, zoneid = zoneId });
         }
 
         internal static int Item(int? homeLocationId = null)
         {
             var number = Rows.Unique("ITEM");
-            return SiteRows.Insert("itemmasters", new { itemnumber = number, itemdescription = number + " desc", itemcube = 2m, homelocationid = homeLocationId, casequantity = 1 });
+            return Rows.Insert("itemmasters", new { itemnumber = number, itemdescription = number + " desc", itemcube = 2m, homelocationid = homeLocationId, casequantity = 1 });
         }
 
         internal static int Order(int? cartTypeId, string customer, params int[] items)
         {
-            var id = SiteRows.Insert("orderheaders", new { ordernumber = Rows.Unique("ORD"), carttypeid = cartTypeId, customername = customer, createdatetime = DateTime.Now });
+            var id = Rows.Insert("orderheaders", new { ordernumber = Rows.Unique("ORD"), carttypeid = cartTypeId, customername = customer, createdatetime = DateTime.Now });
             for (var i = 0; i < items.Length; i++)
-                SiteRows.Insert("orderdetails", new { orderheaderid = id, itemmasterid = items[i], quantity = 3, qtyordered = 3, linenumber = i + 1 });
+                Rows.Insert("orderdetails", new { orderheaderid = id, itemmasterid = items[i], quantity = 3, qtyordered = 3, linenumber = i + 1 });
             return id;
         }
 
@@ -63,8 +63,8 @@ namespace TabletDirector.Tests
             var r = Web.Send("POST", "/Batch/BatchBuildFiltered?cartType=" + type + "&customer=FILTERED", "", SiteRows.Form, true);
 
             StringAssert.Contains("1 Batches created", r.Body);
-            Assert.That(SiteRows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", match), Is.Not.Null);
-            Assert.That(SiteRows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", other), Is.Null);
+            Assert.That(Rows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", new { p0 = match }), Is.Not.Null);
+            Assert.That(Rows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", new { p0 = other }), Is.Null);
         }
 
         [Test]
@@ -74,7 +74,7 @@ namespace TabletDirector.Tests
             var item = Item();
             var selected = Order(null, "SEL", item);
             var filtered = Order(null, Rows.Unique("FILT"), item);
-            var customer = (string)SiteRows.Scalar("SELECT customername FROM orderheaders WHERE id = @p0", filtered);
+            var customer = (string)Rows.Scalar("SELECT customername FROM orderheaders WHERE id = @p0", new { p0 = filtered });
 
             var list = Web.Send("GET", "/Batch/CartTypeAssignListByFilter?customer=SEL", null, null, true);
             StringAssert.Contains("value=\"" + selected + "\"", list.Body);
@@ -83,8 +83,8 @@ namespace TabletDirector.Tests
             var r = Web.Send("POST", "/Batch/AssignCartTypeFiltered", "cartTypeId=" + type + "&customer=" + customer, SiteRows.Form, true);
 
             Assert.That(r.Status, Is.EqualTo(302));
-            Assert.That(SiteRows.Scalar("SELECT carttypeid FROM orderheaders WHERE id = @p0", selected), Is.EqualTo(type));
-            Assert.That(SiteRows.Scalar("SELECT carttypeid FROM orderheaders WHERE id = @p0", filtered), Is.EqualTo(type));
+            Assert.That(Rows.Scalar("SELECT carttypeid FROM orderheaders WHERE id = @p0", new { p0 = selected }), Is.EqualTo(type));
+            Assert.That(Rows.Scalar("SELECT carttypeid FROM orderheaders WHERE id = @p0", new { p0 = filtered }), Is.EqualTo(type));
         }
 
         [Test]
@@ -92,14 +92,14 @@ namespace TabletDirector.Tests
         {
             var type = CartType(2);
             var order = Order(type, "LISTED", Item());
-            var number = (string)SiteRows.Scalar("SELECT ordernumber FROM orderheaders WHERE id = @p0", order);
+            var number = (string)Rows.Scalar("SELECT ordernumber FROM orderheaders WHERE id = @p0", new { p0 = order });
 
             StringAssert.Contains(number, Web.Send("GET", "/Batch/BatchBuildListByFilter?cartType=" + type, null, null, true).Body);
-            var cart = (string)SiteRows.Scalar("SELECT name FROM carttypes WHERE id = @p0", type);
+            var cart = (string)Rows.Scalar("SELECT name FROM carttypes WHERE id = @p0", new { p0 = type });
             StringAssert.Contains(number, Web.Send("GET", "/Batch/CartTypeContent?cart=" + cart, null, null, true).Body);
 
             Web.Send("POST", "/Batch/BatchBuildSelected", "orderHeaderIds=" + order, SiteRows.Form, true);
-            var batch = (string)SiteRows.Scalar("SELECT b.name FROM batches b JOIN orderheaders o ON o.batchid = b.id WHERE o.id = @p0", order);
+            var batch = (string)Rows.Scalar("SELECT b.name FROM batches b JOIN orderheaders o ON o.batchid = b.id WHERE o.id = @p0", new { p0 = order });
             StringAssert.Contains(batch, Web.Send("GET", "/Batch/BatchListByFilter?sidx=Id&sord=DESC", null, null, true).Body);
             StringAssert.Contains(batch, Web.Send("GET", "/Batch/GetBatches?status=Open", null, null, true).Body);
         }
@@ -115,24 +115,24 @@ namespace TabletDirector.Tests
         [TestCase(10, true)] // AreaFullPalletHomeLocation: likewise
         public void AllocateBatchAssignsPickLocationsByTheSettingsMethod(int method, bool multipleUom)
         {
-            var zone = SiteRows.Insert("zones", new { name = Rows.Unique("Z"), type = 0 });
-            var area = SiteRows.Insert("areas", new { name = Rows.Unique("AREA") });
+            var zone = Rows.Insert("zones", new { name = Rows.Unique("Z"), type = 0 });
+            var area = Rows.Insert("areas", new { name = Rows.Unique("AREA") });
             var location = Location(zone);
             var item = Item(location);
-            SiteRows.Exec("UPDATE locations SET areaid = @p0 WHERE id = @p1", area, location);
-            SiteRows.Insert("inventories", new { itemmasterid = item, locationid = location, quantity = 100, createdatetime = DateTime.Now });
+            Rows.Exec("UPDATE locations SET areaid = @p0 WHERE id = @p1", new { p0 = area, p1 = location });
+            Rows.Insert("inventories", new { itemmasterid = item, locationid = location, quantity = 100, createdatetime = DateTime.Now });
             var order = Order(CartType(1), "ALLOC", item);
-            SiteRows.Exec("UPDATE orderheaders SET areaid = @p0 WHERE id = @p1", area, order);
+            Rows.Exec("UPDATE orderheaders SET areaid = @p0 WHERE id = @p1", new { p0 = area, p1 = order });
             Web.Send("POST", "/Batch/BatchBuildSelected", "orderHeaderIds=" + order, SiteRows.Form, true);
-            var batch = (int)SiteRows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", order);
+            var batch = (int)Rows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", new { p0 = order });
             WebResponse r;
             using (HostTests.Trigger(103, 2, ""))
             using (Rows.Settings(new { allocationmethod = method, multipleuom = multipleUom, ecommerce = true }))
                 r = Web.Send("GET", "/Batch/AllocateBatch/" + batch, null, null, true);
 
             Assert.That(r.Header("Location"), Does.Contain("/Batch/Edit/" + batch).And.Not.Contain("errorMessage"));
-            Assert.That(SiteRows.Scalar("SELECT picklocationid FROM orderdetails WHERE orderheaderid = @p0", order), Is.EqualTo(location));
-            Assert.That(SiteRows.Scalar("SELECT m.message FROM hostmessages m JOIN orderheaders h ON h.ordernumber = m.ordernumber WHERE m.messagetype = 103 AND h.id = @p0", order), Does.Contain("\"Status\":\"Allocated\""));
+            Assert.That(Rows.Scalar("SELECT picklocationid FROM orderdetails WHERE orderheaderid = @p0", new { p0 = order }), Is.EqualTo(location));
+            Assert.That(Rows.Scalar("SELECT m.message FROM hostmessages m JOIN orderheaders h ON h.ordernumber = m.ordernumber WHERE m.messagetype = 103 AND h.id = @p0", new { p0 = order }), Does.Contain("\"Status\":\"Allocated\""));
         }
 
         [Test]
@@ -140,20 +140,20 @@ namespace TabletDirector.Tests
         {
             var order = Order(CartType(1), "RESET", Item());
             Web.Send("POST", "/Batch/BatchBuildSelected", "orderHeaderIds=" + order, SiteRows.Form, true);
-            var batch = (int)SiteRows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", order);
-            var detail = (int)SiteRows.Scalar("SELECT id FROM orderdetails WHERE orderheaderid = @p0", order);
-            SiteRows.Exec("UPDATE orderheaders SET orderstatus = 1 WHERE id = @p0", order);
-            SiteRows.Exec("UPDATE orderdetails SET status = 2 WHERE id = @p0", detail);
-            SiteRows.Exec("UPDATE batches SET status = 1 WHERE id = @p0", batch);
-            SiteRows.Insert("orderdetailpicks", new { orderdetailid = detail, quantity = 3 });
+            var batch = (int)Rows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", new { p0 = order });
+            var detail = (int)Rows.Scalar("SELECT id FROM orderdetails WHERE orderheaderid = @p0", new { p0 = order });
+            Rows.Exec("UPDATE orderheaders SET orderstatus = 1 WHERE id = @p0", new { p0 = order });
+            Rows.Exec("UPDATE orderdetails SET status = 2 WHERE id = @p0", new { p0 = detail });
+            Rows.Exec("UPDATE batches SET status = 1 WHERE id = @p0", new { p0 = batch });
+            Rows.Insert("orderdetailpicks", new { orderdetailid = detail, quantity = 3 });
 
             var r = Web.Send("GET", "/Batch/ResetPicks/" + batch, null, null, true);
 
             Assert.That(r.Header("Location"), Does.Not.Contain("errorMessage"));
-            Assert.That(SiteRows.Scalar("SELECT status FROM batches WHERE id = @p0", batch), Is.EqualTo(0));
-            Assert.That(SiteRows.Scalar("SELECT orderstatus FROM orderheaders WHERE id = @p0", order), Is.EqualTo(0));
-            Assert.That(SiteRows.Scalar("SELECT status FROM orderdetails WHERE id = @p0", detail), Is.EqualTo(0));
-            Assert.That(SiteRows.Scalar("SELECT count(*) FROM orderdetailpicks WHERE orderdetailid = @p0", detail), Is.EqualTo(0L));
+            Assert.That(Rows.Scalar("SELECT status FROM batches WHERE id = @p0", new { p0 = batch }), Is.EqualTo(0));
+            Assert.That(Rows.Scalar("SELECT orderstatus FROM orderheaders WHERE id = @p0", new { p0 = order }), Is.EqualTo(0));
+            Assert.That(Rows.Scalar("SELECT status FROM orderdetails WHERE id = @p0", new { p0 = detail }), Is.EqualTo(0));
+            Assert.That(Rows.Scalar("SELECT count(*) FROM orderdetailpicks WHERE orderdetailid = @p0", new { p0 = detail }), Is.EqualTo(0L));
         }
 
         [Test]
@@ -161,18 +161,18 @@ namespace TabletDirector.Tests
         {
             var order = Order(CartType(1), "MANAGE", Item());
             Web.Send("POST", "/Batch/BatchBuildSelected", "orderHeaderIds=" + order, SiteRows.Form, true);
-            var batch = (int)SiteRows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", order);
+            var batch = (int)Rows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", new { p0 = order });
 
             Web.Send("POST", "/Batch/SaveSelected", "batchId=" + batch + "&actionMethod=hold", SiteRows.Form, true);
-            Assert.That(SiteRows.Scalar("SELECT status FROM batches WHERE id = @p0", batch), Is.EqualTo(3));
-            Assert.That(SiteRows.Scalar("SELECT orderstatus FROM orderheaders WHERE id = @p0", order), Is.EqualTo(3));
+            Assert.That(Rows.Scalar("SELECT status FROM batches WHERE id = @p0", new { p0 = batch }), Is.EqualTo(3));
+            Assert.That(Rows.Scalar("SELECT orderstatus FROM orderheaders WHERE id = @p0", new { p0 = order }), Is.EqualTo(3));
 
             Web.Send("POST", "/Batch/SaveSelected", "batchId=" + batch + "&actionMethod=release", SiteRows.Form, true);
             var r = Web.Send("POST", "/Batch/SaveSelected", "batchId=" + batch + "&actionMethod=changesequence&sequence=7", SiteRows.Form, true);
 
             Assert.That(r.Header("Location"), Does.EndWith("/Batch/BatchManager"));
-            Assert.That(SiteRows.Scalar("SELECT status FROM batches WHERE id = @p0", batch), Is.EqualTo(0));
-            Assert.That(SiteRows.Scalar("SELECT sequence FROM batches WHERE id = @p0", batch), Is.EqualTo(7));
+            Assert.That(Rows.Scalar("SELECT status FROM batches WHERE id = @p0", new { p0 = batch }), Is.EqualTo(0));
+            Assert.That(Rows.Scalar("SELECT sequence FROM batches WHERE id = @p0", new { p0 = batch }), Is.EqualTo(7));
         }
 
         [Test]

@@ -64,15 +64,15 @@ namespace TabletDirector.Tests
         {
             const string update = "UPDATE hosttriggers SET triggerstatus = @p0, url = @p1, dataformat = @p2, httpmethod = @p3 WHERE triggertype = @p4";
             var old = SiteRows.Rows("SELECT triggerstatus, url, dataformat, httpmethod, triggertype FROM hosttriggers WHERE triggertype = @p0", type)[0];
-            Assert.That(SiteRows.Exec(update, status, url, 0, 1, type), Is.EqualTo(1));
-            return new SiteRows.Restore(() => SiteRows.Exec(update, old));
+            Assert.That(Rows.Exec(update, new object[] { status, url, 0, 1, type }), Is.EqualTo(1));
+            return new SiteRows.Restore(() => Rows.Exec(update, old));
         }
 
         static int BuiltBatch()
         {
             var order = BatchTests.Order(BatchTests.CartType(1), "HOST", BatchTests.Item());
             Web.Send("POST", "/Batch/BatchBuildSelected", "orderHeaderIds=" + order, SiteRows.Form, true);
-            return (int)SiteRows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", order);
+            return (int)Rows.Scalar("SELECT batchid FROM orderheaders WHERE id = @p0", new { p0 = order });
         }
 
         [Test]
@@ -84,13 +84,13 @@ namespace TabletDirector.Tests
             {
                 var batch = BuiltBatch();
                 StringAssert.IsMatch("^POST /host/lock .*\"LockStatus\":true", host.Next());
-                var name = (string)SiteRows.Scalar("SELECT name FROM batches WHERE id = @p0", batch);
+                var name = (string)Rows.Scalar("SELECT name FROM batches WHERE id = @p0", new { p0 = batch });
 
                 var r = Web.Send("GET", "/Batch/CompleteBatch/" + batch, null, null, true);
 
                 Assert.That(r.Header("Location"), Does.Not.Contain("errorMessage"));
-                Assert.That(SiteRows.Scalar("SELECT status FROM batches WHERE id = @p0", batch), Is.EqualTo(2));
-                Assert.That(SiteRows.Scalar("SELECT orderstatus FROM orderheaders WHERE batchid = @p0", batch), Is.EqualTo(2));
+                Assert.That(Rows.Scalar("SELECT status FROM batches WHERE id = @p0", new { p0 = batch }), Is.EqualTo(2));
+                Assert.That(Rows.Scalar("SELECT orderstatus FROM orderheaders WHERE batchid = @p0", new { p0 = batch }), Is.EqualTo(2));
                 var sent = host.Next();
                 StringAssert.StartsWith("POST /host/batch ", sent);
                 StringAssert.Contains("\"BatchNumber\":\"" + name + "\"", sent);
@@ -101,38 +101,38 @@ namespace TabletDirector.Tests
         public void QueuedHostMessageIsListedAndConfirmedThroughTheHostQueueApi()
         {
             var batch = BuiltBatch();
-            var name = (string)SiteRows.Scalar("SELECT name FROM batches WHERE id = @p0", batch);
+            var name = (string)Rows.Scalar("SELECT name FROM batches WHERE id = @p0", new { p0 = batch });
 
             using (Trigger(105, 2, ""))
                 Web.Send("GET", "/Batch/CompleteBatch/" + batch, null, null, true);
 
-            var id = (int)SiteRows.Scalar("SELECT id FROM hostmessages WHERE messagetype = 105 AND message LIKE @p0", "%" + name + "%");
+            var id = (int)Rows.Scalar("SELECT id FROM hostmessages WHERE messagetype = 105 AND message LIKE @p0", new { p0 = "%" + name + "%" });
             StringAssert.Contains("value=\"" + id + "\"", Web.Send("GET", "/HostMessage/HostMessageListByFilter?MessageType=105&sidx=Id&sord=DESC", null, null, true).Body);
             StringAssert.Contains("\"MessageId\":" + id, Web.Send("GET", "/api/HostQueue/GetAllHostMessages", null, SiteRows.ApiKey()).Body);
             var confirmed = Web.Send("POST", "/api/HostQueue/ConfirmMessageDelivered", "[" + id + "]", SiteRows.ApiKey("application/json"));
 
             StringAssert.Contains("1 messages confirmed", confirmed.Body);
-            Assert.That(SiteRows.Scalar("SELECT count(*) FROM hostmessages WHERE id = @p0", id), Is.EqualTo(0L));
+            Assert.That(Rows.Scalar("SELECT count(*) FROM hostmessages WHERE id = @p0", new { p0 = id }), Is.EqualTo(0L));
         }
 
         [Test]
         public void HostMessagesAreUpdatedAndDeletedFromTheirPage()
         {
-            var a = SiteRows.Insert("hostmessages", new { messagetype = 105, message = "m1", url = "http://old/", createdatetime = DateTime.UtcNow });
-            var b = SiteRows.Insert("hostmessages", new { messagetype = 105, message = "m2", url = "http://old/", createdatetime = DateTime.UtcNow });
+            var a = Rows.Insert("hostmessages", new { messagetype = 105, message = "m1", url = "http://old/", createdatetime = DateTime.UtcNow });
+            var b = Rows.Insert("hostmessages", new { messagetype = 105, message = "m2", url = "http://old/", createdatetime = DateTime.UtcNow });
 
             var r = Web.Send("POST", "/HostMessage/UpdateSelectedMessages", "HostMessageId=" + a + "&SetHttpMethod=PUT&SetUrl=http%3A%2F%2F127.0.0.1%2Fnew", SiteRows.Form, true);
             Web.Send("POST", "/HostMessage/DeleteMessages", "HostMessageId=" + b, SiteRows.Form, true);
 
             StringAssert.Contains("Updated 1 Messages", Uri.UnescapeDataString(r.Header("Location")).Replace('+', ' '));
             Assert.That(SiteRows.Rows("SELECT url, httpmethod FROM hostmessages WHERE id = @p0", a)[0], Is.EqualTo(new object[] { "http://127.0.0.1/new", 2 }));
-            Assert.That(SiteRows.Scalar("SELECT count(*) FROM hostmessages WHERE id = @p0", b), Is.EqualTo(0L));
+            Assert.That(Rows.Scalar("SELECT count(*) FROM hostmessages WHERE id = @p0", new { p0 = b }), Is.EqualTo(0L));
         }
 
         [Test]
         public void HostTriggerPagesRenderTheTriggerAndItsSamples()
         {
-            var id = (int)SiteRows.Scalar("SELECT id FROM hosttriggers WHERE triggertype = 105");
+            var id = (int)Rows.Scalar("SELECT id FROM hosttriggers WHERE triggertype = 105");
 
             StringAssert.Contains("name=\"URL\"", Web.Send("GET", "/HostTrigger/Edit/" + id, null, null, true).Body);
             var details = Web.Send("GET", "/HostTrigger/Details/" + id, null, null, true).Body;

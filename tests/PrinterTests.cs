@@ -13,19 +13,19 @@ namespace TabletDirector.Tests
     {
         static int PrintMessage(int type, string text, string reference)
         {
-            return SiteRows.Insert("printmessages", new { documenttype = type, documentname = reference + ".doc", documentdata = Convert.ToBase64String(Encoding.UTF8.GetBytes(text)), referencenumber = reference, queue = "Q-" + reference, createdatetime = DateTime.Now });
+            return Rows.Insert("printmessages", new { documenttype = type, documentname = reference + ".doc", documentdata = Convert.ToBase64String(Encoding.UTF8.GetBytes(text)), referencenumber = reference, queue = "Q-" + reference, createdatetime = DateTime.Now });
         }
 
         [Test]
         public void PrintersAndStationsAreCreatedEditedAndListed()
         {
             Web.Send("POST", "/Printer/Create", "Name=PRN-1&HostName=host-1&PrinterType=ZPL", SiteRows.Form, true);
-            var printer = (int)SiteRows.Scalar("SELECT id FROM printers WHERE name = 'PRN-1'");
+            var printer = (int)Rows.Scalar("SELECT id FROM printers WHERE name = 'PRN-1'");
             Web.Send("POST", "/Printer/Edit", "Id=" + printer + "&Name=PRN-1&HostName=host-2&PrinterType=General", SiteRows.Form, true);
             var created = Web.Send("POST", "/Printer/CreatePrintStation", "Name=ST-1&PrintQueue=PQ&Printer1Id=" + printer + "&Printer2Id=" + printer, SiteRows.Form, true);
 
             Assert.That(SiteRows.Rows("SELECT hostname, printertype FROM printers WHERE id = @p0", printer)[0], Is.EqualTo(new object[] { "host-2", 0 }));
-            var station = (int)SiteRows.Scalar("SELECT id FROM printstations WHERE name = 'ST-1'");
+            var station = (int)Rows.Scalar("SELECT id FROM printstations WHERE name = 'ST-1'");
             Assert.That(created.Header("Location"), Does.EndWith("/Printer/EditPrintStation/" + station));
             StringAssert.Contains("ST-1", Web.Send("GET", "/Printer/PrintStations", null, null, true).Body);
             StringAssert.Contains("value=\"PQ\"", Web.Send("GET", "/Printer/EditPrintStation/" + station, null, null, true).Body);
@@ -41,7 +41,7 @@ namespace TabletDirector.Tests
             var r = Web.Send("POST", "/Printer/Upload", body, new Dictionary<string, string> { { "Content-Type", "multipart/form-data; boundary=B" } }, true);
 
             StringAssert.Contains("\"HasError\":false", r.Body);
-            var id = (int)SiteRows.Scalar("SELECT id FROM printmessages WHERE referencenumber = 'REF-UP'");
+            var id = (int)Rows.Scalar("SELECT id FROM printmessages WHERE referencenumber = 'REF-UP'");
             StringAssert.Contains("\"ReferenceNumber\":\"REF-UP\"", Web.Send("GET", "/Printer/PrinterQueueData", null, null, true).Body);
             Assert.That(Web.Send("GET", "/Printer/ShowPdf/" + id, null, null, true).Body, Is.EqualTo("hello printer"));
         }
@@ -76,12 +76,12 @@ namespace TabletDirector.Tests
             using (HostTests.Trigger(108, 1, host.Url + "reprint"))
             {
                 var id = PrintMessage(2, "%PDF-1.4", "REF-RE");
-                SiteRows.Exec("UPDATE printmessages SET printstatus = 2 WHERE id = @p0", id);
+                Rows.Exec("UPDATE printmessages SET printstatus = 2 WHERE id = @p0", new { p0 = id });
 
                 var r = Web.Send("POST", "/Printer/SaveSelected", "itemIds=" + id + "&actionMethod=reprint", SiteRows.Form, true);
 
                 StringAssert.Contains("\"HasError\":false", r.Body);
-                Assert.That(SiteRows.Scalar("SELECT printstatus FROM printmessages WHERE id = @p0", id), Is.EqualTo(0));
+                Assert.That(Rows.Scalar("SELECT printstatus FROM printmessages WHERE id = @p0", new { p0 = id }), Is.EqualTo(0));
                 StringAssert.Contains("\"ReferenceNumber\":\"REF-RE\"", host.Next());
             }
         }
@@ -93,12 +93,12 @@ namespace TabletDirector.Tests
 
             StringAssert.Contains("Success", Web.Send("POST", "/api/PrintMessages/InsertPrintJob", job, SiteRows.ApiKey("application/json")).Body);
             var taken = Web.Send("GET", "/api/PrintMessages/GetPrintMessagesByPrintQueue?queue=QAPI", null, SiteRows.ApiKey());
-            var id = (int)SiteRows.Scalar("SELECT id FROM printmessages WHERE referencenumber = 'REF-API'");
-            Assert.That(SiteRows.Scalar("SELECT printstatus FROM printmessages WHERE id = @p0", id), Is.EqualTo(1));
+            var id = (int)Rows.Scalar("SELECT id FROM printmessages WHERE referencenumber = 'REF-API'");
+            Assert.That(Rows.Scalar("SELECT printstatus FROM printmessages WHERE id = @p0", new { p0 = id }), Is.EqualTo(1));
             Web.Send("POST", "/api/PrintMessages/MarkPrintJobPrinted/" + id, "", SiteRows.ApiKey("application/json"));
 
             StringAssert.Contains("\"ReferenceNumber\":\"REF-API\"", taken.Body);
-            Assert.That(SiteRows.Scalar("SELECT printstatus FROM printmessages WHERE id = @p0", id), Is.EqualTo(2));
+            Assert.That(Rows.Scalar("SELECT printstatus FROM printmessages WHERE id = @p0", new { p0 = id }), Is.EqualTo(2));
         }
     }
 }

@@ -9,30 +9,30 @@ namespace TabletDirector.Tests
     {
         static string Name(string table, int id)
         {
-            return (string)SiteRows.Scalar("SELECT " + (table == "locations" ? "name" : "itemnumber") + " FROM " + table + " WHERE id = @p0", id);
+            return (string)Rows.Scalar("SELECT " + (table == "locations" ? "name" : "itemnumber") + " FROM " + table + " WHERE id = @p0", new { p0 = id });
         }
 
         [Test]
         public void QueueItemsAreCreatedActedOnAndCleared()
         {
             var location = BatchTests.Location();
-            var device = SiteRows.Insert("devices", new { name = "DEV-Q" });
+            var device = Rows.Insert("devices", new { name = "DEV-Q" });
 
             var added = Web.Send("POST", "/api/WorkQueue/AddCycleCount", "{\"Location\":\"" + Name("locations", location) + "\",\"Priority\":2}", SiteRows.ApiKey("application/json"));
 
             StringAssert.Contains("Success", added.Body);
-            var id = (int)SiteRows.Scalar("SELECT id FROM queues WHERE locationid = @p0 AND operation = 0", location);
+            var id = (int)Rows.Scalar("SELECT id FROM queues WHERE locationid = @p0 AND operation = 0", new { p0 = location });
             StringAssert.Contains("\"Id\":" + id + ",", Web.Send("GET", "/Queue/QueueItems?type=0", null, null, true).Body);
 
             Web.Send("POST", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=assign&device=" + device, SiteRows.Form, true);
             Assert.That(SiteRows.Rows("SELECT deviceid, status FROM queues WHERE id = @p0", id)[0], Is.EqualTo(new object[] { device, 1 }));
 
-            SiteRows.Exec("UPDATE queues SET ondevice = true WHERE id = @p0", id);
+            Rows.Exec("UPDATE queues SET ondevice = true WHERE id = @p0", new { p0 = id });
             Web.Send("GET", "/Queue/ClearActiveFlag/" + id, null, null, true);
-            Assert.That(SiteRows.Scalar("SELECT ondevice FROM queues WHERE id = @p0", id), Is.EqualTo(false));
+            Assert.That(Rows.Scalar("SELECT ondevice FROM queues WHERE id = @p0", new { p0 = id }), Is.EqualTo(false));
 
             Web.Send("POST", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=delete", SiteRows.Form, true);
-            Assert.That(SiteRows.Scalar("SELECT count(*) FROM queues WHERE id = @p0", id), Is.EqualTo(0L));
+            Assert.That(Rows.Scalar("SELECT count(*) FROM queues WHERE id = @p0", new { p0 = id }), Is.EqualTo(0L));
         }
 
         [Test]
@@ -46,14 +46,14 @@ namespace TabletDirector.Tests
             var again = Web.Send("POST", "/api/WorkQueue/AddCycleCount", "{\"Location\":\"" + location + "\"}", SiteRows.ApiKey("application/json"));
 
             StringAssert.Contains("Duplicate Record", again.Body);
-            Assert.That(SiteRows.Scalar("SELECT qty FROM queues q JOIN locations l ON l.id = q.locationid WHERE l.name = @p0 AND q.operation = 1", location), Is.EqualTo(4));
+            Assert.That(Rows.Scalar("SELECT qty FROM queues q JOIN locations l ON l.id = q.locationid WHERE l.name = @p0 AND q.operation = 1", new { p0 = location }), Is.EqualTo(4));
         }
 
         [Test]
         public void ArchivedOrdersAreListedAndExported()
         {
-            SiteRows.Insert("orderarchives", new { ordernumber = "ARCH-1", linenumber = 1, itemnumber = "ARCH-ITEM", quantitypicked = 5, createdatetime = DateTime.Now });
-            SiteRows.Insert("orderarchives", new { ordernumber = "OTHER-1", linenumber = 1, itemnumber = "X", quantitypicked = 1, createdatetime = DateTime.Now });
+            Rows.Insert("orderarchives", new { ordernumber = "ARCH-1", linenumber = 1, itemnumber = "ARCH-ITEM", quantitypicked = 5, createdatetime = DateTime.Now });
+            Rows.Insert("orderarchives", new { ordernumber = "OTHER-1", linenumber = 1, itemnumber = "X", quantitypicked = 1, createdatetime = DateTime.Now });
 
             var list = Web.Send("GET", "/OrderArchive/ArchiveListByFilter?Order=ARCH", null, null, true).Body;
             var csv = Web.Send("GET", "/OrderArchive/ArchiveListByFilter?Order=ARCH&doExport=true", null, null, true);

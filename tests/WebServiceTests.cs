@@ -312,10 +312,10 @@ namespace TabletDirector.Tests
             Assert.AreEqual(1, Int("SELECT count(*) FROM historylogs WHERE type = @p0 AND " + column + " = @p1", type, value));
         }
 
-        static object Sql(string sql, params object[] args) { return SiteRows.Scalar(sql, args); }
+        static object Sql(string sql, params object[] args) { return Rows.Scalar(sql, args); }
 
         static int Int(string sql, params object[] args) { return Convert.ToInt32(Sql(sql, args)); }
 
-        static int Ins(string table, object row) { return SiteRows.Insert(table, row); }
+        static int Ins(string table, object row) { return Rows.Insert(table, row); }
     }
 }
