@@ -229,6 +229,40 @@ namespace TabletDirector.Tests
         }
 
         [Test]
+        public void CartDroppedAtAStagingLocation()
+        {
+            var order = Order("STO1", 2, Ins("batches", new { Name = "STB1", Status = 2 }));
+            var cart = Ins("carts", new { Label = "STCART" });
+            Line(order, Item("STITEM"), 1, cart);
+            Get("Login", "passkey=1234&version=3.4");
+            using (var host = new HostTests.HostListener())
+            using (HostTests.Trigger(104, 1, host.Url + "staged"))
+            {
+                Assert.AreEqual(0, (int)Get("DropCart", "stageItemScan=STCART&scan=STAGE1")["ErrorCode"]);
+                StringAssert.IsMatch("^POST /host/staged .*\"Device\":\"D1\",\"User\":\"U1\",\"LocationScan\":\"STAGE1\",\"CartLabel\":\"STCART\",.*\"OrderNumbers\":\\[\"STO1\"\\]", host.Next());
+            }
+            Assert.AreEqual("STAGE1", Sql("SELECT staginglocation FROM carts WHERE id = @p0", cart));
+            History(15, "STO1", "ordernumber");
+        }
+
+        [Test]
+        public void OrderWeightOnACartSentToTheHost()
+        {
+            var item = Ins("itemmasters", new { ItemNumber = "WITEM", ItemDescription = "WITEM", CaseQuantity = 12, ItemWeight = 1.5m });
+            var line = Line(Order("WO1", 1), item, 24, null);
+            Ins("orderdetailpicks", new { OrderDetailId = line, Quantity = 2, UOM = 1, UserId = user, CartLabel = "WCART" });
+            var w = Get("GetOrderWeight", "cart=WCART");
+            Assert.AreEqual(36m, (decimal)w["Weight"], w.ToString());
+            using (var host = new HostTests.HostListener())
+            using (HostTests.Trigger(107, 1, host.Url + "weight"))
+            {
+                Assert.AreEqual(0, (int)Post("SendOrderWeightTrigger", new { weight = w })["ErrorCode"]);
+                StringAssert.IsMatch("^POST /host/weight .*\"OrderNumber\":\"WO1\",\"Cart\":\"WCART\",\"Weight\":36(\\.0)?,.*\"Device\":\"D1\"", host.Next());
+            }
+            History(28, "WO1", "ordernumber");
+        }
+
+        [Test]
         public void PurchaseOrderReceiptPutAway()
         {
             int recv = Ins("locations", new { Name = "RECV1", DisplayName = "RECV1", LocType = 3 }), put = Loc("PUT1"), item = Item("PWITEM");
