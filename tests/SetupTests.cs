@@ -114,9 +114,16 @@ namespace TabletDirector.Tests
 
             Assert.AreEqual("/User/Create?alertError=Passkey is already in use", Location(Rows.Post("/User/Create", "UserName=" + name + "X&Passkey=" + name)));
 
-            Assert.AreEqual("/User/Edit/" + id, Location(Rows.Post("/User/Edit/" + id, "Id=" + id + "&UserName=" + name + "&Passkey=" + name + "Q&selectedZoneIds=" + z2)));
+            var group = Rows.Insert("groups", new { name = Rows.Unique("UG") });
+            var area = Rows.Insert("areas", new { name = Rows.Unique("UA") });
+            Rows.Exec("UPDATE users SET groupid = @group, areaid = @area WHERE id = @id", new { group, area, id });
+            var page = Rows.Get("/User/Edit/" + id).Body;
+            StringAssert.Contains("<option selected=\"selected\" value=\"" + group + "\">", page);
+            StringAssert.Contains("<option selected=\"selected\" value=\"" + area + "\">", page);
+
+            Assert.AreEqual("/User/Edit/" + id, Location(Rows.Post("/User/Edit/" + id, "Id=" + id + "&UserName=" + name + "&Passkey=" + name + "Q&GroupId=" + group + "&AreaId=" + area + "&selectedZoneIds=" + z2)));
             Assert.AreEqual(z2, Rows.Scalar("SELECT zoneid FROM userzones WHERE userid = @id", new { id }));
-            Assert.AreEqual(1L, Count("SELECT count(*) FROM users WHERE id = @id AND passkey = @p", new { id, p = name + "Q" }));
+            Assert.AreEqual(1L, Count("SELECT count(*) FROM users WHERE id = @id AND passkey = @p AND groupid = @group AND areaid = @area", new { id, p = name + "Q", group, area }));
 
             Assert.AreEqual("/User", Location(Rows.Post("/User/Delete/" + id, "id=" + id)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM users WHERE id = @id", new { id }));
