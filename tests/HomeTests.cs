@@ -80,6 +80,21 @@ namespace TabletDirector.Tests
         }
 
         [Test]
+        public void ReceivingChartCountsTodaysReceiptsAndPutAwaysInTheirHour()
+        {
+            using (Rows.Settings(new { timezone = "UTC" }))
+            {
+                var hour = "Hour: " + DateTime.Now.Hour;
+                Func<string, int> value = g => JArray.Parse(Get("/Home/Chart?name=RecivingPutaways").Body).Where(p => (string)p["group"] == g && (string)p["category"] == hour).Sum(p => (int)p["numericValue"]);
+                int received = value("Received"), stored = value("Stored");
+                foreach (var type in new[] { HistoryLogRecordType.PoRecieveComplete, HistoryLogRecordType.PoRecieveComplete, HistoryLogRecordType.PoPutawayComplete })
+                    Rows.Insert("historylogs", new { type = (int)type, recorddatetime = DateTime.Now, datetime1 = DateTime.Now });
+                Assert.AreEqual(received + 2, value("Received"));
+                Assert.AreEqual(stored + 1, value("Stored"));
+            }
+        }
+
+        [Test]
         public void EveryChartSourceAnswersJson()
         {
             foreach (var type in new[] { HistoryLogRecordType.PickComplete, HistoryLogRecordType.MoveComplete, HistoryLogRecordType.PutComplete, HistoryLogRecordType.OrderCreated, HistoryLogRecordType.OrderComplete })

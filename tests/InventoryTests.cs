@@ -18,9 +18,6 @@ namespace TabletDirector.Tests
         {
             System.Tuple<int, string> item; int loc;
             var id = Stock(out item, out loc, 7);
-            // The seed lists no Inventory Create and Edit pages, so no role holds them: grant them to the Admin role.
-            foreach (var action in new[] { "Create", "Edit" })
-                Rows.Exec("INSERT INTO rolepages (roleid, pageid, securitylevel) SELECT id, @p, 2 FROM roles WHERE name = 'Admin'", new { p = Rows.Insert("pages", new { description = "Inventory " + action, controller = "Inventory", action }) });
             foreach (var page in new[] { "Index", "Edit/" + id, "Delete/" + id })
             {
                 var r = Rows.Get("/Inventory/" + page);

@@ -28,7 +28,8 @@ namespace TabletDirector.Tests
             Assert.AreEqual(10, (int)row["Quantity"]);
             Assert.AreEqual(4, (int)row["HoldQuantity"]);
             Assert.AreEqual(3, (int)row["CommittedQuantity"]);
-            Assert.AreEqual(3, (int)row["AvailableQuantity"]);
+            Assert.AreEqual(7, (int)row["AvailableQuantity"]);
+            Assert.AreEqual(7, (int)JArray.Parse(Web.Send("GET", "/api/InventoryApi/InventoryReport?item=" + item.Item2).Body)[0]["AvailableQuantity"]);
         }
 
         [Test]
@@ -48,10 +49,14 @@ namespace TabletDirector.Tests
             var item = Rows.Item("CCR");
             Rows.Insert("historylogs", new { type = 4, itemnumber = item.Item2, qty1 = "5", qty2 = "3", location1 = "X", recorddatetime = System.DateTime.Now });
             Rows.Insert("historylogs", new { type = 4, itemnumber = item.Item2, qty1 = "2", qty2 = "2", location1 = "X", recorddatetime = System.DateTime.Now });
-            var rows = JArray.Parse(Web.Send("GET", "/Reports/CycleCountReportData?startDate=" + System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "&itemSearch=" + item.Item2, withoutLicenseGate: true).Body);
+            var query = "?startDate=" + System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "&itemSearch=" + item.Item2;
+            var rows = JArray.Parse(Web.Send("GET", "/Reports/CycleCountReportData" + query, withoutLicenseGate: true).Body);
             Assert.AreEqual(1, rows.Count);
             Assert.AreEqual(-2, (int)rows[0]["Delta"]);
             Assert.AreEqual(item.Item1, (int)rows[0]["ItemId"]);
+            var csv = Web.Send("GET", "/Reports/CycleCountReportDataCSV" + query, withoutLicenseGate: true);
+            StringAssert.Contains("CycleCount.csv", csv.Header("Content-Disposition"));
+            StringAssert.IsMatch("(?m)^" + item.Item2 + ",.*,5,3,.*,X,.*,-2\r?$", csv.Body);
         }
 
         [Test]

@@ -92,6 +92,8 @@ namespace TabletDirector.Tests
             Inv(loc, item, 50);
             Assert.AreEqual(50, (int)Get("GetSlots", "scan=SL1&userId=" + user)["Slots"][0]["Quantity"]);
             Assert.AreEqual("SL1", (string)Get("GetSlots", "scan=SLITEM&userId=" + user)["Slots"][0]["Location"]);
+            Assert.AreEqual("Valid Item", (string)Get("IsValidItem", "scan=SLITEM")["Message"]);
+            Assert.AreEqual("Not a valid item", (string)Get("IsValidItem", "scan=ZZZ")["Message"]);
             using (var host = new HostTests.HostListener())
             using (HostTests.Trigger(4, 1, host.Url + "pull"))
             {

@@ -25,7 +25,7 @@ namespace TabletDirector.Controllers
         /// </summary>
         private IEnumerable<GraphData> RecivingPutaways()
         {
-            var today = ConvertToTimeZone(DateTime.Now);
+            var today = ConvertToTimeZone(DateTime.Now, true);
             int currentHour = ConvertToTimeZoneFromSettings(DateTime.Now).Hour;
             
             // The chart starts at hour 6, but an earlier hour with logged activity moves the start

@@ -591,7 +591,7 @@ namespace TabletDirector.Controllers
                             Quantity = total,
                             CommittedQuantity = allocated,
                             HoldQuantity = hold,
-                            AvailableQuantity = total - hold - allocated,
+                            AvailableQuantity = total - allocated,
                             Item = im.ItemNumber,
                             ItemId = im.Id,
                             ItemDescription = im.ItemDescription

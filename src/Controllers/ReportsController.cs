@@ -417,8 +417,9 @@ namespace TabletDirector.Controllers
 
                 StringWriter writer = new StringWriter();
                 CsvWriter csv = new CsvWriter(writer);
+                csv.WriteRecords(dataList);
 
-                return Content("");
+                return File(new System.Text.UTF8Encoding().GetBytes(writer.ToString()), "text/csv", "CycleCount.csv");
             }
         }
 
@@ -576,7 +577,7 @@ namespace TabletDirector.Controllers
                         Quantity = totalInventory,
                         CommittedQuantity = committedQuantity,
                         HoldQuantity = holdQuantity,
-                        AvailableQuantity = totalInventory - holdQuantity - committedQuantity,
+                        AvailableQuantity = totalInventory - committedQuantity,
                         Item = i.ItemNumber,
                         ItemId = i.Id,
                         ItemDescription = i.ItemDescription,

@@ -87,7 +87,7 @@ namespace TabletDirector.Controllers
         public ActionResult IsValidItem(string deviceKey, string macAddr, string scan, string regex = null)
         {
             var result = GetItemByScan(scan, regex);
-            if (result == null) return Json(JsonResponse.Error("Not a valid item"), JsonRequestBehavior.AllowGet);
+            if (result.Count == 0) return Json(JsonResponse.Error("Not a valid item"), JsonRequestBehavior.AllowGet);
             return Json(new JsonResponse() { ErrorCode = 0, Message = "Valid Item" }, JsonRequestBehavior.AllowGet);
         }
 

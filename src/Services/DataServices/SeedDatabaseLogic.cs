@@ -280,6 +280,20 @@ namespace TabletDirector.Services.DataServices
                 Action = "Delete"
             });
 
+            logger.Info("InventoryCreate");
+            context.Pages.AddOrUpdate(p => p.Description, new Page {
+                Description = "Inventory Create",
+                Controller = "Inventory",
+                Action = "Create"
+            });
+
+            logger.Info("InventoryEdit");
+            context.Pages.AddOrUpdate(p => p.Description, new Page {
+                Description = "Inventory Edit",
+                Controller = "Inventory",
+                Action = "Edit"
+            });
+
             logger.Info("PrinterDelete");
             context.Pages.AddOrUpdate(p => p.Description, new Page {
                 Description = "Printer Delete",
