@@ -36,6 +36,10 @@ namespace TabletDirector.Tests
             var r = Rows.Post("/PoDetail/Create/" + po, "PoHeaderId=" + po + "&LineNumber=2&ItemMasterId=" + item.Item1 + "&ExpectedQuantity=9&UOM=Each", Web.Admin);
             StringAssert.EndsWith("/PoHeader/Edit/" + po, Rows.Redirect(r));
             var line = Rows.Scalar("SELECT id FROM podetails WHERE poheaderid = @p AND linenumber = 2 AND expectedquantity = 9", new { p = po });
+            var page = Rows.Get("/PoHeader/Edit/" + po).Body;
+            StringAssert.Contains("<td>2</td><td>" + item.Item2 + "</td><td>9 Each</td><td>0</td>", page);
+            StringAssert.Contains("/PoDetail/Edit/" + line, page);
+            Assert.AreEqual(404, Rows.Get("/PoHeader/Edit/0").Status);
             StringAssert.Contains("errorMessage=Not%20a%20valid%20item", Rows.Redirect(Rows.Post("/PoDetail/Create/" + po, "PoHeaderId=" + po + "&LineNumber=3&ItemMasterId=0", Web.Admin)));
 
             r = Rows.Post("/PoDetail/Edit/" + line, "Id=" + line + "&PoHeaderId=" + po + "&LineNumber=2&ItemMasterId=" + item.Item1 + "&ExpectedQuantity=4&UOM=Case", Web.Admin);
