@@ -26,6 +26,7 @@ namespace TabletDirector.Tests
             }
             StringAssert.Contains(alias, Rows.Get("/ItemMaster/Edit/" + item.Item1).Body);
             StringAssert.Contains("name=\"selectedZoneIds\"", Rows.Get("/ItemMaster/Create").Body);
+            StringAssert.Contains("name=\"itemIds\" value=\"" + item.Item1 + "\" form=\"saveSelected\"", Rows.Get("/ItemMaster/Index").Body);
             StringAssert.Contains("/Home/Error?alertError=You do not have permission", Rows.Redirect(Web.Send("GET", "/ItemMaster/ItemManager", withoutLicenseGate: true)));
         }
 
@@ -57,7 +58,7 @@ namespace TabletDirector.Tests
         }
 
         [Test]
-        public void CreateAddsTheItemWithZonesAndLogsIt()
+        public void CreateAddsTheItemWithZonesThatOtherItemsShareAndLogsIt()
         {
             var number = Rows.Unique("NEW");
             var zone = Rows.Insert("zones", new { name = Rows.Unique("Z") });
@@ -65,8 +66,17 @@ namespace TabletDirector.Tests
             Assert.AreEqual(302, r.Status, r.Body);
             var id = Rows.Scalar("SELECT id FROM itemmasters WHERE itemnumber = @n", new { n = number });
             StringAssert.EndsWith("/ItemMaster/Edit/" + id, Rows.Redirect(r));
-            Assert.AreEqual(id, Rows.Scalar("SELECT itemmaster_id FROM zones WHERE id = @z", new { z = zone }));
+            Assert.AreEqual(id, Rows.Scalar("SELECT itemmaster_id FROM itemmasterzones WHERE zone_id = @z", new { z = zone }));
             Assert.IsTrue(Rows.Eventually("SELECT count(*) FROM historylogs WHERE itemnumber = @n AND type = 19", new { n = number }));
+
+            var other = Rows.Item("NEWB");
+            Assert.AreEqual(302, Rows.Post("/ItemMaster/Edit/" + other.Item1, "Id=" + other.Item1 + "&ItemNumber=" + other.Item2 + "&ItemDescription=B&selectedZoneIds=" + zone).Status);
+            Assert.AreEqual(2L, Rows.Scalar("SELECT count(*) FROM itemmasterzones WHERE zone_id = @z", new { z = zone }));
+            StringAssert.Contains("value=\"" + zone + "\" checked", Rows.Get("/ItemMaster/Edit/" + id).Body);
+
+            StringAssert.Contains("Success", Rows.Post("/ItemMaster/SaveSelected", "itemIds=" + id + "&actionMethod=deleteItems").Body);
+            Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemmasters WHERE id = @i", new { i = id }));
+            Assert.AreEqual(other.Item1, Rows.Scalar("SELECT itemmaster_id FROM itemmasterzones WHERE zone_id = @z", new { z = zone }));
         }
 
         [Test]

@@ -88,6 +88,8 @@ namespace TabletDirector.Models
                 .Map(m => m.ToTable("ItemAliasItemMasters").MapLeftKey("ItemAlias_Id").MapRightKey("ItemMaster_Id"));
             modelBuilder.Entity<ItemMaster>().HasMany(i => i.DedicatedLocations).WithMany()
                 .Map(m => m.ToTable("ItemMasterLocations").MapLeftKey("ItemMaster_Id").MapRightKey("Location_Id"));
+            modelBuilder.Entity<ItemMaster>().HasMany(i => i.Zones).WithMany()
+                .Map(m => m.ToTable("ItemMasterZones").MapLeftKey("ItemMaster_Id").MapRightKey("Zone_Id"));
             modelBuilder.Entity<CartType>().HasMany(t => t.Carts).WithMany(c => c.CartTypes)
                 .Map(m => m.ToTable("CartTypeCarts").MapLeftKey("CartType_Id").MapRightKey("Cart_Id"));
 
