@@ -72,7 +72,7 @@ namespace TabletDirector.API
                     URL = m.URL,
                     HttpMethod = m.HttpMethod
                 };
-                msg.Message = System.Convert.ToBase64String(Encoding.ASCII.GetBytes(m.Message));
+                msg.Message = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(m.Message));
                 exportMessages.Add(msg);
             }
             return exportMessages;
@@ -96,7 +96,7 @@ namespace TabletDirector.API
                         URL = m.URL,
                         HttpMethod = m.HttpMethod
                     };
-                    msg.Message = System.Convert.ToBase64String(Encoding.ASCII.GetBytes(m.Message));
+                    msg.Message = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(m.Message));
                     exportMessages.Add(msg);
                 }
                 catch (Exception)
