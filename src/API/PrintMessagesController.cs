@@ -180,7 +180,7 @@ namespace TabletDirector.API
             var printJobs = new List<PrintJob>();
             foreach (var message in messages)
             {
-                message.Queue = dev.PrintStation.PrintQueue;
+                message.Queue = dev.PrintStation != null ? dev.PrintStation.PrintQueue : message.Queue;
 
                 var model = new PrintJob
                 {
@@ -438,7 +438,6 @@ namespace TabletDirector.API
             }
             catch (Exception ex)
             {
-                db.SaveChanges();
                 return new ImportResponse
                 {
                     ErrorCode = 1,
@@ -466,7 +465,6 @@ namespace TabletDirector.API
             }
             catch (Exception ex)
             {
-                db.SaveChanges();
                 return new ImportResponse
                 {
                     ErrorCode = 1,
@@ -493,7 +491,6 @@ namespace TabletDirector.API
             }
             catch (Exception ex)
             {
-                db.SaveChanges();
                 return new ImportResponse
                 {
                     ErrorCode = 1,
@@ -527,7 +524,7 @@ namespace TabletDirector.API
                     DocumentName = message.DocumentName,
                     PrintedDateTime = message.PrintedDateTime,
                     PrintQueue = message.Queue,
-                    Printer = message.Printer.Name,
+                    Printer = message.Printer != null ? message.Printer.Name : "",
                     Id = message.Id
                 });
 
@@ -550,7 +547,6 @@ namespace TabletDirector.API
             }
             catch (Exception ex)
             {
-                db.SaveChanges();
                 return new ImportResponse
                 {
                     ErrorCode = 1,
@@ -648,7 +644,6 @@ namespace TabletDirector.API
             }
             catch (Exception ex)
             {
-                db.SaveChanges();
                 return new ImportResponse
                 {
                     ErrorCode = 1,
