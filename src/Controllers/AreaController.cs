@@ -112,6 +112,10 @@ namespace TabletDirector.Controllers
     [HttpPost]
     public ActionResult Create(Area area)
     {
+      if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "AREA", "CREATE") != SecurityLevel.Edit)
+      {
+        return new RedirectResult("~/Home/Error?alertError=You do not have permission to create item");
+      }
       if (ModelState.IsValid)
       {
         if (!Db.Areas.Any(a => a.Name.ToUpper() == area.Name.ToUpper()))
@@ -148,6 +152,10 @@ namespace TabletDirector.Controllers
     [HttpPost]
     public ActionResult Edit(Area area)
     {
+      if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "AREA", "EDIT") != SecurityLevel.Edit)
+      {
+        return new RedirectResult("~/Home/Error?alertError=You do not have permission to edit item");
+      }
       if (ModelState.IsValid)
       {
         if (Db.Areas.Any(a => a.Name.ToUpper() == area.Name.ToUpper() && a.Id != area.Id))
@@ -187,6 +195,10 @@ namespace TabletDirector.Controllers
     [HttpPost, ActionName("Delete")]
     public ActionResult DeleteConfirmed(int id)
     {
+      if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "AREA", "DELETE") != SecurityLevel.Edit)
+      {
+        return new RedirectResult("~/Home/Error?alertError=You do not have permission to delete item");
+      }
       var area = Db.Areas.Find(id);
       area.Locations.Clear();
       Db.Areas.Remove(area);
