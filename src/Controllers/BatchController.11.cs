@@ -27,7 +27,7 @@ namespace TabletDirector.Controllers
 
         public ActionResult BatchBuildSelected(List<int> orderHeaderIds, int? deviceId, bool packOne = false)
         {
-            if (!orderHeaderIds.Any())
+            if (orderHeaderIds == null || !orderHeaderIds.Any())
             {
                 return RedirectToAction("BatchBuild",
                     new { message = "No Batches were created.  Nothing was selected" });
@@ -67,7 +67,7 @@ namespace TabletDirector.Controllers
                             new
                             {
                                 message = "No Batches were created. Not all orders are only single item."
-                            });
+                            }, JsonRequestBehavior.AllowGet);
                 }
             }
 
