@@ -71,7 +71,8 @@ namespace TabletDirector.Controllers
                                         Active = b.OrderHeaders.Any() && b.OrderHeaders.Any(o => o.OrderDetails.Any(d => d.PickActive)),
                                         Allocation = GetAllocationStatus(b.OrderHeaders.SelectMany(oh => oh.OrderDetails).ToList(), unknown),
                                         CreateDateTime = b.CreateDateTime,
-                                        Area = b.Area != null ? b.Area.Name : ""
+                                        Area = b.Area != null ? b.Area.Name : "",
+                                        PackOne = b.OrderHeaders.Any() ? b.OrderHeaders.First().ChaosVerify : false
                                     }).ToList();
                 }
                 else
@@ -97,7 +98,8 @@ namespace TabletDirector.Controllers
                                         Active = b.OrderHeaders.Any() && b.OrderHeaders.Any(o => o.OrderDetails.Any(d => d.PickActive)),
                                         Allocation = GetAllocationStatus(b.OrderHeaders.SelectMany(oh => oh.OrderDetails).ToList(), unknown),
                                         CreateDateTime = b.CreateDateTime,
-                                        Area = b.Area != null ? b.Area.Name : ""
+                                        Area = b.Area != null ? b.Area.Name : "",
+                                        PackOne = b.OrderHeaders.Any() ? b.OrderHeaders.First().ChaosVerify : false
                                     }).ToList();
                 }
             }
@@ -123,7 +125,8 @@ namespace TabletDirector.Controllers
                                      Active = b.OrderHeaders.Any() && b.OrderHeaders.Any(o => o.OrderDetails.Any(d => d.PickActive)),
                                      Allocation = GetAllocationStatus(b.OrderHeaders.SelectMany(oh => oh.OrderDetails).ToList(), unknown),
                                      CreateDateTime = b.CreateDateTime,
-                                     Area = b.Area != null ? b.Area.Name : ""
+                                     Area = b.Area != null ? b.Area.Name : "",
+                                     PackOne = b.OrderHeaders.Any() ? b.OrderHeaders.First().ChaosVerify : false
                                  }).ToList();
             }
 
