@@ -53,6 +53,8 @@ namespace TabletDirector.Controllers
                 if (Db.Batches.Any(b => b.Name == batch.Name && b.Id != batch.Id))
                 {
                     ModelState.AddModelError("ErrorMessage", "An Batch with the same batch number already exists");
+                    ViewBag.AreaId = new SelectList(Db.Areas.OrderBy(a => a.Name), "Id", "Name", batch.AreaId);
+                    ViewBag.Cases = Settings.MultipleUOM;
                     return View(batch);
                 }
 
@@ -61,6 +63,7 @@ namespace TabletDirector.Controllers
                 return RedirectToAction("Edit", new { id = batch.Id });
             }
 
+            ViewBag.AreaId = new SelectList(Db.Areas.OrderBy(a => a.Name), "Id", "Name", batch.AreaId);
             ViewBag.Cases = Settings.MultipleUOM;
             return View(batch);
         }
