@@ -80,7 +80,7 @@ namespace TabletDirector.Controllers
 
             if (zone != null)
             {
-                viewList = (zone.Contains("NULL")) ? viewList.Where(o => o.Zone == null) : viewList.Where(v => zone.Contains(v.Zone));
+                viewList = (zone.Contains("NULL")) ? viewList.Where(o => o.Zone == "(No Lines)" || o.Zone == "(Multiple)" || o.Zone == "(Not Allocated)") : viewList.Where(v => zone.Contains(v.Zone));
             }
 
             if (minLines != null)
