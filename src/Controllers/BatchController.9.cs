@@ -47,9 +47,10 @@ namespace TabletDirector.Controllers
             // The Id 0 "Unassigned" entry is built here, is not a database row, and always comes
             // first so the view can default to it.
             carts.Add(new CartType { Id = 0, Name = "Unassigned", Description = "Unassigned", Rows = 0, Cols = 0 });
-            // The PackOne cart is copied into a new CartType rather than added directly, so the
-            // list holds only the placeholder and this one cart type.
-            carts.Add(new CartType { Id = packOne.Id, Name = packOne.Name, Description = packOne.Description, Rows = packOne.Rows, Cols = packOne.Cols  });
+            // The PackOne cart, when present, is copied into a new CartType rather than added directly,
+            // so the list holds only the placeholder and this one cart type.
+            if (packOne != null)
+                carts.Add(new CartType { Id = packOne.Id, Name = packOne.Name, Description = packOne.Description, Rows = packOne.Rows, Cols = packOne.Cols  });
            
             ViewBag.Carts = carts;
 
