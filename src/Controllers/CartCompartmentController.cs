@@ -200,7 +200,7 @@ namespace TabletDirector.Controllers
             {
                 oh.CartCompartmentId = null;
                 oh.BatchId = null;
-                if (oh.OrderStatus != OrderStatus.Hold)
+                if (oh.OrderStatus != OrderStatus.Hold && oh.OrderStatus != OrderStatus.Complete)
                 {
                     oh.OrderStatus = OrderStatus.Available;
                 }
