@@ -128,6 +128,7 @@ namespace TabletDirector.Controllers
             if (CanEdit)
             {
                 ViewBag.CanEdit = CanEdit;
+                ViewBag.CartTypeId = new SelectList(Db.CartTypes, "Id", "Name", null);
 
                 //Validation
                 if (ModelState.IsValid == false)
@@ -212,6 +213,9 @@ namespace TabletDirector.Controllers
         [HttpPost]
         public ActionResult AddCartTypeToCart(int cart, int cartType)
         {
+            if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "CART", "EDIT") != SecurityLevel.Edit)
+                return Content(JsonConvert.SerializeObject(new { result = "Error" }), "application/json");
+
             var c = Db.Carts.Find(cart);
             var ct = Db.CartTypes.Find(cartType);
 
@@ -229,6 +233,9 @@ namespace TabletDirector.Controllers
         [HttpPost]
         public ActionResult RemoveCartType(int cart, int cartType)
         {
+            if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "CART", "EDIT") != SecurityLevel.Edit)
+                return Content(JsonConvert.SerializeObject(new { result = "Error" }), "application/json");
+
             var c = Db.Carts.Find(cart);
             var ct = Db.CartTypes.Find(cartType);
 
@@ -256,6 +263,9 @@ namespace TabletDirector.Controllers
         [HttpPost, ActionName("Delete")]
         public ActionResult DeleteConfirmed(int id)
         {            
+            if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "CART", "DELETE") != SecurityLevel.Edit)
+                return Redirect("~/Home/Error" + "?alertError=" + "You do not have permission to delete item");
+
             Cart cart = Db.Carts.Find(id);
             if(cart != null)
             {
