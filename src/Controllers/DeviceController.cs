@@ -72,6 +72,11 @@ namespace TabletDirector.Controllers
 
         public ActionResult ClearKeys()
         {
+            var userId = HttpContext.User.Identity.GetUserId();
+            if (SecurityService.GetSecurityLevel(userId, "DEVICE", "INDEX") != SecurityLevel.Edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to edit item");
+            }
             foreach (var device in Db.Devices.ToList())
             {
                 device.MacAddress = null;
@@ -119,6 +124,11 @@ namespace TabletDirector.Controllers
         [HttpPost]
         public ActionResult Create(Device device)
         {
+            var userId = HttpContext.User.Identity.GetUserId();
+            if (SecurityService.GetSecurityLevel(userId, "DEVICE", "CREATE") != SecurityLevel.Edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to create item");
+            }
             if (LicenseService.License.HasNumberOfUsers && Db.Devices.Count() >= LicenseService.License.NumberOfUsers)
             {
                 return RedirectToAction("Index", new { alertError = "Max # of devices reached for current license" });
@@ -162,6 +172,10 @@ namespace TabletDirector.Controllers
                 CanEdit = true;
             }
             ViewBag.CanEdit = CanEdit;
+            if (!CanEdit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to edit item");
+            }
             if (ModelState.IsValid)
             {
                 //ensure Device Name is unique
@@ -195,6 +209,7 @@ namespace TabletDirector.Controllers
         //
         // POST: /Device/Delete/5
 
+        [RolePermission]
         [HttpPost, ActionName("Delete")]
         public ActionResult DeleteConfirmed(int id)
         {
