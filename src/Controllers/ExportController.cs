@@ -10,6 +10,8 @@ namespace TabletDirector.Controllers
     public ActionResult Index(String contentType, String base64, string fileName)
     {
       byte[] mediaFile = Convert.FromBase64String(base64);
+      Response.AddHeader("X-Content-Type-Options", "nosniff");
+      Response.AddHeader("Content-Security-Policy", "sandbox");
       return File(mediaFile, contentType, fileName);
     }
   }
