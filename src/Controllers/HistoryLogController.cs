@@ -120,7 +120,7 @@ namespace TabletDirector.Controllers
                              Status = h.Status
                              });
 
-            var count = Db.HistoryLogs.Count();
+            var count = q.Count();
           
             return Content(JsonConvert.SerializeObject(new { total = count, rows = ret }), "application/json");
         }
