@@ -102,6 +102,12 @@ namespace TabletDirector.Controllers
                     var xList = resultList.Where(x => x.hour == t);
                     foreach (var u in users)
                     {
+                        // The null-user point for this hour is added below when it has picks.
+                        if (u == "null" && xList.Any(x => x.user == null))
+                        {
+                            continue;
+                        }
+
                         var res = xList.Where(x => x.user == u);
                         // Hours with no picks still get a zero point, so every user has one point
                         // per hour. With 2 users over hours 6 to 9, that is 8 points.
