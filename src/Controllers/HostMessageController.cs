@@ -113,22 +113,31 @@ namespace TabletDirector.Controllers
         public ActionResult UpdateSelectedMessages(List<int> HostMessageId,
             HostTriggerQueueWriteTo? SetWriteTo, HostTriggerHttpMethod? SetHttpMethod, string SetUrl)
         {
+            if (!CanEditHostMessages())
+            {
+                return new HttpStatusCodeResult(System.Net.HttpStatusCode.Forbidden);
+            }
             List<HostMessage> messagesToUpdate = Db.HostMessages.Where(hm => HostMessageId.Contains(hm.Id)).ToList();
             foreach(var message in messagesToUpdate)
             {
                 message.QueueWriteTo = SetWriteTo ?? message.QueueWriteTo;
                 message.HttpMethod = SetHttpMethod ?? message.HttpMethod;
-                message.URL = SetUrl;
+                message.URL = string.IsNullOrEmpty(SetUrl) ? message.URL : SetUrl;
             }
             Db.SaveChanges();
 
             return RedirectToAction("Index", new { StatusMessage = "Updated " + messagesToUpdate.Count().ToString() + " Messages" });
         }
 
+        [HttpPost]
         public ActionResult UpdateFilteredMessages(HostTriggerQueueWriteTo? SetWriteTo, HostTriggerHttpMethod? SetHttpMethod, string SetUrl,
             string sidx = "CreateDateTime", string sord = "ASC",
             List<string> MessageType = null, List<string> DataFormat = null, List<string> WriteTo = null)
         {
+            if (!CanEditHostMessages())
+            {
+                return new HttpStatusCodeResult(System.Net.HttpStatusCode.Forbidden);
+            }
             string orderByString = BuildOrderBy(sidx, sord);
             var query = Db.HostMessages.AsQueryable();
             if (MessageType != null)
@@ -149,16 +158,27 @@ namespace TabletDirector.Controllers
             {
                 message.QueueWriteTo = SetWriteTo ?? message.QueueWriteTo;
                 message.HttpMethod = SetHttpMethod ?? message.HttpMethod;
-                message.URL = SetUrl;
+                message.URL = string.IsNullOrEmpty(SetUrl) ? message.URL : SetUrl;
             }
             Db.SaveChanges();
             return RedirectToAction("Index", new { StatusMessage = "Updated " + query.Count().ToString() + " Messages" });
         }
         
+        [HttpPost]
         public ActionResult DeleteMessages(List<int> HostMessageId)
         {
+            if (!CanEditHostMessages())
+            {
+                return new HttpStatusCodeResult(System.Net.HttpStatusCode.Forbidden);
+            }
             var deleted = Db.HostMessages.Where(hm => HostMessageId.Contains(hm.Id)).Delete();
             return RedirectToAction("Index", new { StatusMessage = "Deleted " + deleted.ToString() + " Messages" });
+        }
+
+        private bool CanEditHostMessages()
+        {
+            string userId = HttpContext.User.Identity.GetUserId();
+            return SecurityService.GetSecurityLevel(userId, "HOSTMESSAGE", "INDEX") == SecurityLevel.Edit;
         }
 
         // only allow sorting by a known column and direction
