@@ -90,6 +90,12 @@ namespace TabletDirector.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Edit([Bind(Include="Id,TriggerStatus,TriggerType,QueueWriteTo,URL,HttpMethod,DataFormat")]HostTrigger hosttrigger)
         {
+            string userid = HttpContext.User.Identity.GetUserId();
+            if (SecurityService.GetSecurityLevel(userid, "HOSTTRIGGER", "EDIT") != SecurityLevel.Edit)
+            {
+                return new HttpStatusCodeResult(System.Net.HttpStatusCode.Forbidden);
+            }
+
             if (ModelState.IsValid)
             {
                 Db.Entry(hosttrigger).State = EntityState.Modified;
