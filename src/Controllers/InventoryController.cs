@@ -359,6 +359,7 @@ namespace TabletDirector.Controllers
         //
         // POST: /Inventory/Create
         [HttpPost]
+        [RolePermission]
         public ActionResult Create(Inventory inventory)
         {
             if (ModelState.IsValid)
@@ -392,6 +393,7 @@ namespace TabletDirector.Controllers
         //
         // POST: /Inventory/Edit/5
         [HttpPost]
+        [RolePermission]
         public ActionResult Edit(Inventory inventory)
         {
             if (ModelState.IsValid)
@@ -415,6 +417,7 @@ namespace TabletDirector.Controllers
         //
         // POST: /Inventory/Delete/5
         [HttpPost, ActionName("Delete")]
+        [RolePermission]
         public ActionResult DeleteConfirmed(int id)
         {
             Inventory inventory = Db.Inventories.Find(id);
@@ -516,6 +519,10 @@ namespace TabletDirector.Controllers
 
         public string CycleCountAction(CycleCountActionData data)
         {
+            var level = SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "INVENTORY", "CYCLECOUNTCONFIRM");
+            if (level != SecurityLevel.Edit)
+                return "Insufficient permission.";
+
             var result = data.Action;
 
             switch (result)
@@ -598,13 +605,12 @@ namespace TabletDirector.Controllers
                                 User = cycleCountComplete.User
                             };
                             Db.HistoryLogs.Add(log2);
+                            // Remove the counted cycle count count record
+                            Db.CycleCounts.Remove(cc);
                             Db.SaveChanges();
 
                             if (!HostService.SendCycleCountComplete(cycleCountComplete).Successful)
                                 return "Could not send count complete to host";
-
-                            // Remove the counted cycle count count record
-                            Db.CycleCounts.Remove(cc);
                         }
 
                         Db.SaveChanges();
@@ -714,13 +720,16 @@ namespace TabletDirector.Controllers
                             }
                             else if (itemCount.ByItem)
                             {
-                                ImportWorkQueueRecord rec = new ImportWorkQueueRecord
+                                foreach (var recItem in itemCount.Item)
                                 {
-                                    Location = itemCount.Location,
-                                    ItemNumber = itemCount.Item.First().Item
-                                };
-                                // Create new Workqueue record per Cycle Count Item
-                                helper.AddCycleCount(rec);
+                                    ImportWorkQueueRecord rec = new ImportWorkQueueRecord
+                                    {
+                                        Location = itemCount.Location,
+                                        ItemNumber = recItem.Item
+                                    };
+                                    // Create new Workqueue record per Cycle Count Item
+                                    helper.AddCycleCount(rec);
+                                }
                                 
                                 foreach (var gridItem in itemCount.Item)
                                 {
