@@ -61,13 +61,14 @@ namespace TabletDirector.Tests
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM itemaliasitemmasters WHERE itemalias_id = @a AND itemmaster_id = @i", new { a = alias, i = item.Item1 }));
 
             StringAssert.Contains(value.ToUpper(), Rows.Get("/ItemAlias/Edit/" + meta + "?sourceItemId=" + item.Item1).Body);
-            r = Rows.Post("/ItemAlias/Edit/" + meta, "ItemMetadataId=" + meta + "&ItemMasterId=" + item.Item1 + "&ItemAliasId=" + alias + "&ItemAliasSuggest=" + value + "&Description=Case+code", Web.Admin);
+            r = PostForm("/ItemAlias/Edit/" + meta + "?sourceItemId=" + item.Item1, "/ItemAlias/Edit/" + meta, "ItemMetadataId=" + meta + "&ItemMasterId=" + item.Item1 + "&ItemAliasId=" + alias + "&ItemAliasSuggest=" + value + "&Description=Case+code");
             StringAssert.EndsWith("/ItemMaster/Edit/" + item.Item1, Rows.Redirect(r));
             Assert.AreEqual("Case code", Rows.Scalar("SELECT description FROM itemmetadatas WHERE id = @m", new { m = meta }));
 
             StringAssert.Contains(value.ToUpper(), Rows.Get("/ItemAlias/Delete/" + meta).Body);
-            StringAssert.Contains("permission to create item", Rows.Redirect(Rows.Post("/ItemAlias/Delete/" + meta, "id=" + meta)));
-            StringAssert.EndsWith("/ItemMaster/Edit/" + item.Item1, Rows.Redirect(Rows.Post("/ItemAlias/Delete/" + meta, "id=" + meta, Web.Admin)));
+            Assert.AreNotEqual(302, Rows.Post("/ItemAlias/Delete/" + meta, "id=" + meta, Web.Admin).Status);
+            Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM itemmetadatas WHERE id = @m", new { m = meta }));
+            StringAssert.EndsWith("/ItemMaster/Edit/" + item.Item1, Rows.Redirect(PostForm("/ItemAlias/Delete/" + meta, "/ItemAlias/Delete/" + meta, "id=" + meta)));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemmetadatas WHERE id = @m", new { m = meta }));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemaliasitemmasters WHERE itemmaster_id = @i", new { i = item.Item1 }));
         }

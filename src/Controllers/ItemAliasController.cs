@@ -78,14 +78,15 @@ namespace TabletDirector.Controllers
             IQueryable<ItemAlias> qryData;
 
 
-            if (top100)
-            {
-                qryData = db.ItemAliases.Take(100);
-            }
-            else qryData = db.ItemAliases;
+            qryData = db.ItemAliases;
 
             if (!string.IsNullOrEmpty(value))
                 qryData = qryData.Where(a => a.Value.ToUpper().Contains(value.ToUpper()));
+
+            if (top100)
+            {
+                qryData = qryData.Take(100);
+            }
 
             foreach (var alias in qryData.ToList())
             {
@@ -319,8 +320,8 @@ namespace TabletDirector.Controllers
             {
                 Alias = itemAlias,
                 Description = itemMetaData.Description,
-                ItemAliasId = itemAlias.Id,
-                ItemAliasSuggest = itemAlias.Value,
+                ItemAliasId = itemAlias?.Id,
+                ItemAliasSuggest = itemAlias?.Value,
                 ItemMasterId = itemMaster.Id,
                 ItemMaster = itemMaster,
                 ItemMetadataId = itemMetaData.Id,            };
@@ -334,6 +335,7 @@ namespace TabletDirector.Controllers
         // POST: /ItemAlias/Edit/5
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Edit(ItemMetadataEdit itemMetadataEdit)
         {
             itemMetadataEdit.ItemAliasSuggest = itemMetadataEdit.ItemAliasSuggest?.ToUpper();
@@ -364,9 +366,6 @@ namespace TabletDirector.Controllers
                 if (currentAliasId != itemMetadataEdit.ItemAliasId)
                 {
                     var itemMaster = db.ItemMasters.Find(itemMetadataEdit.ItemMasterId);
-                    //remove alias from orig master
-                    if (currentAliasId.HasValue)
-                        CleanAliases(itemMaster.Id);
 
                     ItemAlias itemAlias = null;
 
@@ -411,6 +410,10 @@ namespace TabletDirector.Controllers
                     {
                         itemMetaData.ItemAliasId = null;
                     }
+
+                    //remove alias from orig master
+                    if (currentAliasId.HasValue)
+                        CleanAliases(itemMaster.Id);
                 }
 
                 db.Entry(itemMetaData).State = EntityState.Modified;
@@ -452,8 +455,8 @@ namespace TabletDirector.Controllers
             {
                 Alias = itemAlias,
                 Description = itemMetaData.Description,
-                ItemAliasId = itemAlias.Id,
-                ItemAliasSuggest = itemAlias.Value,
+                ItemAliasId = itemAlias?.Id,
+                ItemAliasSuggest = itemAlias?.Value,
                 ItemMasterId = itemMaster.Id,
                 ItemMaster = itemMaster,
                 ItemMetadataId = itemMetaData.Id,
@@ -465,6 +468,7 @@ namespace TabletDirector.Controllers
         // POST: /ItemAlias/Delete/5
 
         [HttpPost, ActionName("Delete")]
+        [ValidateAntiForgeryToken]
 
         public ActionResult DeleteConfirmed(int id)
         {
@@ -499,6 +503,9 @@ namespace TabletDirector.Controllers
             string actionMethod = null;
             idSet = data.itemMetadataId;
             actionMethod = data.actionMethod;
+
+            if (actionMethod == "delete" && SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "ITEMMASTER", "DELETE") != SecurityLevel.Edit)
+                return Content(JsonConvert.SerializeObject(new { errorMessage = "You do not have permission to delete item", hasError = true }), "application/json");
 
             if (idSet == null || idSet.Count() == 0)
                 return Content(JsonConvert.SerializeObject(new { errorMessage = "No Aliases selected", hasError = true }), "application/json");
