@@ -284,6 +284,7 @@ namespace TabletDirector.Controllers
         {
             IQueryable<ItemMasterDisplay> list = Db.ItemMasters
                 .OrderBy(i => i.ItemNumber)
+                .AsEnumerable<ItemMaster>()
                 .Select(i => new ItemMasterDisplay
                 {
                     Id = i.Id,
@@ -320,7 +321,7 @@ namespace TabletDirector.Controllers
                     CustomField2 = i.CustomField2,
                     CustomField3 = i.CustomField3,
                     CustomField4 = i.CustomField4
-                });
+                }).AsQueryable();
 
             return Json(list.ToDataSourceResult(take, skip, sort, filter));
         }
@@ -588,6 +589,10 @@ namespace TabletDirector.Controllers
                 can_edit = true;
             }
             ViewBag.CanEdit = can_edit;
+            if (!can_edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to create item");
+            }
 
             if (String.IsNullOrEmpty(itemmaster.ItemDescription))
             {
@@ -737,6 +742,10 @@ namespace TabletDirector.Controllers
                 can_edit = true;
             }
             ViewBag.CanEdit = can_edit;
+            if (!can_edit)
+            {
+                return RedirectToAction("Edit", new { id = itemmaster.Id, alertError = "You do not have permission to edit item" });
+            }
 
             if (String.IsNullOrEmpty(itemmaster.ItemDescription))
             {
@@ -917,7 +926,7 @@ namespace TabletDirector.Controllers
 
                 var csvRow = String.Format
                 ("\"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\",\"{5}\",\"{6}\",\"{7}\",\"{8}\",\"{9}\"",
-                item.ItemNumber, item.ItemDescription.Replace("\"", "\"\""), item.ItemWeight, item.ItemCube, item.ImageUrl, item.MasterQuantity, item.Department,
+                item.ItemNumber, (item.ItemDescription ?? "").Replace("\"", "\"\""), item.ItemWeight, item.ItemCube, item.ImageUrl, item.MasterQuantity, item.Department,
                 HomeLocation, Zone, item_alias);
 
                 csvData.WriteLine(csvRow);
@@ -989,6 +998,16 @@ namespace TabletDirector.Controllers
                 itemIds.Count(),
                 actionMethod
             });
+
+            string userName = HttpContext.User.Identity.GetUserId();
+            if (SecurityService.GetSecurityLevel(userName, "ITEMMASTER", "INDEX") != SecurityLevel.Edit)
+            {
+                return Content(JsonConvert.SerializeObject(new
+                {
+                    uploader = "",
+                    data = "You do not have permission to edit items"
+                }), "application/json");
+            }
 
             switch (actionMethod)
             {
@@ -1154,15 +1173,31 @@ namespace TabletDirector.Controllers
                     Db.SaveChanges();
                     break;
                 case "deleteItems":
+                    int failedCount = 0;
                     foreach (int id in itemIds)
                     {
                         try
                         {
-                            DeleteItem(id);
+                            if (!DeleteItem(id))
+                            {
+                                failedCount++;
+                            }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            failedCount++;
+                            this.Logger.Debug("Failed to delete item {0}: {1}", new object[] { id, ex.Message });
+                            Db.Dispose();
+                            Db = new DataContext(this.site.ConnectionString);
                         }
+                    }
+                    if (failedCount > 0)
+                    {
+                        return Content(JsonConvert.SerializeObject(new
+                        {
+                            uploader = "",
+                            data = String.Format("{0} item(s) could not be deleted", failedCount)
+                        }), "application/json");
                     }
                     break;
                 case "clearHomeLocation":
