@@ -82,6 +82,7 @@ namespace TabletDirector.Controllers
             return View(vm);
         }
 
+        [RolePermission(SystemRoles.Store.LabelPrint, "INDEX")]
         public ActionResult PrintPrePicks(int[] locationId, int printerId)
         {
             var odDetails = db.OrderDetails
@@ -143,6 +144,7 @@ namespace TabletDirector.Controllers
 
 
         [HttpPost]
+        [RolePermission(SystemRoles.Store.LabelPrint, "INDEX")]
         public ActionResult PrintNonPrePicks(string[] orderHeaderIds, int printerId)
         {
 
@@ -158,6 +160,8 @@ namespace TabletDirector.Controllers
                                     && orhIds.Contains(od.OrderHeaderId)
                                     && zonIds.Contains((int)od.HomeLocation.ZoneId))
                                     .OrderBy(od => od.OrderHeader.Sequence).ThenBy(od => od.HomeLocation.PickSequence)
+                                    .ToList()
+                                    .Where(od => Enumerable.Range(0, orhIds.Count).Any(i => orhIds[i] == od.OrderHeaderId && zonIds[i] == od.HomeLocation?.ZoneId))
                                     .ToList();
 
             var printer = db.Printers.Find(printerId);
