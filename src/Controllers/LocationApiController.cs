@@ -122,10 +122,19 @@ namespace TabletDirector.Controllers
                 DisplayName = location.DisplayName
             };
 
-            db.Locations.Add(newLocation);
-            db.SaveChanges();
+            using (var transaction = db.Database.BeginTransaction())
+            {
+                db.Locations.Add(newLocation);
+                db.SaveChanges();
 
-            return UpdateLocation(location);
+                var updateResponse = UpdateLocation(location);
+                if (updateResponse.ErrorCode == 0)
+                {
+                    transaction.Commit();
+                }
+
+                return updateResponse;
+            }
         }
 
         [HttpPost]
@@ -504,7 +513,7 @@ namespace TabletDirector.Controllers
             try
             {
                 db.Devices.Where(d => d.LocationId != null).Update(d => new Device() { LocationId = null });
-                db.OrderDetails.Where(od => od.PickLocationId != null || od.HomeLocationId != null).Update(od => new OrderDetail() { PickLocationId = null });
+                db.OrderDetails.Where(od => od.PickLocationId != null || od.HomeLocationId != null).Update(od => new OrderDetail() { PickLocationId = null, HomeLocationId = null });
                 db.ItemMasters.Where(im => im.HomeLocationId != null).Update(im => new ItemMaster() { HomeLocationId = null });
                 db.Locations.Delete();
             }
