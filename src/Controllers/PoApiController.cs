@@ -162,54 +162,56 @@ namespace TabletDirector.Controllers
                 ph.Vendor = vendor;
             }
 
-            db.PoHeaders.Add(ph);
-            Logger.Debug("Adding " + poHeader.PoDetails.Count + " Lines for Po: " + poHeader.PoNumber);
-            foreach (var ipd in poHeader.PoDetails)
-            {
-                var pd = new PoDetail
-                {
-                    PoHeader = ph,
-                    LineNumber = ipd.LineNumber,
-                    HostId = ipd.ExternalId,
-                    ExpectedQuantity = ipd.ExpectedQuantity,
-                    UOM = ipd.ExpectedQuantityUOM
-                };
-                if (ipd.ItemNumber == null) continue;
-                var im = db.ItemMasters.FirstOrDefault(i => i.ItemNumber == ipd.ItemNumber);
-                if (im == null)
-                {
-                    Logger.Debug("Creating new ItemMaster for: " + ipd.ItemNumber);
-                    im = new ItemMaster
-                    {
-                        ItemNumber = ipd.ItemNumber,
-                        ItemDescription = ipd.ItemDescription,
-                        RequireLotNumber = ipd.ItemRequireLotNumber,
-                        RequireSerialNumber = ipd.ItemRequireSerialNumber,
-                        RequireProductionDate = ipd.ItemRequiresProductionDate,
-                        CaseQuantity = ipd.ItemCaseQuantity
-                    };
-
-                    db.ItemMasters.Add(im);
-                    db.SaveChanges();
-                }
-                else
-                {
-                    // correct these just in case they changed
-                    if (ipd.ItemDescription != null)
-                    {
-                        im.ItemDescription = ipd.ItemDescription;
-                    }
-                    im.RequireLotNumber = ipd.ItemRequireLotNumber;
-                    im.RequireSerialNumber = ipd.ItemRequireSerialNumber;
-                    im.RequireProductionDate = ipd.ItemRequiresProductionDate;
-                }
-                pd.ItemMaster = im;
-                db.PoDetails.Add(pd);
-            }
-            Logger.Debug("Saving");
+            var tx = db.Database.BeginTransaction();
             try
             {
+                db.PoHeaders.Add(ph);
+                Logger.Debug("Adding " + poHeader.PoDetails.Count + " Lines for Po: " + poHeader.PoNumber);
+                foreach (var ipd in poHeader.PoDetails)
+                {
+                    var pd = new PoDetail
+                    {
+                        PoHeader = ph,
+                        LineNumber = ipd.LineNumber,
+                        HostId = ipd.ExternalId,
+                        ExpectedQuantity = ipd.ExpectedQuantity,
+                        UOM = ipd.ExpectedQuantityUOM
+                    };
+                    if (ipd.ItemNumber == null) continue;
+                    var im = db.ItemMasters.FirstOrDefault(i => i.ItemNumber == ipd.ItemNumber);
+                    if (im == null)
+                    {
+                        Logger.Debug("Creating new ItemMaster for: " + ipd.ItemNumber);
+                        im = new ItemMaster
+                        {
+                            ItemNumber = ipd.ItemNumber,
+                            ItemDescription = ipd.ItemDescription,
+                            RequireLotNumber = ipd.ItemRequireLotNumber,
+                            RequireSerialNumber = ipd.ItemRequireSerialNumber,
+                            RequireProductionDate = ipd.ItemRequiresProductionDate,
+                            CaseQuantity = ipd.ItemCaseQuantity
+                        };
+
+                        db.ItemMasters.Add(im);
+                        db.SaveChanges();
+                    }
+                    else
+                    {
+                        // correct these just in case they changed
+                        if (ipd.ItemDescription != null)
+                        {
+                            im.ItemDescription = ipd.ItemDescription;
+                        }
+                        im.RequireLotNumber = ipd.ItemRequireLotNumber;
+                        im.RequireSerialNumber = ipd.ItemRequireSerialNumber;
+                        im.RequireProductionDate = ipd.ItemRequiresProductionDate;
+                    }
+                    pd.ItemMaster = im;
+                    db.PoDetails.Add(pd);
+                }
+                Logger.Debug("Saving");
                 db.SaveChanges();
+                tx.Commit();
             }
             catch (DbEntityValidationException dr)
             {
@@ -222,6 +224,10 @@ namespace TabletDirector.Controllers
                         Logger.Error("Property: {0} Error: {1}", ve.PropertyName, ve.ErrorMessage);
                     }
                 }
+            }
+            finally
+            {
+                tx.Dispose();
             }
             Logger.Debug("Done Saving");
             if (!string.IsNullOrEmpty(message))
