@@ -135,6 +135,10 @@ namespace TabletDirector.Controllers
         [HttpPost]
         public ActionResult Edit(PoDetail podetail)
         {
+            if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "PODETAIL", "EDIT") != SecurityLevel.Edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to edit item");
+            }
             if (ModelState.IsValid)
             {
                 Db.Entry(podetail).State = EntityState.Modified;
@@ -201,6 +205,8 @@ namespace TabletDirector.Controllers
 
             var historyThread = new Thread(() =>
             {
+                try
+                {
                 using (var historyDb = new DataContext(site.ConnectionString))
                 {
                     var historyLog = new HistoryLog
@@ -222,6 +228,11 @@ namespace TabletDirector.Controllers
                     historyDb.HistoryLogs.Add(historyLog);
                     historyDb.SaveChanges();
                 }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
+                }
             });
             historyThread.Start();
 
@@ -238,6 +249,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost, ActionName("Delete")]
+        [RolePermission]
         public ActionResult DeleteConfirmed(int id)
         {
 
