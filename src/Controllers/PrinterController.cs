@@ -86,6 +86,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission("PRINTER", "INDEX")]
         public ActionResult Create(Printer printer)
         {
             if (ModelState.IsValid)
@@ -114,6 +115,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission("PRINTER", "EDIT")]
         public ActionResult Edit(Printer printer)
         {
             if (ModelState.IsValid)
@@ -162,6 +164,7 @@ namespace TabletDirector.Controllers
                 Db.SaveChanges();
                 return RedirectToAction("EditPrintStation", new { id = station.Id });
             }
+            ViewBag.Printers = Db.Printers.ToList();
             return View(station);
         }
 
@@ -191,6 +194,7 @@ namespace TabletDirector.Controllers
                 if (lookupStation)
                 {
                     ModelState.AddModelError("ErrorMessage", "An Printer with the same name already exists");
+                    ViewBag.Printers = Db.Printers.ToList();
                     return View(station);
                 }
 
@@ -198,6 +202,7 @@ namespace TabletDirector.Controllers
                 Db.SaveChanges();
                 return RedirectToAction("EditPrintStation", new { id = station.Id });
             }
+            ViewBag.Printers = Db.Printers.ToList();
             ViewBag.Printer1Id = Db.Printers.ToList();
             ViewBag.Printer2Id = Db.Printers.ToList();
 
@@ -299,6 +304,7 @@ namespace TabletDirector.Controllers
 
         // POST: /Printer/Delete/5
         [HttpPost, ActionName("Delete")]
+        [RolePermission("PRINTER", "INDEX")]
         public ActionResult DeleteConfirmed(int id)
         {
             Printer printer = Db.Printers.Find(id);
