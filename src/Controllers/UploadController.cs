@@ -24,6 +24,8 @@ namespace TabletDirector.Controllers
 
             foreach (var upload in files)
             {
+                if (upload == null)
+                    continue;
                 var name = Path.GetFileName(upload.FileName);
                 var filePath = savePath + Path.DirectorySeparatorChar + name;
                 if (!IsInFolder(filePath, savePath))
