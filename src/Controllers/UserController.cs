@@ -119,8 +119,14 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission(Permission = "CREATE")]
         public ActionResult Create(User user, int[] selectedZoneIds)
         {
+            string uID = this.HttpContext.User.Identity.GetUserId();
+            if (SecurityService.GetSecurityLevel(uID, "USER", "CREATE") != SecurityLevel.Edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to create item");
+            }
             if (ModelState.IsValid)
             {
                 if (Db.Users.FirstOrDefault(u => u.Passkey == user.Passkey) != null)
@@ -177,8 +183,14 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission(Permission = "EDIT")]
         public ActionResult Edit(User user, int[] selectedZoneIds, int[] selectedGroupIds)
         {
+            string uID = this.HttpContext.User.Identity.GetUserId();
+            if (SecurityService.GetSecurityLevel(uID, "USER", "EDIT") != SecurityLevel.Edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to edit item");
+            }
 
 
             if (ModelState.IsValid)
@@ -253,6 +265,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost, ActionName("Delete")]
+        [RolePermission(Permission = "DELETE")]
         public ActionResult DeleteConfirmed(int id)
         {
             User user = Db.Users.Find(id);
