@@ -89,8 +89,14 @@ namespace TabletDirector.Controllers
         // POST: /Vendor/Create
 
         [HttpPost]
+        [RolePermission]
         public ActionResult Create(Vendor vendor)
         {
+            if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "VENDOR", "CREATE") != SecurityLevel.Edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to create item");
+            }
+
             if (ModelState.IsValid)
             {
                 Db.Vendors.Add(vendor);
@@ -124,8 +130,14 @@ namespace TabletDirector.Controllers
         // POST: /Vendor/Edit/5
 
         [HttpPost]
+        [RolePermission]
         public ActionResult Edit(Vendor vendor)
         {
+            if (SecurityService.GetSecurityLevel(User.Identity.GetUserId(), "VENDOR", "EDIT") != SecurityLevel.Edit)
+            {
+                return new RedirectResult("~/Home/Error?alertError=You do not have permission to edit item");
+            }
+
             if (ModelState.IsValid)
             {
                 if (Db.Vendors.Any(b => b.VendorName == vendor.VendorName && b.Id != vendor.Id))
@@ -156,6 +168,7 @@ namespace TabletDirector.Controllers
         // POST: /Vendor/Delete/5
 
         [HttpPost, ActionName("Delete")]
+        [RolePermission]
         public ActionResult DeleteConfirmed(int id)
         {
             var vendor = Db.Vendors.Find(id);
