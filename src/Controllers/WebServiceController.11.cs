@@ -188,6 +188,8 @@ namespace TabletDirector.Controllers
 
                     new Thread(() =>
                     {
+                        try
+                        {
                         //if host doesn't return an error, record to history log
                         using (var db2 = new DataContext(site.ConnectionString))
                         {
@@ -216,6 +218,11 @@ namespace TabletDirector.Controllers
 
                             db2.HistoryLogs.Add(log);
                             db2.SaveChanges();
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Debug("History log write error: {0}", ex.Message);
                         }
 
                     }).Start();
