@@ -83,7 +83,7 @@ namespace TabletDirector.Controllers
                                 cart = new Cart() { Label = pick.CartLabel };
                                 siteDb.Carts.Add(cart);
                             }
-                            odv.OrderHeader.Batch.CartId = cart.Id;
+                            odv.OrderHeader.Batch.Cart = cart;
                         }
                     }
 
@@ -100,6 +100,7 @@ namespace TabletDirector.Controllers
                         devName = deviceFromKey.Name;
                     }
 
+                    var isPartialPick = pick.Quantity < odv.Quantity;
                     PickComplete pickComplete = null;
 
                     if (pick.Quantity < odv.Quantity)
@@ -378,7 +379,7 @@ namespace TabletDirector.Controllers
                             qty = pick.Quantity;
                         }
 
-                        if (pick.Quantity < odv.Quantity)
+                        if (isPartialPick)
                         {
                             if (pick.ClearLocation)
                             {
@@ -411,7 +412,7 @@ namespace TabletDirector.Controllers
 
                         foreach (var od in odvs)
                         {
-                            od.Device = deviceFromKey;
+                            od.Device = td.Devices.Find(deviceFromKey.Id);
                             od.Status = OrderDetailStatus.InProcess;
                             od.PickActive = true;
                             od.OrderHeader.OrderStatus = OrderStatus.InProcess;
@@ -491,6 +492,7 @@ namespace TabletDirector.Controllers
                             line.TotalQuantity += od.Quantity;
                             line.IsPicked = od.OrderDetailPicks.Count > 0;
                         }
+                        td.SaveChanges();
 
                         foreach (var bl in newBatch.BatchLines)
                         {
