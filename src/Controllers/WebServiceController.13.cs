@@ -128,6 +128,10 @@ namespace TabletDirector.Controllers
             if (!string.IsNullOrEmpty(deviceKey) && !string.IsNullOrEmpty(macAddr))
             {
                 errorCheck = VerifyDevice(deviceKey, macAddr);
+                if (errorCheck.HasError)
+                {
+                    return Json(JsonResponse.Error(errorCheck.ErrorMessage), JsonRequestBehavior.AllowGet);
+                }
             }
 
             var deviceName = errorCheck?.Data.Name;
@@ -145,7 +149,7 @@ namespace TabletDirector.Controllers
                     .ToList();
 
 
-            if (pickDetails == null)
+            if (!pickDetails.Any())
             {
                 return Json(JsonResponse.Error("Cart is not valid"), JsonRequestBehavior.AllowGet);
             };
