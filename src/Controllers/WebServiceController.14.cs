@@ -226,6 +226,12 @@ namespace TabletDirector.Controllers
         // *************************************************************************
         public ActionResult ValidateBatchOrder(string deviceKey, string macAddr, string orderNumber, string currentPickZone)
         {
+            ErrorCheck<Device> devStatus = VerifyDevice(deviceKey, macAddr);
+            if (devStatus.HasError)
+            {
+                return Json(JsonResponse.Error(devStatus.ErrorMessage), JsonRequestBehavior.AllowGet);
+            }
+
             if (this.Settings.IsShipStation)
             {
                 orderNumber = ShipStationConvert(orderNumber);
