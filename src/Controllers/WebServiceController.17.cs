@@ -217,6 +217,11 @@ namespace TabletDirector.Controllers
                 // first, we delete whatever cycle counts there are for this location.
                 // It doesn't make sense to have multiple entries per location anyway, because
                 // they're only going to be looking at the most recent cycle count entered.
+                if (user == null)
+                {
+                    return Json(JsonResponse.Error("Invalid User"));
+                }
+
                 if (!complete.ByItem)
                 {
                     Db.CycleCounts.Where(c => c.LocationId == loc.Id).ToList().ForEach(c => Db.CycleCounts.Remove(c));
