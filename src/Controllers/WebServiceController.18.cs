@@ -65,11 +65,11 @@ namespace TabletDirector.Controllers
                            JsonResponse.Error("Shipping Location: " + loc.Name + " is already assigned to Order: " +
                                               loc.OrderHeader.OrderNumber), JsonRequestBehavior.AllowGet);
                   }
-                  else if (cart.CurrentCartOrderDetails.First().OrderHeader.BatchId != null)
+                  else if (cart.CurrentCartOrderDetails.Any(od => od.OrderHeader.Batch != null))
                   {
                      //at least one of the order linked to a batch
                      //make sure that batch is closed
-                     if (cart.CurrentCartOrderDetails.First().OrderHeader.Batch.Status != BatchStatus.Closed)
+                     if (cart.CurrentCartOrderDetails.Any(od => od.OrderHeader.Batch != null && od.OrderHeader.Batch.Status != BatchStatus.Closed))
                         return Json(JsonResponse.Error("All orders on a batch must be picked complete before verifing."), JsonRequestBehavior.AllowGet);
                   }
 
