@@ -99,6 +99,12 @@ namespace TabletDirector.Controllers
 
         public ActionResult GetBase64Image(string deviceKey, string macAddr, string data)
         {
+            ErrorCheck<Device> checkDevice = VerifyDevice(deviceKey, macAddr);
+            if (checkDevice.HasError)
+            {
+                return Json(JsonResponse.Error(checkDevice.ErrorMessage), JsonRequestBehavior.AllowGet);
+            }
+
             if (string.IsNullOrWhiteSpace(data))
             {
                 return Json(JsonResponse.Error("Blank string not allowed"), JsonRequestBehavior.AllowGet);
