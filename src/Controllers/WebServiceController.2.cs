@@ -91,6 +91,11 @@ namespace TabletDirector.Controllers
                                 restockItem.Quantity = GetCaseQty(i.ItemMaster, (decimal)i.Qty);
                                 restockItem.CaseQuantity = GetCaseQty(i.ItemMaster, (decimal)i.Qty);
                             }
+                            else
+                            {
+                                restockItem.UOM = i.UOM.ToUOMString();
+                                restockItem.Quantity = (decimal)i.Qty;
+                            }
                         }
                         else
                         {
@@ -114,6 +119,11 @@ namespace TabletDirector.Controllers
 
         public ActionResult MarkQueueItemComplete(string deviceKey, string macAddr, int id)
         {
+            var device = VerifyDevice(deviceKey, macAddr).Data;
+            if (device == null)
+            {
+                return Json(JsonResponse.Error("Device not found"), JsonRequestBehavior.AllowGet);
+            }
             using (var db = new DataContext(site.ConnectionString))
             {
                 var queue = db.QueueRecords.Find(id);
@@ -160,6 +170,10 @@ namespace TabletDirector.Controllers
                     foreach (var item in items)
                     {
                         var itemMaster = Db.ItemMasters.Find(item.ItemMasterId);
+                        if (itemMaster == null || itemMaster.CaseQuantity == null)
+                        {
+                            continue;
+                        }
                         item.Quantity = item.Quantity / itemMaster.CaseQuantity.Value;
                         item.UOM = UOM.Case.ToUOMString();
                     }
