@@ -198,12 +198,14 @@ namespace TabletDirector.Controllers
 
                 var thread = new Thread(() =>
                 {
+                    try
+                    {
                     using (var dbContext2 = new DataContext(site.ConnectionString))
                     {
                         dbContext2.HistoryLogs.Add(new HistoryLog
                         {
                             OrderNumber = order.OrderNumber,
-                            Batch = order.Batch.Name,
+                            Batch = order.Batch?.Name,
                             Type = HistoryLogRecordType.PackOne,
                             Device = device,
                             User = user,
@@ -217,6 +219,11 @@ namespace TabletDirector.Controllers
                             CustomField5 = order.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone(order.CustomField5.Value, Settings).ToString()
                         });
                         dbContext2.SaveChanges();
+                    }
+                    }
+                    catch (Exception)
+                    {
+                        // History logging is best-effort and must not end the process
                     }
                 });
                 
