@@ -158,6 +158,8 @@ namespace TabletDirector.Controllers
                             // Add a Log Entry for VerifyComplete
                             new Thread(() =>
                             {
+                                try
+                                {
                                 using (var db1 = new DataContext(site.ConnectionString))
                                 {
                                     var logEntry = new HistoryLog
@@ -180,6 +182,10 @@ namespace TabletDirector.Controllers
                                     db1.HistoryLogs.Add(logEntry);
                                     db1.SaveChanges();
                                 }
+                                }
+                                catch (Exception)
+                                {
+                                }
                             }).Start();
 
 
@@ -195,8 +201,8 @@ namespace TabletDirector.Controllers
                                     Quantity = detail.OrderDetailPicks.Sum(p => p.Quantity),
                                     CartLabel = detail.PreviousCartId != null ? detail.PreviousCart.Label : null,
                                     HasOverflow = detail.HasOverflow,
-                                    PickedDateTime = detail.OrderDetailPicks.FirstOrDefault().PickedDateTime,
-                                    UserId = detail.OrderDetailPicks.FirstOrDefault().User.UserName,
+                                    PickedDateTime = detail.OrderDetailPicks.Select(p => p.PickedDateTime).FirstOrDefault(),
+                                    UserId = detail.OrderDetailPicks.Select(p => p.User != null ? p.User.UserName : null).FirstOrDefault(),
                                     LineNote = detail.Notes,
                                     HostId = detail.HostId,
                                     BatchName = detail.OrderHeader.Batch != null ? detail.OrderHeader.Batch.Name : null,
