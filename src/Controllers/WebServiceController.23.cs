@@ -103,6 +103,12 @@ namespace TabletDirector.Controllers
 
         public ActionResult GetPutawayLocations(string deviceKey, string macAddr, string itemNumber, string uom)
         {
+            var dev = VerifyDevice(deviceKey, macAddr);
+            if (dev.HasError)
+            {
+                return Json(JsonResponse.Error(dev.ErrorMessage), JsonRequestBehavior.AllowGet);
+            }
+
             var item = Db.ItemMasters.FirstOrDefault(im => im.ItemNumber == itemNumber);
             if (item == null)
             {
@@ -348,6 +354,8 @@ namespace TabletDirector.Controllers
 
                 Thread t = new Thread(delegate ()
                 {
+                    try
+                    {
                     using (DataContext DB2 = new DataContext(site.ConnectionString))
                     {
                         var history = new HistoryLog
@@ -371,6 +379,11 @@ namespace TabletDirector.Controllers
 
                         DB2.HistoryLogs.Add(history);
                         DB2.SaveChanges();
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
 
