@@ -83,6 +83,7 @@ namespace TabletDirector.Controllers
 
         private void AddHistoryPackOneRecord(int id, OrderHeader order, string device, string user)
         {
+            var batchName = order.Batch?.Name;
             Task.Factory.StartNew(() =>
             {
                 using (var context = new DataContext(site.ConnectionString))
@@ -90,7 +91,7 @@ namespace TabletDirector.Controllers
                     var record = new HistoryLog
                     {
                         OrderNumber = order.OrderNumber,
-                        Batch = order.Batch.Name,
+                        Batch = batchName,
                         Type = HistoryLogRecordType.PackOne,
                         Device = device,
                         User = user,
@@ -185,6 +186,7 @@ namespace TabletDirector.Controllers
                 {
                     task.Status = TabletDirector.Models.ControllerModels.WebConst.STATUS_COMPLETE;
                     odId = task.Id;
+                    active = task;
                 }
             }
             else
@@ -244,7 +246,13 @@ namespace TabletDirector.Controllers
             var orderCompleteMsg = OrderHelper.OrderToOrderComplete(ord, verifyComplete);
 
             //Add packings to the Order Detail Picks.
-            Task.Factory.StartNew(() => PackHelper.SaveUserPack(_hub, dbContext, orderCompleteMsg, site.LocalISOOffset, site.LocalIANATimeZoneName));
+            Task.Factory.StartNew(() =>
+            {
+                using (var packContext = new DataContext(site.ConnectionString))
+                {
+                    PackHelper.SaveUserPack(_hub, packContext, orderCompleteMsg, site.LocalISOOffset, site.LocalIANATimeZoneName);
+                }
+            });
 
             //If Advance Packing is true and is a Dynamic Order, Auto-Pack any Static Items to the last pick location.
             if (dev.Data.AdvancePacking && order.TripNumber == 0)
@@ -385,7 +393,7 @@ namespace TabletDirector.Controllers
                 if (dev.RestrictToPOQty)
                 {
                     var over = dbContext.PoHeaders.Any(poh => poh.PoNumber == item.PONumber
-                                                        && poh.PoDetails.Any(pod => item.Quantity + pod.PoDetailReceipts.Sum(podr => podr.ReceivedQuantity) > pod.ExpectedQuantity));
+                                                        && poh.PoDetails.Any(pod => pod.ItemMaster.ItemNumber == item.Item && item.Quantity + pod.PoDetailReceipts.Sum(podr => podr.ReceivedQuantity) > pod.ExpectedQuantity));
 
                     if (over)
                     {
@@ -674,7 +682,7 @@ namespace TabletDirector.Controllers
                     //Find the count of cases or item quantity per putaway level
                     //Dedicated location = default warehouse receiving cart = Next priority
                     var qtyHomeLoc = homeLoc != null ? i.Where(c => c.LocationId == homeLoc.Id) : null;
-                    var qtyDedicatedLoc = dedicatedLoc != null && dedicatedLoc.Id != homeLoc.Id ? i.Where(inv => inv.LocationId == dedicatedLoc.Id) : null;
+                    var qtyDedicatedLoc = dedicatedLoc != null && dedicatedLoc.Id != homeLoc?.Id ? i.Where(inv => inv.LocationId == dedicatedLoc.Id) : null;
                     var qtyDedicatedCart = dedicatedCart != null ? i.Where(c => c.Container == dedicatedCart.Name) : null;
                     var qtyDedicatedLocs = dedicatedLocs != null && !dedicatedLocs.Contains(dedicatedLoc?.Id ?? -99) && !dedicatedLocs.Contains(homeLoc?.Id ?? -99) && dedicatedLocs.Contains(i.Last().LocationId) ? i : null;
                     var rest = i.Where(c => c.LocationId != homeLoc?.Id && c.LocationId != dedicatedLoc?.Id && !dedicatedLocs.Contains(c.LocationId));
@@ -724,6 +732,8 @@ namespace TabletDirector.Controllers
                     //The quantities are being fragmented
                     foreach (var r in rest)
                     {
+                        units = restLessThan255 ? r.Quantity : 0;
+
                         //Programming guard against multiple locations with same Id
                         if (r.Quantity == fullQtyHomeLoc)
                         {
@@ -857,6 +867,7 @@ namespace TabletDirector.Controllers
 
             var updatedInvCount = 0;
             var inventory = dbContext.Inventories.Where(i => data.InvIds.Contains(i.Id)).ToList();
+            var invTransaction = dbContext.Database.BeginTransaction();
 
             foreach (var i in inventory)
             {
@@ -878,8 +889,13 @@ namespace TabletDirector.Controllers
                 dev.ResultCode = VerificationCode.ErrorQuantityWasAlteredByAnotherDevice;
                 dev.ResultDescription = "Inventory for this item was altered by another device.";
 
+                invTransaction.Rollback();
+                invTransaction.Dispose();
                 return this.CustomJson(dev.ToStockPointsGaHd(), WebConst.RESULT_TYPE_ERROR);
             }
+
+            invTransaction.Commit();
+            invTransaction.Dispose();
 
             using (var context = new DataContext(site.ConnectionString))
             {
@@ -1240,7 +1256,7 @@ namespace TabletDirector.Controllers
 
                 dev.Data.AssignedCart = res.Label;
                 dev.Data.AssignedCartId = res.Id;
-                dev.Data.LastContainer = dbCart.Label;
+                dev.Data.LastContainer = dbCart?.Label ?? dev.Data.LastContainer;
 
                 dbContext.Devices.Attach(dev.Data);
                 dbContext.Entry(dev.Data).State = EntityState.Modified;
@@ -1649,7 +1665,7 @@ namespace TabletDirector.Controllers
                 return this.CustomJson(dev.ToStockPointsGaHd(), WebConst.RESULT_TYPE_ERROR);
             }
 
-            var sb = dbContext.ShippingBoxes.FirstOrDefault(sb2 => sb2.Id == data.ShippingBoxId || (sb2.Status == ShippingBoxStatus.Open && sb2.Device == data.DeviceId));
+            var sb = dbContext.ShippingBoxes.FirstOrDefault(sb2 => sb2.Id == data.ShippingBoxId) ?? dbContext.ShippingBoxes.FirstOrDefault(sb2 => sb2.Status == ShippingBoxStatus.Open && sb2.Device == data.DeviceId);
 
             try
             {
@@ -1743,7 +1759,7 @@ namespace TabletDirector.Controllers
 
                     AddHistoryCycleCountAddRecord(quan, dev.Data.LastUserName, dev.Data.Name, data.Location, item.ItemNumber, inv.Id);
                 }
-                else
+                else if (inv != null)
                 {
                     using (var context = new DataContext(site.ConnectionString))
                     {
