@@ -27,9 +27,17 @@ namespace TabletDirector.Controllers
 
             if (!string.IsNullOrEmpty(regex))
             {
-                Regex re = new Regex(regex);
+                Regex re = new Regex(regex, RegexOptions.None, TimeSpan.FromSeconds(1));
 
-                Match m = re.Match(scan);
+                Match m;
+                try
+                {
+                    m = re.Match(scan);
+                }
+                catch (RegexMatchTimeoutException)
+                {
+                    return null;
+                }
                 if (m.Success && m.Groups.Count > 1)
                 {
                     var locName = m.Groups[1].Value;
@@ -49,9 +57,17 @@ namespace TabletDirector.Controllers
 
             if (!string.IsNullOrEmpty(regex))
             {
-                Regex re = new Regex(regex);
+                Regex re = new Regex(regex, RegexOptions.None, TimeSpan.FromSeconds(1));
 
-                Match m = re.Match(scan);
+                Match m;
+                try
+                {
+                    m = re.Match(scan);
+                }
+                catch (RegexMatchTimeoutException)
+                {
+                    return null;
+                }
                 if (m.Success && m.Groups.Count > 1)
                 {
                     var cartString = m.Groups[1].Value;
