@@ -59,7 +59,7 @@ namespace TabletDirector.Controllers
 
                 // The count check keeps an order with no lines from being treated as complete,
                 // since the loop above leaves complete true when there is nothing to check.
-                if (complete && orderDetails.Count > 0)
+                if (complete && orderDetails.Count > 0 && orderHeader.OrderStatus != OrderStatus.Complete)
                 {
                     Logger.Debug("All lines are complete, setting header to complete");
                     orderHeader.OrderStatus = OrderStatus.Complete;
@@ -200,7 +200,7 @@ namespace TabletDirector.Controllers
                     }
 
                     // As with the order, an empty batch is never closed.
-                    if (batchComplete && batchDetails.Count > 0)
+                    if (batchComplete && batchDetails.Count > 0 && batch.Status != BatchStatus.Closed)
                     {
                         Logger.Debug("All lines are complete, setting header to complete");
                         // The batch status is saved before the report is built and sent, so a
@@ -213,7 +213,7 @@ namespace TabletDirector.Controllers
                         List<OrderComplete> orders = batch.OrderHeaders.Select(o => new OrderComplete
                         {
                             OrderNumber = o.OrderNumber,
-                            Cart = o.OrderDetails.First().CurrentCart != null ? o.OrderDetails.First().CurrentCart.Label : null,
+                            Cart = o.OrderDetails.Any() && o.OrderDetails.First().CurrentCart != null ? o.OrderDetails.First().CurrentCart.Label : null,
                             BatchName = o.Batch != null ? o.Batch.Name : null,
                             CartCompartment = o.CartCompartment != null ? o.CartCompartment.CompartmentName : null,
                             CartType = o.CartType != null ? o.CartType.Name : null,
