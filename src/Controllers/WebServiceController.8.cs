@@ -38,7 +38,7 @@ namespace TabletDirector.Controllers
                         }
                     }
 
-                    if (cartOrderDetail.OrderHeader.Batch.Status != BatchStatus.InProcess && cartOrderDetail.OrderHeader.Batch.Status != BatchStatus.Available)
+                    if (cartOrderDetail.OrderHeader.Batch == null || (cartOrderDetail.OrderHeader.Batch.Status != BatchStatus.InProcess && cartOrderDetail.OrderHeader.Batch.Status != BatchStatus.Available))
                     {
                         return Json(JsonResponse.Error("Cart Unavailable"), JsonRequestBehavior.AllowGet);
                     }
