@@ -38,6 +38,8 @@ namespace TabletDirector.Controllers
                         if (oh.ShippingBoxes.Any(sb => sb.Status == ShippingBoxStatus.Available && sb.Device.ToUpper() == deviceKey.ToUpper()) &&
                             oh.ShippingBoxes.FirstOrDefault(sb => sb.Status != ShippingBoxStatus.Complete && sb.Device.ToUpper() == deviceKey.ToUpper()) != null)
                         {
+                            var nextBox = oh.ShippingBoxes.First(b => b.Status == ShippingBoxStatus.Available && b.Device.ToUpper() == deviceKey.ToUpper());
+                            nextBox.Status = ShippingBoxStatus.InProcess;
                             db.SaveChanges();
                         }
                     }
@@ -193,7 +195,8 @@ namespace TabletDirector.Controllers
 
             if (boxInEdit)
             {
-                Db.ShippingBoxes.FirstOrDefault(sb1 => sb1.Status == ShippingBoxStatus.Available && sb1.Device.ToUpper() == deviceKey.ToUpper());
+                var nextBox = Db.ShippingBoxes.FirstOrDefault(sb1 => sb1.Status == ShippingBoxStatus.Available && sb1.Device.ToUpper() == deviceKey.ToUpper());
+                if (nextBox != null) nextBox.Status = ShippingBoxStatus.InProcess;
             }
             if (orderHeader.ShippingBoxes.All(b => b.Status == ShippingBoxStatus.Complete))
             {
