@@ -304,6 +304,8 @@ namespace TabletDirector.Controllers
         {
 
             ErrorCheck<Device> dev = VerifyDevice(deviceKey, macAddr);
+            if (dev == null || dev.Data == null)
+                return Json(JsonResponse.Error("Invalid Device"), JsonRequestBehavior.AllowGet);
 
             User user = Db.Users.Find(op.UserId);
             if (user == null)
@@ -371,23 +373,30 @@ namespace TabletDirector.Controllers
 
                 System.Threading.Thread thr = new System.Threading.Thread(() =>
                 {
-                    using (DataContext db2 = new DataContext(site.ConnectionString))
+                    try
                     {
-                        HistoryLog hl = new HistoryLog
+                        using (DataContext db2 = new DataContext(site.ConnectionString))
                         {
-                            Type = HistoryLogRecordType.PullComplete,
-                            User = user.UserName,
-                            Device = dev.Data.Name,
-                            Qty1 = pc.Quantity.ToString(),
-                            UOM = pc.UOM.ToUOMString(),
-                            Location1 = pc.Location,
-                            ItemNumber = pc.ItemNumber,
-                            ItemDescription =  pc.ItemDescription,
-                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                            Attributes = pc.Attributes
-                        };
-                        db2.HistoryLogs.Add(hl);
-                        db2.SaveChanges();
+                            HistoryLog hl = new HistoryLog
+                            {
+                                Type = HistoryLogRecordType.PullComplete,
+                                User = user.UserName,
+                                Device = dev.Data.Name,
+                                Qty1 = pc.Quantity.ToString(),
+                                UOM = pc.UOM.ToUOMString(),
+                                Location1 = pc.Location,
+                                ItemNumber = pc.ItemNumber,
+                                ItemDescription =  pc.ItemDescription,
+                                RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                Attributes = pc.Attributes
+                            };
+                            db2.HistoryLogs.Add(hl);
+                            db2.SaveChanges();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
                 thr.Start();
