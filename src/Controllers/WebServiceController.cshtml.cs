@@ -352,10 +352,10 @@ namespace TabletDirector.Controllers
                         if (cartType.Name == "dynamic")
                         {
                             sbl.Rows =
-                                foundBatch.OrderHeaders.Select(oh => oh.CartCompartment)
+                                foundBatch.OrderHeaders.Select(oh => oh.CartCompartment).Where(cc => cc != null)
                                     .Max(cc => cc.RowIdx);
                             sbl.Cols =
-                                foundBatch.OrderHeaders.Select(oh => oh.CartCompartment).Max(cc => cc.ColIdx);
+                                foundBatch.OrderHeaders.Select(oh => oh.CartCompartment).Where(cc => cc != null).Max(cc => cc.ColIdx);
                         }
                         else
                         {
