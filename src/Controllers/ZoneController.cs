@@ -110,8 +110,13 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission]
         public ActionResult Create(Zone zone)
         {
+            if (SecurityService.GetSecurityLevel(HttpContext.User.Identity.GetUserId(), "ZONE", "CREATE") != TabletDirector.Models.DatabaseModels.SecurityLevel.Edit)
+            {
+                return (new RedirectResult("~/Home/Error?alertError=You do not have permission to create item"));
+            }
             if (!ModelState.IsValid)
             {
                 return View(zone);
@@ -148,8 +153,13 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission]
         public ActionResult Edit(Zone zone)
         {
+            if (SecurityService.GetSecurityLevel(HttpContext.User.Identity.GetUserId(), "ZONE", "EDIT") != TabletDirector.Models.DatabaseModels.SecurityLevel.Edit)
+            {
+                return (new RedirectResult("~/Home/Error?alertError=You do not have permission to edit item"));
+            }
             if (ModelState.IsValid)
             {
 	            if (Db.Zones.Any(b => b.Name == zone.Name && b.Id != zone.Id))
@@ -175,6 +185,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost, ActionName("Delete")]
+        [RolePermission]
         public ActionResult DeleteConfirmed(int id)
         {
             Zone zone = Db.Zones.Find(id);
