@@ -129,7 +129,7 @@ namespace TabletDirector.Helpers
                 else
                 {
                     sb.AppendLine("  $('#" + filter.FilterId + " option:selected').each(function (){");
-                    sb.AppendLine("    data = data + '&" + filter.FilterName + "=' + $(this).val();");
+                    sb.AppendLine("    data = data + '&" + filter.FilterName + "=' + encodeURIComponent($(this).val());");
                     sb.AppendLine("  });");
                 }
                 sb.AppendLine();
