@@ -56,9 +56,11 @@ namespace TabletDirector.Helpers
                                     if (null != prop && prop.CanWrite)
                                     {
                                         // Convert.ChangeType throws on DBNull and on Nullable<>
-                                        // property types, so NULL columns and nullable properties
-                                        // fail here.
-                                        prop.SetValue(newObject, Convert.ChangeType(reader[col], prop.PropertyType), null);
+                                        // property types, so NULL columns set null (the default) and
+                                        // nullable properties convert to their underlying type.
+                                        var value = reader[col];
+                                        var targetType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                                        prop.SetValue(newObject, value == DBNull.Value ? null : Convert.ChangeType(value, targetType), null);
                                     }
                                 }
 
