@@ -74,10 +74,12 @@ namespace TabletDirector.LocalServices
             Db = new DataContext(Site.ConnectionString);
             _settings = Db.AppSettings.FirstOrDefault();
 
-            // Adding to this static dictionary is not locked, so two requests for a new host at
-            // the same moment can both try to add it.
-            if (!LocksDictionary.ContainsKey(RequestContext.Request.Url.Host))
-                LocksDictionary.Add(RequestContext.Request.Url.Host, new object());
+            // Adding to this static dictionary is locked, so only one request adds a new host.
+            lock (LocksDictionary)
+            {
+                if (!LocksDictionary.ContainsKey(RequestContext.Request.Url.Host))
+                    LocksDictionary.Add(RequestContext.Request.Url.Host, new object());
+            }
         }
 
         public abstract IEnumerable<int> AllocateAllOrderLines(List<int> orderDetailIds);
@@ -340,11 +342,12 @@ namespace TabletDirector.LocalServices
                 foreach (var group in linesToClear)
                 {
                     var firstLine = group.First();
-                    // Rows are matched against the order's loaded lines rather than the group
-                    // itself, so an open line that still has a location can also be folded in.
+                    // Rows are matched against the order's loaded lines, limited to the members
+                    // of the group, so only unallocated open lines are folded in.
                     var secondLines =
                         orderHeaders.First(oh => oh.Id == firstLine.OrderHeaderId).OrderDetails.Where(od =>
                             od.Id != firstLine.Id &&
+                            group.Any(g => g.Id == od.Id) &&
                             od.OrderHeaderId == group.Key.OrderHeaderId &&
                             od.LineNumber == group.Key.LineNumber &&
                             od.ItemMasterId == group.Key.ItemMasterId &&
