@@ -137,7 +137,7 @@ namespace TabletDirector.LocalServices
 
                         // Pick-last stock is used only once no other stock with quantity remains
                         // for the item.
-                        if (filterInvs.Where(i => !i.PickLast).OrderBy(i => i.AllocationSequence).ThenByDescending(i => i.Quantity).ToList().Count <= 0)
+                        if ((line.PickLocationId == null || line.PickLocationId == dummyLocationId) && filterInvs.Where(i => !i.PickLast).OrderBy(i => i.AllocationSequence).ThenByDescending(i => i.Quantity).ToList().Count <= 0)
                         {
                             //only pick-last inventory is left, allocate from it
                             foreach (var pickLastInv in filterInvs.OrderBy(i => i.AllocationSequence)
