@@ -70,11 +70,11 @@ namespace TabletDirector.LocalServices
                         }
                     }
 
-                    // Items are handled one after another, while the lines of a single item run in
-                    // parallel against the same stock.
+                    // Items are handled one after another, and the lines of a single item run one
+                    // at a time against the same stock.
                     foreach (var ids in itemLines.Values)
                     {
-                        Parallel.ForEach(ids, id =>
+                        Parallel.ForEach(ids, new ParallelOptions { MaxDegreeOfParallelism = 1 }, id =>
                         {
                             try
                             {
@@ -117,6 +117,7 @@ namespace TabletDirector.LocalServices
                                         // then largest quantity first. Only the first location
                                         // with stock is used. The loop always breaks after one
                                         // assignment or one split.
+                                        bool placed = false;
                                         foreach (var ok in inv.Where(i => !i.PickLast).OrderBy(i => i.AllocationSequence).ThenByDescending(i => i.Quantity).ToList())
                                         {
                                             try
@@ -131,6 +132,7 @@ namespace TabletDirector.LocalServices
                                                             orderdetail.PickLocationId = ok.LocationId;
                                                         }
                                                         pdt.SaveChanges();
+                                                        placed = true;
                                                         break;
                                                     }
                                                     else
@@ -170,6 +172,7 @@ namespace TabletDirector.LocalServices
                                                         pdt.OrderDetails.Add(newOrderDetail);
                                                         pdt.SaveChanges();
                                                         newLines.Add(newOrderDetail);
+                                                        placed = true;
                                                         break;
 
                                                     }
@@ -179,6 +182,7 @@ namespace TabletDirector.LocalServices
                                             }
                                             catch (Exception)
                                             {
+                                                throw;
                                             }
                                         }
 
@@ -187,7 +191,7 @@ namespace TabletDirector.LocalServices
                                         // pick-last stock is used only once nothing else remains.
                                         allInv = GetAllAvailableInventories(new List<int> { orderdetail.ItemMasterId }, false);
                                         inv = allInv.Where(i => i.Quantity > 0).ToList();
-                                        if (inv.Where(i => !i.PickLast).OrderBy(i => i.AllocationSequence).ThenByDescending(i => i.Quantity).ToList().Count > 0)
+                                        if (placed || inv.Where(i => !i.PickLast).OrderBy(i => i.AllocationSequence).ThenByDescending(i => i.Quantity).ToList().Count > 0)
                                         {
                                             return;
                                         }
@@ -248,6 +252,7 @@ namespace TabletDirector.LocalServices
                                             }
                                             catch (Exception)
                                             {
+                                                throw;
                                             }
                                         }
 
