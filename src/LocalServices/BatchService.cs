@@ -360,7 +360,11 @@ namespace TabletDirector.LocalServices
             var batch = Db.Batches.Find(batchId);
 
             // Get the cart type
-            var cartType = batch.OrderHeaders.First();
+            var cartType = batch.OrderHeaders.FirstOrDefault() ?? Db.OrderHeaders.Find(orderHeaderIds.FirstOrDefault());
+            if (cartType == null || cartType.CartType == null)
+            {
+                return false;
+            }
             int maxCarts = cartType.CartType.CartCompartments.Count;
 
             // Get available cart compartments
