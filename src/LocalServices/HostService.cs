@@ -204,8 +204,14 @@ namespace TabletDirector.LocalServices
                     }
 
                     // Returns whatever the host deserialized into ServiceResponse; if the body is
-                    // empty or does not parse, Data can be null even with a 200 status, and
-                    // callers dereference it without a check.
+                    // empty or does not parse, Data can be null even with a 200 status, which is
+                    // reported as a failure.
+                    if (response.Data == null)
+                    {
+                        Logger.Error("An empty or unreadable host response was received For: {0}", hostTrigger.TriggerType);
+                        return new ServiceResponse() { ErrorCode = 1, Message = string.Format("Could not read host response for {0}", hostTrigger.TriggerType) };
+                    }
+
                     return response.Data;
                 }
                 catch (Exception ex)
