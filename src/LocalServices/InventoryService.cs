@@ -265,6 +265,7 @@ namespace TabletDirector.LocalServices
                             };
 
                             histLogList.Add(hlr);
+                            _db.HistoryLogs.Add(hlr);
 
                             _db.Inventories.Remove(inventoryRecord);
                         }
@@ -533,8 +534,7 @@ namespace TabletDirector.LocalServices
                     Db.HistoryLogs.Add(historyLog);
                     Db.Inventories.Add(inventoryRecord);
                 }
-                // A save failure is written to the console only, and the method still returns
-                // true.
+                // A save failure is written to the console, and the method returns false.
                 try
                 {
                     Db.SaveChanges();
@@ -542,6 +542,7 @@ namespace TabletDirector.LocalServices
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
+                    return false;
                 }
                 
             }
@@ -605,6 +606,7 @@ namespace TabletDirector.LocalServices
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
+                    return false;
                 }
 
             }
@@ -716,9 +718,10 @@ namespace TabletDirector.LocalServices
         {
             Logger.Debug("MoveInventory - FromLocId: {0} ToLocId: {1} ItemId: {2} QTY: {3}", fromLocationId, toLocationId, itemMasterId, quantity);
             // The source record is read before the removal, which may delete it, because its
-            // ItemMaster is needed for the move log. If there is no record, the log step throws
-            // after the stock has already moved.
+            // ItemMaster is needed for the move log. Without a record, the item is looked up
+            // directly.
             var inventory = GetInventory(fromLocationId, itemMasterId).FirstOrDefault();
+            var itemMaster = inventory != null ? inventory.ItemMaster : Db.ItemMasters.Find(itemMasterId);
             var fromLocation = Db.Locations.Find(fromLocationId);
             var toLocation = Db.Locations.Find(toLocationId);
             // Removal comes first, so a shortfall at the source stops the move before anything is
@@ -734,8 +737,8 @@ namespace TabletDirector.LocalServices
                     RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
                     Location1 = fromLocation.Name,
                     Location2 = toLocation.Name,
-                    ItemNumber = inventory.ItemMaster.ItemNumber,
-                    ItemDescription = inventory.ItemMaster.ItemDescription,
+                    ItemNumber = itemMaster.ItemNumber,
+                    ItemDescription = itemMaster.ItemDescription,
                     Qty1 = quantity.ToString(),
                     UOM = UOM.Each.ToUOMString(),
                     DateTime1 = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
@@ -756,13 +759,13 @@ namespace TabletDirector.LocalServices
             // The old quantity is the sum across all records for the pair.
             var oldQty = invList.Count == 0 ? 0 : invList.Sum(i => i.Quantity);
 
-            // 0 clears every record. A rise sets the new total through UpdateInventory. A drop
+            // 0 clears every record. A rise adds the difference through AddInventory. A drop
             // removes the difference FIFO; for example, 10 to 4 removes 6 from the oldest records.
             // The result is always true.
             if (newQuantity == 0)
                 ClearInventory(locationId, itemMasterId);
             else if (newQuantity >= oldQty)
-                UpdateInventory(locationId, itemMasterId, newQuantity, userId, createDateTime);
+                AddInventory(locationId, itemMasterId, newQuantity - oldQty, userId, createDateTime);
             else if (newQuantity < oldQty)
                 DeleteInventory(locationId, itemMasterId, oldQty - newQuantity);
 
@@ -1333,9 +1336,9 @@ namespace TabletDirector.LocalServices
                                 queRecord.Operation = QueueOperation.Replenishment;
                                 queRecord.Status = QueueStatus.Available;
 
-                                // The queued amount is always RestockQuantity, even when the slot
-                                // is S2.
-                                queRecord.Qty = inventory.ItemMaster.RestockQuantity;
+                                // The queued amount is RestockQuantityM for an S2 slot and
+                                // RestockQuantity otherwise.
+                                queRecord.Qty = inventory.Location.Size == LocationSize.S2 ? inventory.ItemMaster.RestockQuantityM : inventory.ItemMaster.RestockQuantity;
 
                                 queRecord.State = QueueRecordState.NotStarted;
                                 queRecord.RecordDateTime = DateTime.Now;
@@ -1439,10 +1442,10 @@ namespace TabletDirector.LocalServices
                     var zoneQty = (item.Inventories.Where(i =>
                            ((i.Location.ZoneId == item.ReplenishmentZoneId) ||
                             (i.Location.PutawayZoneId == item.ReplenishmentZoneId))).Sum(i => i.Quantity));
-                    // A location counts as outside when either its ZoneId or its PutawayZoneId
-                    // differs from the replenishment zone. Hold locations are included.
+                    // A location counts as outside when neither its ZoneId nor its PutawayZoneId
+                    // matches the replenishment zone. Hold locations are included.
                     if (item.Inventories.Where(i =>
-                           ((i.Location.ZoneId != item.ReplenishmentZoneId) ||
+                           ((i.Location.ZoneId != item.ReplenishmentZoneId) &&
                             (i.Location.PutawayZoneId != item.ReplenishmentZoneId))).Sum(i => i.Quantity) > 0)
                     {
                         var rl = new RestockLocation()
@@ -1581,10 +1584,10 @@ namespace TabletDirector.LocalServices
                     .Where(i => i.EnableRestock && i.ReplenishmentZoneId != null)
                     .ToList();
 
-                // The batch count is derived from items that hold inventory records, while the
-                // batches page through every item on orders. For example, 1200 such items gives
+                // The batch count is derived from every item on orders, matching the paging
+                // below. For example, 1200 such items gives
                 // 1200 / 500 + 1 = 3 batches of up to 500.
-                int num = (itemsOnOrders.Where(i => i.Inventories.Count > 0).ToList().Count / 500) + 1;
+                int num = (itemsOnOrders.Count / 500) + 1;
 
 
                 for (int index = 0; index < num; index++)
