@@ -202,11 +202,13 @@ namespace TabletDirector.LocalServices
         /// <summary>
         /// Completes an order: marks it and its open lines complete, reports each line and the
         /// whole order to the host, and closes the batch when every order in it is complete. Any
-        /// exception is swallowed, so a failure part way leaves the changes saved up to that point
-        /// and sends nothing after it.
+        /// exception is swallowed; a failure part way sets the order status back so a retry runs
+        /// again, keeps the other changes saved up to that point and sends nothing after it.
         /// </summary>
         public void CompleteOrder(int id)
         {
+            OrderStatus? previousStatus = null;
+            DateTime? previousCompletedDateTime = null;
             try
             {
                 
@@ -218,10 +220,12 @@ namespace TabletDirector.LocalServices
                     // An order that is already complete returns here, so completing twice sends no
                     // second report to the host.
                     if (order.OrderStatus == OrderStatus.Complete) return;
+                    previousStatus = order.OrderStatus;
+                    previousCompletedDateTime = order.CompletedDateTime;
                     order.OrderStatus = OrderStatus.Complete;
                     order.CompletedDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings);
-                    // The header status is saved before any line is processed, so a later failure
-                    // still leaves the order Complete.
+                    // The header status is saved before any line is processed; after a later
+                    // failure the catch below sets it back.
                     masterServiceDb.SaveChanges();
                     // The cart of the first line that has one is lent to lines without a cart, so
                     // their zero picks carry a cart label.
@@ -345,7 +349,7 @@ namespace TabletDirector.LocalServices
                     var orderComplete = new OrderComplete
                     {
                         OrderNumber = order.OrderNumber,
-                        Cart = order.OrderDetails.First().CurrentCart != null ? order.OrderDetails.First().CurrentCart.Label : null,
+                        Cart = order.OrderDetails.Any() && order.OrderDetails.First().CurrentCart != null ? order.OrderDetails.First().CurrentCart.Label : null,
                         BatchName = order.Batch == null ? null : order.Batch.Name,
                         CartCompartment = order.CartCompartment == null ? null : order.CartCompartment.CompartmentName,
                         CartType = order.CartType == null ? null : order.CartType.Name,
@@ -441,6 +445,22 @@ namespace TabletDirector.LocalServices
             }
             catch (Exception)
             {
+                if (previousStatus != null)
+                {
+                    try
+                    {
+                        using (var restoreDb = new DataContext(site.ConnectionString))
+                        {
+                            var restoreOrder = restoreDb.OrderHeaders.Find(id);
+                            restoreOrder.OrderStatus = previousStatus.Value;
+                            restoreOrder.CompletedDateTime = previousCompletedDateTime;
+                            restoreDb.SaveChanges();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
         }
 
@@ -470,9 +490,9 @@ namespace TabletDirector.LocalServices
                 ItemMasterId = line.ItemMasterId,
                 LineNumber = line.LineNumber,
                 Notes = line.Notes,
-                OrderDetailLotSerials = line.OrderDetailLotSerials,
-                OrderDetailPicks = line.OrderDetailPicks,
-                OrderDetailTags = line.OrderDetailTags,
+                OrderDetailLotSerials = line.OrderDetailLotSerials.Take(0).ToList(),
+                OrderDetailPicks = line.OrderDetailPicks.Take(0).ToList(),
+                OrderDetailTags = line.OrderDetailTags.Take(0).ToList(),
                 OrderHeader = line.OrderHeader,
                 OrderHeaderId = line.OrderHeaderId,
                 PickActive = line.PickActive,
@@ -484,7 +504,7 @@ namespace TabletDirector.LocalServices
                 Printed = line.Printed,
                 Quantity = line.Quantity,
                 Sequence = line.Sequence,
-                ShippingBoxItems = line.ShippingBoxItems,
+                ShippingBoxItems = line.ShippingBoxItems.Take(0).ToList(),
                 VerifiedUser = line.VerifiedUser,
                 VerifiedUserId = line.VerifiedUserId,
                 VerifyStatus = line.VerifyStatus,
