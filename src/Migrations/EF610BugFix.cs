@@ -127,13 +127,13 @@ namespace TabletDirector.Migrations
         }
         
         /// <summary>
-        /// Drops exactly the indexes Up created, in the same order Up dropped them. It does not
-        /// recreate anything, so after rolling back none of these indexes exist.
+        /// Drops exactly the indexes Up created, in the same order Up dropped them, and then
+        /// recreates the same single-column indexes so the rollback leaves them in place.
         /// </summary>
         public override void Down()
         {
-            // Each line here mirrors a CreateIndex in Up. When a create is added to Up, a matching
-            // drop belongs here.
+            // Each drop here mirrors a CreateIndex in Up. When a create is added to Up, a matching
+            // drop and create belong here.
             DropIndex("dbo.ZoneItemMasters", new[] { "ItemMaster_Id" });
             DropIndex("dbo.ZoneItemMasters", new[] { "Zone_Id" });
             DropIndex("dbo.CycleCounts", new[] { "UserId" });
@@ -185,6 +185,57 @@ namespace TabletDirector.Migrations
             DropIndex("dbo.OrderHeaders", new[] { "BatchId" });
             DropIndex("dbo.OrderHeaders", new[] { "CartTypeId" });
             DropIndex("dbo.OrderHeaders", new[] { "VendorId" });
+            CreateIndex("dbo.OrderHeaders", "VendorId");
+            CreateIndex("dbo.OrderHeaders", "CartTypeId");
+            CreateIndex("dbo.OrderHeaders", "BatchId");
+            CreateIndex("dbo.OrderHeaders", "CartCompartmentId");
+            CreateIndex("dbo.CartCompartments", "CartTypeId");
+            CreateIndex("dbo.Locations", "ZoneId");
+            CreateIndex("dbo.Locations", "OrderHeaderId");
+            CreateIndex("dbo.Locations", "HomeLocationId");
+            CreateIndex("dbo.OrderDetails", "OrderHeaderId");
+            CreateIndex("dbo.OrderDetails", "DeviceId");
+            CreateIndex("dbo.OrderDetails", "ItemMasterId");
+            CreateIndex("dbo.OrderDetails", "PickLocationId");
+            CreateIndex("dbo.OrderDetails", "HomeLocationId");
+            CreateIndex("dbo.OrderDetails", "CurrentCartId");
+            CreateIndex("dbo.OrderDetails", "PreviousCartId");
+            CreateIndex("dbo.OrderDetails", "VerifiedUserId");
+            CreateIndex("dbo.OrderDetails", "OverrideZoneId");
+            CreateIndex("dbo.Carts", "CartTypeId");
+            CreateIndex("dbo.PoDetailReceipts", "PoDetailId");
+            CreateIndex("dbo.PoDetailReceipts", "ReceivedLocationId");
+            CreateIndex("dbo.PoDetailReceipts", "ReceivedCartId");
+            CreateIndex("dbo.PoDetailReceipts", "ReceivedUserId");
+            CreateIndex("dbo.PoDetailReceipts", "PutawayLocationId");
+            CreateIndex("dbo.PoDetailReceipts", "PutawayUserId");
+            CreateIndex("dbo.PoDetails", "PoHeaderId");
+            CreateIndex("dbo.PoDetails", "ItemMasterId");
+            CreateIndex("dbo.Inventories", "UserId");
+            CreateIndex("dbo.Inventories", "ItemMasterId");
+            CreateIndex("dbo.Inventories", "LocationId");
+            CreateIndex("dbo.Users", "GroupId");
+            CreateIndex("dbo.Groups", "VendorId");
+            CreateIndex("dbo.PoHeaders", "VendorId");
+            CreateIndex("dbo.PoHeaders", "DeviceId");
+            CreateIndex("dbo.Devices", "LocationId");
+            CreateIndex("dbo.OrderDetailPicks", "UserId");
+            CreateIndex("dbo.OrderDetailPicks", "OrderDetailId");
+            CreateIndex("dbo.UserZones", "UserId");
+            CreateIndex("dbo.UserZones", "ZoneId");
+            CreateIndex("dbo.ItemAlias", "ItemMasterId");
+            CreateIndex("dbo.ItemSlots", "ItemMasterId");
+            CreateIndex("dbo.ItemSlots", "LocationId");
+            CreateIndex("dbo.OrderDetailLotSerials", "OrderDetailId");
+            CreateIndex("dbo.OrderDetailTags", "OrderDetailId");
+            CreateIndex("dbo.ShippingBoxItems", "ShippingBoxId");
+            CreateIndex("dbo.ShippingBoxItems", "OrderDetailId");
+            CreateIndex("dbo.ShippingBoxes", "OrderHeaderId");
+            CreateIndex("dbo.CycleCounts", "LocationId");
+            CreateIndex("dbo.CycleCounts", "ItemMasterId");
+            CreateIndex("dbo.CycleCounts", "UserId");
+            CreateIndex("dbo.ZoneItemMasters", "Zone_Id");
+            CreateIndex("dbo.ZoneItemMasters", "ItemMaster_Id");
         }
     }
 }
