@@ -8,6 +8,7 @@ namespace TabletDirector.Migrations
         public override void Up()
         {
             // Fails on any existing cart whose Label is null, so fill those first.
+            Sql("UPDATE dbo.Carts SET Label = N'' WHERE Label IS NULL");
             AlterColumn("dbo.Carts", "Label", c => c.String(nullable: false));
         }
         
