@@ -42,12 +42,17 @@ namespace TabletDirector.Migrations {
         
         public override void Down()
         {
-            // Adding a non-nullable column fills existing rows with 0, and nothing copies the data
-            // back from ItemMetadatas, so rows that survive rollback lose their link and details.
+            // Adding a non-nullable column fills existing rows with 0; the link and details are
+            // then copied back from ItemMetadatas before that table is dropped.
             AddColumn("dbo.ItemAlias", "ItemMasterId", c => c.Int(nullable: false));
             AddColumn("dbo.ItemAlias", "Quantity", c => c.Int(nullable: false));
             AddColumn("dbo.ItemAlias", "UnitOfMeasure", c => c.String());
             AddColumn("dbo.ItemAlias", "Description", c => c.String());
+            Sql(@"UPDATE a
+                  SET    a.ItemMasterId = m.ItemMaster_Id, a.Quantity = m.Quantity,
+                         a.UnitOfMeasure = m.UnitOfMeasure, a.Description = m.Description
+                  FROM   ItemAlias a
+                  INNER JOIN ItemMetadatas m ON m.ItemAliasId = a.Id");
             DropForeignKey("dbo.ItemMasters", "ItemAlias_Id", "dbo.ItemAlias");
             DropForeignKey("dbo.ItemMetadatas", "ItemMaster_Id", "dbo.ItemMasters");
             DropIndex("dbo.ItemMetadatas", new[] { "ItemMaster_Id" });
