@@ -142,9 +142,9 @@ namespace TabletDirector.Models.ImportModels
                 {
                     if (prop.PropertyType == typeof(string))
                     {
-                        // Strings are wrapped in quotes but embedded quotes are not escaped, so a
-                        // value holding a quote changes how the row parses.
-                        sb.Append("\"" + prop.GetValue(item, null) + "\"" + ",");
+                        // Strings are wrapped in quotes and embedded quotes are doubled, so a
+                        // value holding a quote keeps the row layout.
+                        sb.Append("\"" + Convert.ToString(prop.GetValue(item, null)).Replace("\"", "\"\"") + "\"" + ",");
                     }
                     else if (prop.PropertyType == typeof(UOM))
                     {
@@ -275,9 +275,9 @@ namespace TabletDirector.Models.ImportModels
 
             foreach (var flat in flatList)
             {
-                // The match compares the raw row value, while the stored ItemNumber was trimmed by
-                // the string map, so a row whose number has outer spaces starts a separate item.
-                var item = items.FirstOrDefault(x => x.ItemNumber == flat.ItemNumber);
+                // The match compares the row value trimmed the same way the string map trims the
+                // stored ItemNumber, so outer spaces do not start a separate item.
+                var item = items.FirstOrDefault(x => x.ItemNumber == (flat.ItemNumber ?? "").Trim());
                 if (item == null)
                 {
                     item = Mapper.Map<FlatImportItem, ImportItemMaster>(flat);
@@ -569,7 +569,7 @@ namespace TabletDirector.Models.ImportModels
                 {
                     if (prop.PropertyType == typeof(string))
                     {
-                        sb.Append("\"" + prop.GetValue(order, null) + "\"" + ",");
+                        sb.Append("\"" + Convert.ToString(prop.GetValue(order, null)).Replace("\"", "\"\"") + "\"" + ",");
                     }
                     else
                     {
@@ -708,9 +708,9 @@ namespace TabletDirector.Models.ImportModels
 
             foreach (FlatImportOrder flat in flatList)
             {
-                // Compares the untrimmed row value with the trimmed stored number, so outer spaces
-                // split one order into two headers.
-                ImportOrderHeader header = headers.FirstOrDefault(o => o.OrderNumber == flat.OrderNumber);
+                // Compares the trimmed row value with the trimmed stored number, so outer spaces
+                // do not split one order into two headers.
+                ImportOrderHeader header = headers.FirstOrDefault(o => o.OrderNumber == flat.OrderNumber?.Trim());
                 if (header == null)
                 {
                     header = Mapper.Map<FlatImportOrder, ImportOrderHeader>(flat);
