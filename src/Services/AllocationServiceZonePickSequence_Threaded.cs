@@ -96,9 +96,8 @@ namespace TabletDirector.Services
                                         else
                                         {
                                             // A line whose header has no area is left unallocated,
-                                            // and this return also ends the remaining lines in
-                                            // this item's group.
-                                            return;
+                                            // and the remaining lines in this item's group carry on.
+                                            continue;
                                         }
                                         var detailQuantity = detail.Quantity; // store total quantity from order
 
