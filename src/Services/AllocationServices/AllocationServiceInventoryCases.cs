@@ -444,11 +444,12 @@ namespace TabletDirector.Services.AllocationServices
                     
                     dContext.SaveChanges();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Any failure outside the per-line handlers returns null instead of the undo
-                    // list.
-                    return null;
+                    // Any failure outside the per-line handlers is logged and the undo list
+                    // gathered so far is returned.
+                    this.Logger.ErrorException("Allocation Error", ex);
+                    return undoItems;
                 }
             }
 
