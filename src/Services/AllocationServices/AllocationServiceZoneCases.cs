@@ -126,10 +126,9 @@ namespace TabletDirector.Services.AllocationServices
                                         }
                                         else
                                         {
-                                            // This returns from the worker lambda, not from the
-                                            // method. Any remaining lines of this item group are
-                                            // skipped, while other item groups keep running.
-                                            return;
+                                            // This skips only the current line. The remaining lines
+                                            // of this item group and other item groups keep running.
+                                            continue;
                                         }
                                         // set remainingQuantity equal to how much is in this pick line
                                         var remainingQuantity = detail.Quantity;
@@ -179,6 +178,7 @@ namespace TabletDirector.Services.AllocationServices
                                                     DeviceId = detail.DeviceId,
                                                     OrderDetailPicks = new List<OrderDetailPick>(),
                                                     HostId = detail.HostId,
+                                                    UnitOfMeasure = detail.UnitOfMeasure,
                                                     PresentationPriority = detail.PresentationPriority,
                                                     Color = detail.Color
                                                 };
@@ -233,7 +233,7 @@ namespace TabletDirector.Services.AllocationServices
                                         }
                                         else
                                         {
-                                            return;
+                                            continue;
                                         }
                                         // If any case stock is in the area, the line is split
                                         // across locations. Otherwise it falls through to the
