@@ -157,6 +157,7 @@ namespace TabletDirector.Services.DataServices
             var pageToDelete = context.Pages.Where(p => p.Description == "Po Detail Receipt Delete").ToList();
             if (pageToDelete.Count > 1) {
                 context.Pages.Remove(pageToDelete.First());
+                context.SaveChanges();
             }
 
             // With zero or one matching row left, this inserts the page or updates it in place.
