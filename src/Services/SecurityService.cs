@@ -72,7 +72,8 @@ namespace TabletDirector.Services
             var hostName = RequestContext.Request.Url.Host;
             // Matches the request host or any standalone site, so a standalone record can be
             // picked even when the host names another site.
-            var site = masterDb.Sites.FirstOrDefault(s => s.HostName == hostName || s.IsStandalone == true);
+            var site = masterDb.Sites.FirstOrDefault(s => s.HostName == hostName || s.IsStandalone == true)
+                       ?? masterDb.Sites.FirstOrDefault();
             ApplicationDbContext appsDB = null;
 
             if (!site.IsStandalone)
@@ -110,7 +111,8 @@ namespace TabletDirector.Services
             UserManager<ApplicationUser> userManager = null;
 
             var hostName = RequestContext.Request.Url.Host;
-            var site = masterDb.Sites.FirstOrDefault(s => s.HostName == hostName || s.IsStandalone == true);
+            var site = masterDb.Sites.FirstOrDefault(s => s.HostName == hostName || s.IsStandalone == true)
+                       ?? masterDb.Sites.FirstOrDefault();
             ApplicationDbContext appsDB = null;
 
             if (!site.IsStandalone)
