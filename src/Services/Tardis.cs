@@ -68,7 +68,9 @@ namespace TabletDirector.Services
         /// </summary>
         public void AddJob(string jobName, int interval, string type)
         {
-            IJobDetail job = null;
+            IJobDetail job = JobBuilder.Create(Type.GetType(type, true))
+                .WithIdentity(jobName + "_job")
+                .Build();
             // The trigger is named jobName plus "_trigger", while lookups elsewhere search for
             // jobName plus "_job".
             ITrigger trigger = TriggerBuilder.Create()
@@ -86,7 +88,9 @@ namespace TabletDirector.Services
         /// </summary>
         public void AddJob(string jobName, string cronSchedule, string type)
         {
-            IJobDetail job = null;
+            IJobDetail job = JobBuilder.Create(Type.GetType(type, true))
+                .WithIdentity(jobName + "_job")
+                .Build();
             ITrigger trigger = TriggerBuilder.Create()
     .WithIdentity(jobName + "_trigger")
    .WithSchedule(
