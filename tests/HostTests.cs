@@ -121,8 +121,8 @@ namespace TabletDirector.Tests
             var a = Rows.Insert("hostmessages", new { messagetype = 105, message = "m1", url = "http://old/", createdatetime = DateTime.UtcNow });
             var b = Rows.Insert("hostmessages", new { messagetype = 105, message = "m2", url = "http://old/", createdatetime = DateTime.UtcNow });
 
-            var r = Web.Send("POST", "/HostMessage/UpdateSelectedMessages", "HostMessageId=" + a + "&SetHttpMethod=PUT&SetUrl=http%3A%2F%2F127.0.0.1%2Fnew", SiteRows.Form, true);
-            Web.Send("POST", "/HostMessage/DeleteMessages", "HostMessageId=" + b, SiteRows.Form, true);
+            var r = Web.Send("POST", "/HostMessage/UpdateSelectedMessages", "HostMessageId=" + a + "&SetHttpMethod=PUT&SetUrl=http%3A%2F%2F127.0.0.1%2Fnew", SiteRows.Form, true, Web.Admin);
+            Web.Send("POST", "/HostMessage/DeleteMessages", "HostMessageId=" + b, SiteRows.Form, true, Web.Admin);
 
             StringAssert.Contains("Updated 1 Messages", Uri.UnescapeDataString(r.Header("Location")).Replace('+', ' '));
             Assert.That(SiteRows.Rows("SELECT url, httpmethod FROM hostmessages WHERE id = @p0", a)[0], Is.EqualTo(new object[] { "http://127.0.0.1/new", 2 }));

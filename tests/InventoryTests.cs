@@ -61,16 +61,16 @@ namespace TabletDirector.Tests
         {
             var item = Rows.Item("INC");
             var loc = Rows.Location("INCL");
-            var r = Rows.Post("/Inventory/Create", "LocationId=" + loc + "&ItemMasterId=" + item.Item1 + "&Quantity=5");
+            var r = Rows.Post("/Inventory/Create", "LocationId=" + loc + "&ItemMasterId=" + item.Item1 + "&Quantity=5", Web.Admin);
             StringAssert.EndsWith("/Inventory", Rows.Redirect(r));
             var id = Rows.Scalar("SELECT id FROM inventories WHERE itemmasterid = @i", new { i = item.Item1 });
 
             using (Rows.Settings(new { storeinventoryrecords = true, trackinventory = true }))
-                r = Rows.Post("/Inventory/Edit/" + id, "Id=" + id + "&LocationId=" + loc + "&ItemMasterId=" + item.Item1 + "&Quantity=8");
+                r = Rows.Post("/Inventory/Edit/" + id, "Id=" + id + "&LocationId=" + loc + "&ItemMasterId=" + item.Item1 + "&Quantity=8", Web.Admin);
             StringAssert.EndsWith("/Inventory/Edit/" + id, Rows.Redirect(r));
             Assert.AreEqual(8, Rows.Scalar("SELECT quantity FROM inventories WHERE id = @i", new { i = id }));
 
-            Rows.Post("/Inventory/Delete/" + id, "id=" + id);
+            Rows.Post("/Inventory/Delete/" + id, "id=" + id, Web.Admin);
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM inventories WHERE id = @i", new { i = id }));
         }
 
@@ -87,7 +87,7 @@ namespace TabletDirector.Tests
 
             using (Rows.Trigger(8, 2))
             using (Rows.Settings(new { storeinventoryrecords = true, trackinventory = true }))
-                Assert.AreEqual("Success", Rows.Post("/Inventory/CycleCountAction", "Action=apply&Items[0].LocationId=" + loc + "&Items[0].ByItem=false&Items[0].CycleCountId=" + count).Body);
+                Assert.AreEqual("Success", Rows.Post("/Inventory/CycleCountAction", "Action=apply&Items[0].LocationId=" + loc + "&Items[0].ByItem=false&Items[0].CycleCountId=" + count, Web.Admin).Body);
             Assert.AreEqual(6, Rows.Scalar("SELECT quantity FROM inventories WHERE id = @i", new { i = inv }));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM cyclecounts WHERE id = @c", new { c = count }));
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM historylogs WHERE type = 4 AND itemnumber = @n AND qty1 = '10' AND qty2 = '6'", new { n = item.Item2 }));
@@ -101,7 +101,7 @@ namespace TabletDirector.Tests
             var user = Rows.Insert("users", new { username = Rows.Unique("counter"), passkey = Rows.Unique("") });
             Rows.Insert("cyclecounts", new { locationid = loc, itemmasterid = item.Item1, userid = user, quantity = 1, oldquantity = 3, counteddatetime = System.DateTime.Now });
             Rows.Exec("UPDATE locations SET cyclecountstatus = 1 WHERE id = @l", new { l = loc });
-            Assert.AreEqual("Success", Rows.Post("/Inventory/CycleCountAction", "Action=cancel&Items[0].LocationId=" + loc + "&Items[0].ByItem=false").Body);
+            Assert.AreEqual("Success", Rows.Post("/Inventory/CycleCountAction", "Action=cancel&Items[0].LocationId=" + loc + "&Items[0].ByItem=false", Web.Admin).Body);
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM cyclecounts WHERE locationid = @l", new { l = loc }));
             Assert.AreEqual(0, Rows.Scalar("SELECT cyclecountstatus FROM locations WHERE id = @l", new { l = loc }));
             Assert.AreEqual(3, Rows.Scalar("SELECT quantity FROM inventories WHERE locationid = @l", new { l = loc }));

@@ -30,7 +30,7 @@ namespace TabletDirector.Tests
             StringAssert.Contains(value, Web.Send("GET", "/ItemAlias/Suggest?term=" + value, withoutLicenseGate: true).Body);
 
             var metaOfA = Rows.Scalar("SELECT id FROM itemmetadatas WHERE itemmasterid = @i", new { i = a.Item1 });
-            var r = Rows.Post("/ItemAlias/SaveSelectedNew", "itemMetadataId=" + metaOfA + "&actionMethod=delete");
+            var r = Rows.Post("/ItemAlias/SaveSelectedNew", "itemMetadataId=" + metaOfA + "&actionMethod=delete", Web.Admin);
             StringAssert.Contains("\"hasError\":false", r.Body);
 
             var rest = JArray.Parse(Web.Send("GET", "/ItemAlias/AliasList?value=" + value, withoutLicenseGate: true).Body);
@@ -102,7 +102,7 @@ namespace TabletDirector.Tests
         [Test]
         public void SaveSelectedNewWithoutSelectionIsAnError()
         {
-            StringAssert.Contains("No Aliases selected", Rows.Post("/ItemAlias/SaveSelectedNew", "actionMethod=delete").Body);
+            StringAssert.Contains("No Aliases selected", Rows.Post("/ItemAlias/SaveSelectedNew", "actionMethod=delete", Web.Admin).Body);
         }
     }
 }

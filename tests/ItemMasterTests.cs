@@ -62,7 +62,7 @@ namespace TabletDirector.Tests
         {
             var number = Rows.Unique("NEW");
             var zone = Rows.Insert("zones", new { name = Rows.Unique("Z") });
-            var r = Rows.Post("/ItemMaster/Create", "ItemNumber=" + number + "&ItemDescription=New+item&selectedZoneIds=" + zone);
+            var r = Rows.Post("/ItemMaster/Create", "ItemNumber=" + number + "&ItemDescription=New+item&selectedZoneIds=" + zone, Web.Admin);
             Assert.AreEqual(302, r.Status, r.Body);
             var id = Rows.Scalar("SELECT id FROM itemmasters WHERE itemnumber = @n", new { n = number });
             StringAssert.EndsWith("/ItemMaster/Edit/" + id, Rows.Redirect(r));
@@ -70,11 +70,11 @@ namespace TabletDirector.Tests
             Assert.IsTrue(Rows.Eventually("SELECT count(*) FROM historylogs WHERE itemnumber = @n AND type = 19", new { n = number }));
 
             var other = Rows.Item("NEWB");
-            Assert.AreEqual(302, Rows.Post("/ItemMaster/Edit/" + other.Item1, "Id=" + other.Item1 + "&ItemNumber=" + other.Item2 + "&ItemDescription=B&selectedZoneIds=" + zone).Status);
+            Assert.AreEqual(302, Rows.Post("/ItemMaster/Edit/" + other.Item1, "Id=" + other.Item1 + "&ItemNumber=" + other.Item2 + "&ItemDescription=B&selectedZoneIds=" + zone, Web.Admin).Status);
             Assert.AreEqual(2L, Rows.Scalar("SELECT count(*) FROM itemmasterzones WHERE zone_id = @z", new { z = zone }));
             StringAssert.Contains("value=\"" + zone + "\" checked", Rows.Get("/ItemMaster/Edit/" + id).Body);
 
-            StringAssert.Contains("Success", Rows.Post("/ItemMaster/SaveSelected", "itemIds=" + id + "&actionMethod=deleteItems").Body);
+            StringAssert.Contains("Success", Rows.Post("/ItemMaster/SaveSelected", "itemIds=" + id + "&actionMethod=deleteItems", Web.Admin).Body);
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemmasters WHERE id = @i", new { i = id }));
             Assert.AreEqual(other.Item1, Rows.Scalar("SELECT itemmaster_id FROM itemmasterzones WHERE zone_id = @z", new { z = zone }));
         }
@@ -85,15 +85,15 @@ namespace TabletDirector.Tests
             var item = Rows.Item("DUP");
             var alias = Rows.Unique("ALIAS");
             Rows.Insert("itemalias", new { value = alias });
-            StringAssert.Contains("same Item Number already exists", Rows.Post("/ItemMaster/Create", "ItemNumber=" + item.Item2).Body);
-            StringAssert.Contains("An Alias with this Item Number exists", Rows.Post("/ItemMaster/Create", "ItemNumber=" + alias).Body);
+            StringAssert.Contains("same Item Number already exists", Rows.Post("/ItemMaster/Create", "ItemNumber=" + item.Item2, Web.Admin).Body);
+            StringAssert.Contains("An Alias with this Item Number exists", Rows.Post("/ItemMaster/Create", "ItemNumber=" + alias, Web.Admin).Body);
         }
 
         [Test]
         public void EditSavesTheItem()
         {
             var item = Rows.Item("EDT");
-            var r = Rows.Post("/ItemMaster/Edit/" + item.Item1, "Id=" + item.Item1 + "&ItemNumber=" + item.Item2 + "&ItemDescription=Changed&MasterQuantity=3");
+            var r = Rows.Post("/ItemMaster/Edit/" + item.Item1, "Id=" + item.Item1 + "&ItemNumber=" + item.Item2 + "&ItemDescription=Changed&MasterQuantity=3", Web.Admin);
             Assert.AreEqual(302, r.Status, r.Body);
             Assert.AreEqual("Changed", Rows.Scalar("SELECT itemdescription FROM itemmasters WHERE id = @i", new { i = item.Item1 }));
         }
@@ -159,12 +159,12 @@ namespace TabletDirector.Tests
             var a = Rows.Item("SELA");
             var b = Rows.Item("SELB");
             var other = Rows.Item("SELC");
-            Rows.Post("/ItemMaster/SaveSelected", "itemIds=" + a.Item1 + "&itemIds=" + b.Item1 + "&actionMethod=setCaseQty&qty=12");
+            Rows.Post("/ItemMaster/SaveSelected", "itemIds=" + a.Item1 + "&itemIds=" + b.Item1 + "&actionMethod=setCaseQty&qty=12", Web.Admin);
             Assert.AreEqual(2L, Rows.Scalar("SELECT count(*) FROM itemmasters WHERE casequantity = 12 AND id IN (@a, @b)", new { a = a.Item1, b = b.Item1 }));
             Assert.IsNull(Rows.Scalar("SELECT casequantity FROM itemmasters WHERE id = @i", new { i = other.Item1 }));
 
             Rows.Insert("inventories", new { itemmasterid = a.Item1, locationid = Rows.Location("SELL"), quantity = 4 });
-            Rows.Post("/ItemMaster/SaveSelected", "itemIds=" + a.Item1 + "&actionMethod=setCycleCount");
+            Rows.Post("/ItemMaster/SaveSelected", "itemIds=" + a.Item1 + "&actionMethod=setCycleCount", Web.Admin);
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM queues WHERE itemmasterid = @i AND operation = 0", new { i = a.Item1 }));
         }
     }

@@ -31,11 +31,11 @@ namespace TabletDirector.Tests
             int home, printer, detail;
             var item = PrePick(out home, out printer, out detail);
             using (Rows.Trigger(12, 2))
-                StringAssert.Contains("alertMsg=Printed%202%20Pre-Pick%20Labels", Rows.Redirect(Web.Send("GET", "/Label/PrintPrePicks?locationId=" + home + "&printerId=" + printer, withoutLicenseGate: true)));
+                StringAssert.Contains("alertMsg=Printed%202%20Pre-Pick%20Labels", Rows.Redirect(Web.Send("GET", "/Label/PrintPrePicks?locationId=" + home + "&printerId=" + printer, withoutLicenseGate: true, user: Web.Admin)));
             Assert.AreEqual(true, Rows.Scalar("SELECT printed FROM orderdetails WHERE id = @d", new { d = detail }));
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM hostmessages WHERE messagetype = 12 AND message LIKE '%' || @i || '%'", new { i = item.Item2 }));
 
-            StringAssert.Contains("alertMsg=No%20printer%20found", Rows.Redirect(Web.Send("GET", "/Label/PrintPrePicks?locationId=" + home + "&printerId=0", withoutLicenseGate: true)));
+            StringAssert.Contains("alertMsg=No%20printer%20found", Rows.Redirect(Web.Send("GET", "/Label/PrintPrePicks?locationId=" + home + "&printerId=0", withoutLicenseGate: true, user: Web.Admin)));
         }
 
         [Test]
@@ -49,7 +49,7 @@ namespace TabletDirector.Tests
             var detail = Rows.Insert("orderdetails", new { orderheaderid = order, itemmasterid = item.Item1, homelocationid = home, quantity = 3 });
             using (Rows.Trigger(12, 2))
             {
-                var r = Rows.Post("/Label/PrintNonPrePicks", "orderHeaderIds=" + order + ":" + zone + "&printerId=" + printer);
+                var r = Rows.Post("/Label/PrintNonPrePicks", "orderHeaderIds=" + order + ":" + zone + "&printerId=" + printer, Web.Admin);
                 StringAssert.Contains("alertMsg=Printed%203%20Non-Pre-Pick%20Labels", Rows.Redirect(r));
                 Assert.AreEqual(true, Rows.Scalar("SELECT printed FROM orderdetails WHERE id = @d", new { d = detail }));
 

@@ -19,9 +19,9 @@ namespace TabletDirector.Tests
         [Test]
         public void PrintersAndStationsAreCreatedEditedAndListed()
         {
-            Web.Send("POST", "/Printer/Create", "Name=PRN-1&HostName=host-1&PrinterType=ZPL", SiteRows.Form, true);
+            Web.Send("POST", "/Printer/Create", "Name=PRN-1&HostName=host-1&PrinterType=ZPL", SiteRows.Form, true, Web.Admin);
             var printer = (int)Rows.Scalar("SELECT id FROM printers WHERE name = 'PRN-1'");
-            Web.Send("POST", "/Printer/Edit", "Id=" + printer + "&Name=PRN-1&HostName=host-2&PrinterType=General", SiteRows.Form, true);
+            Web.Send("POST", "/Printer/Edit", "Id=" + printer + "&Name=PRN-1&HostName=host-2&PrinterType=General", SiteRows.Form, true, Web.Admin);
             var created = Web.Send("POST", "/Printer/CreatePrintStation", "Name=ST-1&PrintQueue=PQ&Printer1Id=" + printer + "&Printer2Id=" + printer, SiteRows.Form, true);
 
             Assert.That(SiteRows.Rows("SELECT hostname, printertype FROM printers WHERE id = @p0", printer)[0], Is.EqualTo(new object[] { "host-2", 0 }));

@@ -33,15 +33,15 @@ namespace TabletDirector.Tests
         public void AreasAreCreatedSuggestedEditedAndDeleted()
         {
             var name = Rows.Unique("AR");
-            Assert.AreEqual("/Area", Location(Rows.Post("/Area/Create", "Name=" + name)));
+            Assert.AreEqual("/Area", Location(Rows.Post("/Area/Create", "Name=" + name, Web.Admin)));
             var id = Id("SELECT id FROM areas WHERE name = @name", new { name });
             StringAssert.Contains("\"label\":\"" + name + "\"", Get("/Area/Suggest?term=" + name.ToLower()).Body);
 
-            Assert.AreEqual("/Area/Edit/" + id, Location(Rows.Post("/Area/Edit/" + id, "Id=" + id + "&Name=" + name + "X")));
+            Assert.AreEqual("/Area/Edit/" + id, Location(Rows.Post("/Area/Edit/" + id, "Id=" + id + "&Name=" + name + "X", Web.Admin)));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM areas WHERE id = @id AND name = @n", new { id, n = name + "X" }));
 
             var loc = Rows.Location("ARL", new { areaid = id });
-            Assert.AreEqual("/Area", Location(Rows.Post("/Area/Delete/" + id, "id=" + id)));
+            Assert.AreEqual("/Area", Location(Rows.Post("/Area/Delete/" + id, "id=" + id, Web.Admin)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM areas WHERE id = @id", new { id }));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM locations WHERE id = @loc AND areaid IS NULL", new { loc }));
         }
@@ -50,8 +50,8 @@ namespace TabletDirector.Tests
         public void ADuplicateAreaNameIsRejected()
         {
             var name = Rows.Unique("DUP");
-            Rows.Post("/Area/Create", "Name=" + name);
-            var r = Rows.Post("/Area/Create", "Name=" + name.ToLower());
+            Rows.Post("/Area/Create", "Name=" + name, Web.Admin);
+            var r = Rows.Post("/Area/Create", "Name=" + name.ToLower(), Web.Admin);
             Assert.AreEqual(200, r.Status, r.Body);
             StringAssert.Contains("An Area with the same name already exists", r.Body);
             Assert.AreEqual(1L, Count("SELECT count(*) FROM areas WHERE upper(name) = @name", new { name }));
@@ -61,9 +61,9 @@ namespace TabletDirector.Tests
         public void ZonesAreCreatedSuggestedByTypeAndDeletedWithTheirReferences()
         {
             var name = Rows.Unique("ZN");
-            Assert.AreEqual("/Zone", Location(Rows.Post("/Zone/Create", "Name=" + name + "&Type=Pick&Sequence=1")));
-            Rows.Post("/Zone/Create", "Name=" + name + "P&Type=Putaway&Sequence=2");
-            StringAssert.Contains("A zone with the same name already exists", Rows.Post("/Zone/Create", "Name=" + name + "&Type=Pick").Body);
+            Assert.AreEqual("/Zone", Location(Rows.Post("/Zone/Create", "Name=" + name + "&Type=Pick&Sequence=1", Web.Admin)));
+            Rows.Post("/Zone/Create", "Name=" + name + "P&Type=Putaway&Sequence=2", Web.Admin);
+            StringAssert.Contains("A zone with the same name already exists", Rows.Post("/Zone/Create", "Name=" + name + "&Type=Pick", Web.Admin).Body);
             var id = Id("SELECT id FROM zones WHERE name = @name", new { name });
             Assert.AreEqual(1L, Count("SELECT count(*) FROM zones WHERE name = @name", new { name }));
 
@@ -72,13 +72,13 @@ namespace TabletDirector.Tests
             StringAssert.DoesNotContain(name + "P", pick);
             StringAssert.Contains(name + "P", Get("/Zone/SuggestPutawayZone?term=" + name).Body);
 
-            Assert.AreEqual("/Zone/Edit/" + id, Location(Rows.Post("/Zone/Edit/" + id, "Id=" + id + "&Name=" + name + "&Type=Pick&Sequence=7")));
+            Assert.AreEqual("/Zone/Edit/" + id, Location(Rows.Post("/Zone/Edit/" + id, "Id=" + id + "&Name=" + name + "&Type=Pick&Sequence=7", Web.Admin)));
             Assert.AreEqual(7, Rows.Scalar("SELECT sequence FROM zones WHERE id = @id", new { id }));
 
             var loc = Rows.Location("ZNL", new { zoneid = id, putawayzoneid = id });
             var item = Rows.Item("ZNI", new { putawayzoneid = id }).Item1;
             var order = Rows.Insert("orderheaders", new { ordernumber = Rows.Unique("ZNO"), zoneid = id });
-            Assert.AreEqual("/Zone", Location(Rows.Post("/Zone/Delete/" + id, "id=" + id)));
+            Assert.AreEqual("/Zone", Location(Rows.Post("/Zone/Delete/" + id, "id=" + id, Web.Admin)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM zones WHERE id = @id", new { id }));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM locations WHERE id = @loc AND zoneid IS NULL AND putawayzoneid IS NULL", new { loc }));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM itemmasters WHERE id = @item AND putawayzoneid IS NULL", new { item }));
@@ -89,14 +89,14 @@ namespace TabletDirector.Tests
         public void VendorsAreCreatedRenamedAndDeletedWithTheirReferences()
         {
             var name = Rows.Unique("VN");
-            Assert.AreEqual("/Vendor", Location(Rows.Post("/Vendor/Create", "VendorName=" + name)));
-            Rows.Post("/Vendor/Create", "VendorName=" + name + "B");
+            Assert.AreEqual("/Vendor", Location(Rows.Post("/Vendor/Create", "VendorName=" + name, Web.Admin)));
+            Rows.Post("/Vendor/Create", "VendorName=" + name + "B", Web.Admin);
             var id = Id("SELECT id FROM vendors WHERE vendorname = @name", new { name });
-            StringAssert.Contains("An Vendor with the same name already exists", Rows.Post("/Vendor/Edit/" + id, "Id=" + id + "&VendorName=" + name + "B").Body);
-            Assert.AreEqual("/Vendor/Edit/" + id, Location(Rows.Post("/Vendor/Edit/" + id, "Id=" + id + "&VendorName=" + name + "C")));
+            StringAssert.Contains("An Vendor with the same name already exists", Rows.Post("/Vendor/Edit/" + id, "Id=" + id + "&VendorName=" + name + "B", Web.Admin).Body);
+            Assert.AreEqual("/Vendor/Edit/" + id, Location(Rows.Post("/Vendor/Edit/" + id, "Id=" + id + "&VendorName=" + name + "C", Web.Admin)));
 
             var order = Rows.Insert("orderheaders", new { ordernumber = Rows.Unique("VNO"), vendorid = id });
-            Assert.AreEqual("/Vendor", Location(Rows.Post("/Vendor/Delete/" + id, "id=" + id)));
+            Assert.AreEqual("/Vendor", Location(Rows.Post("/Vendor/Delete/" + id, "id=" + id, Web.Admin)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM vendors WHERE id = @id", new { id }));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM orderheaders WHERE id = @order AND vendorid IS NULL", new { order }));
         }
@@ -107,12 +107,12 @@ namespace TabletDirector.Tests
             var name = Rows.Unique("US");
             var z1 = Rows.Insert("zones", new { name = Rows.Unique("UZ"), type = 0 });
             var z2 = Rows.Insert("zones", new { name = Rows.Unique("UZ"), type = 0 });
-            Assert.AreEqual("/User", Location(Rows.Post("/User/Create", "UserName=" + name + "&Passkey=" + name + "&selectedZoneIds=" + z1 + "&selectedZoneIds=" + z2)));
+            Assert.AreEqual("/User", Location(Rows.Post("/User/Create", "UserName=" + name + "&Passkey=" + name + "&selectedZoneIds=" + z1 + "&selectedZoneIds=" + z2, Web.Admin)));
             var id = Id("SELECT id FROM users WHERE username = @name", new { name });
             Assert.AreEqual(2L, Count("SELECT count(*) FROM userzones WHERE userid = @id", new { id }));
             StringAssert.Contains(name, Get("/User/Suggest?term=" + name.ToLower()).Body);
 
-            Assert.AreEqual("/User/Create?alertError=Passkey is already in use", Location(Rows.Post("/User/Create", "UserName=" + name + "X&Passkey=" + name)));
+            Assert.AreEqual("/User/Create?alertError=Passkey is already in use", Location(Rows.Post("/User/Create", "UserName=" + name + "X&Passkey=" + name, Web.Admin)));
 
             var group = Rows.Insert("groups", new { name = Rows.Unique("UG") });
             var area = Rows.Insert("areas", new { name = Rows.Unique("UA") });
@@ -121,11 +121,11 @@ namespace TabletDirector.Tests
             StringAssert.Contains("<option selected=\"selected\" value=\"" + group + "\">", page);
             StringAssert.Contains("<option selected=\"selected\" value=\"" + area + "\">", page);
 
-            Assert.AreEqual("/User/Edit/" + id, Location(Rows.Post("/User/Edit/" + id, "Id=" + id + "&UserName=" + name + "&Passkey=" + name + "Q&GroupId=" + group + "&AreaId=" + area + "&selectedZoneIds=" + z2)));
+            Assert.AreEqual("/User/Edit/" + id, Location(Rows.Post("/User/Edit/" + id, "Id=" + id + "&UserName=" + name + "&Passkey=" + name + "Q&GroupId=" + group + "&AreaId=" + area + "&selectedZoneIds=" + z2, Web.Admin)));
             Assert.AreEqual(z2, Rows.Scalar("SELECT zoneid FROM userzones WHERE userid = @id", new { id }));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM users WHERE id = @id AND passkey = @p AND groupid = @group AND areaid = @area", new { id, p = name + "Q", group, area }));
 
-            Assert.AreEqual("/User", Location(Rows.Post("/User/Delete/" + id, "id=" + id)));
+            Assert.AreEqual("/User", Location(Rows.Post("/User/Delete/" + id, "id=" + id, Web.Admin)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM users WHERE id = @id", new { id }));
         }
 
@@ -133,22 +133,22 @@ namespace TabletDirector.Tests
         public void DevicesAreCappedByTheLicenseEditedClearedAndDeleted()
         {
             var name = Rows.Unique("DV");
-            Assert.AreEqual("/Device?alertError=Max # of devices reached for current license", Location(Rows.Post("/Device/Create", "Name=" + name)));
+            Assert.AreEqual("/Device?alertError=Max # of devices reached for current license", Location(Rows.Post("/Device/Create", "Name=" + name, Web.Admin)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM devices WHERE name = @name", new { name }));
 
             var id = Rows.Insert("devices", new { name, devicekey = name, macaddress = "AA:BB" });
             var other = Rows.Insert("devices", new { name = name + "B", devicekey = name + "B" });
             StringAssert.Contains(name, Get("/Device/Suggest?term=" + name).Body);
-            StringAssert.Contains("An Device with the same name already exists", Rows.Post("/Device/Edit/" + id, "Id=" + id + "&Name=" + name + "B").Body);
-            StringAssert.Contains("Cannot edit Developer Device", Rows.Post("/Device/Edit/" + id, "Id=" + id + "&Name=" + name + "&MacAddress=DEVELOPER_DEVICE").Body);
-            Assert.AreEqual("/Device/Edit/" + id, Location(Rows.Post("/Device/Edit/" + id, "Id=" + id + "&Name=" + name + "&DeviceKey=K2&MacAddress=AA:BB")));
+            StringAssert.Contains("An Device with the same name already exists", Rows.Post("/Device/Edit/" + id, "Id=" + id + "&Name=" + name + "B", Web.Admin).Body);
+            StringAssert.Contains("Cannot edit Developer Device", Rows.Post("/Device/Edit/" + id, "Id=" + id + "&Name=" + name + "&MacAddress=DEVELOPER_DEVICE", Web.Admin).Body);
+            Assert.AreEqual("/Device/Edit/" + id, Location(Rows.Post("/Device/Edit/" + id, "Id=" + id + "&Name=" + name + "&DeviceKey=K2&MacAddress=AA:BB", Web.Admin)));
             Assert.AreEqual("K2", Rows.Scalar("SELECT devicekey FROM devices WHERE id = @id", new { id }));
 
-            Assert.AreEqual("/Device", Location(Get("/Device/ClearKeys")));
+            Assert.AreEqual("/Device", Location(Rows.Get("/Device/ClearKeys")));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM devices WHERE macaddress IS NOT NULL"));
 
             var detail = Rows.Insert("orderdetails", new { orderheaderid = Rows.Insert("orderheaders", new { ordernumber = Rows.Unique("DVO") }), itemmasterid = Rows.Item("DVI").Item1, deviceid = other });
-            Assert.AreEqual("/Device", Location(Rows.Post("/Device/Delete/" + other, "id=" + other)));
+            Assert.AreEqual("/Device", Location(Rows.Post("/Device/Delete/" + other, "id=" + other, Web.Admin)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM devices WHERE id = @other", new { other }));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM orderdetails WHERE id = @detail AND deviceid IS NULL", new { detail }));
         }
@@ -160,17 +160,17 @@ namespace TabletDirector.Tests
             var cart = Rows.Insert("carts", new { label });
             var type = Rows.Insert("carttypes", new { name = Rows.Unique("CT") });
             var form = "cart=" + cart + "&cartType=" + type;
-            StringAssert.Contains("Success", Rows.Post("/Cart/AddCartTypeToCart", form).Body);
-            StringAssert.Contains("Error", Rows.Post("/Cart/AddCartTypeToCart", form).Body);
+            StringAssert.Contains("Success", Rows.Post("/Cart/AddCartTypeToCart", form, Web.Admin).Body);
+            StringAssert.Contains("Error", Rows.Post("/Cart/AddCartTypeToCart", form, Web.Admin).Body);
             Assert.AreEqual(1L, Count("SELECT count(*) FROM carttypecarts WHERE cart_id = @cart", new { cart }));
-            StringAssert.Contains("Success", Rows.Post("/Cart/RemoveCartType", form).Body);
+            StringAssert.Contains("Success", Rows.Post("/Cart/RemoveCartType", form, Web.Admin).Body);
             Assert.AreEqual(0L, Count("SELECT count(*) FROM carttypecarts WHERE cart_id = @cart", new { cart }));
             StringAssert.Contains(label, Get("/Cart/Suggest?term=" + label.ToLower()).Body);
 
             var detail = Rows.Insert("orderdetails", new { orderheaderid = Rows.Insert("orderheaders", new { ordernumber = Rows.Unique("CTO") }), itemmasterid = Rows.Item("CTI").Item1, currentcartid = cart });
-            Assert.AreEqual("/Cart/Delete/" + cart + "?fail=Cart contains items.", Location(Rows.Post("/Cart/Delete/" + cart, "id=" + cart)));
+            Assert.AreEqual("/Cart/Delete/" + cart + "?fail=Cart contains items.", Location(Rows.Post("/Cart/Delete/" + cart, "id=" + cart, Web.Admin)));
             Rows.Exec("UPDATE orderdetails SET currentcartid = NULL, previouscartid = @cart WHERE id = @detail", new { cart, detail });
-            Assert.AreEqual("/Cart", Location(Rows.Post("/Cart/Delete/" + cart, "id=" + cart)));
+            Assert.AreEqual("/Cart", Location(Rows.Post("/Cart/Delete/" + cart, "id=" + cart, Web.Admin)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM carts WHERE id = @cart", new { cart }));
             Assert.AreEqual(1L, Count("SELECT count(*) FROM orderdetails WHERE id = @detail AND previouscartid IS NULL", new { detail }));
         }
