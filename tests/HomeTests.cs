@@ -129,7 +129,7 @@ namespace TabletDirector.Tests
             var row = Row("SELECT * FROM appsettings");
             row["trackinventory"] = false;
             row["allocationmethod"] = 3;
-            StringAssert.Contains("error=Cannot use inventory-based allocation", Location(Rows.Post("/AppSettings/Edit", Form(row))));
+            StringAssert.Contains("error=Cannot use inventory-based allocation", Location(Rows.Post("/AppSettings/Edit", Form(row), Web.Admin)));
             Assert.AreNotEqual(3, Rows.Scalar("SELECT allocationmethod FROM appsettings"));
         }
 
@@ -146,7 +146,7 @@ namespace TabletDirector.Tests
                 row["storeinventoryrecords"] = false;
                 row["multipleuom"] = false;
                 row["reportpagesize"] = 23;
-                Assert.AreEqual("/AppSettings/Edit?success=Settings Saved", Location(Rows.Post("/AppSettings/Edit", Form(row))));
+                Assert.AreEqual("/AppSettings/Edit?success=Settings Saved", Location(Rows.Post("/AppSettings/Edit", Form(row), Web.Admin)));
                 Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM appsettings WHERE reportpagesize = 23 AND reportinventoryquantities AND storeinventoryrecords"));
                 Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM groups WHERE cyclecountdisplaycase"));
             }

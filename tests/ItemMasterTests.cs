@@ -103,14 +103,14 @@ namespace TabletDirector.Tests
         {
             var item = Rows.Item("DEL");
             var alias = Rows.Alias(Rows.Unique("DELA"), item.Item1);
-            var r = Rows.Post("/ItemMaster/Delete/" + item.Item1, "id=" + item.Item1);
+            var r = Rows.Post("/ItemMaster/Delete/" + item.Item1, "id=" + item.Item1, Web.Admin);
             StringAssert.EndsWith("/ItemMaster/ItemManager", Rows.Redirect(r));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemmasters WHERE id = @i", new { i = item.Item1 }));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemalias WHERE id = @i", new { i = alias }));
 
             var stocked = Rows.Item("DELI");
             Rows.Insert("inventories", new { itemmasterid = stocked.Item1, locationid = Rows.Location("DELL"), quantity = 1 });
-            r = Rows.Post("/ItemMaster/Delete/" + stocked.Item1, "id=" + stocked.Item1);
+            r = Rows.Post("/ItemMaster/Delete/" + stocked.Item1, "id=" + stocked.Item1, Web.Admin);
             StringAssert.Contains("alertError=This%20Item%20still%20has%20Inventory", Rows.Redirect(r));
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM itemmasters WHERE id = @i", new { i = stocked.Item1 }));
         }

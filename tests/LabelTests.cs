@@ -53,7 +53,7 @@ namespace TabletDirector.Tests
                 StringAssert.Contains("alertMsg=Printed%203%20Non-Pre-Pick%20Labels", Rows.Redirect(r));
                 Assert.AreEqual(true, Rows.Scalar("SELECT printed FROM orderdetails WHERE id = @d", new { d = detail }));
 
-                r = Web.Send("GET", "/Label/Reprint?printerId=" + printer + "&orderDetailId=" + detail + "&quantity=2", withoutLicenseGate: true);
+                r = Web.Send("GET", "/Label/Reprint?printerId=" + printer + "&orderDetailId=" + detail + "&quantity=2", withoutLicenseGate: true, user: Web.Admin);
                 StringAssert.Contains("/Order/EditDetail/" + detail + "?alertMsg=Reprinted%202%20Test%20Label", Rows.Redirect(r));
             }
             Assert.AreEqual(2L, Rows.Scalar("SELECT count(*) FROM hostmessages WHERE messagetype = 12 AND message LIKE '%' || @i || '%'", new { i = item.Item2 }));

@@ -77,6 +77,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission]
         public ActionResult Edit(AppSettings settings)
         {
             if (!ModelState.IsValid)

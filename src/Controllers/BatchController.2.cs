@@ -46,6 +46,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission]
         public ActionResult Edit(Batch batch)
         {
             if (ModelState.IsValid)
@@ -76,6 +77,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost, ActionName("Delete")]
+        [RolePermission]
         public ActionResult DeleteConfirmed(int id)
         {
             var batch = Db.Batches.Find(id);

@@ -145,6 +145,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission(null)]
         public ActionResult Create(Batch batch)
         {
             if (ModelState.IsValid)
@@ -155,6 +156,8 @@ namespace TabletDirector.Controllers
                 Db.SaveChanges();
                 return RedirectToAction("BatchManager");
             }
+            ViewBag.DeviceId = new SelectList(Db.Devices, "Id", "Name");
+            ViewBag.AreaId = new SelectList(Db.Areas.OrderBy((Area a) => a.Name), "Id", "Name", batch.AreaId);
             return View(batch);
         }
 

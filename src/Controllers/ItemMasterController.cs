@@ -811,6 +811,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost, ActionName("Delete")]
+        [RolePermission]
         public ActionResult DeleteConfirmed(int id)
         {
             ItemMaster itemmaster = Db.ItemMasters.Find(id);

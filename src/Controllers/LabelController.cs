@@ -214,6 +214,7 @@ namespace TabletDirector.Controllers
             return RedirectToAction("Index", result);
         }
 
+        [RolePermission(SystemRoles.Store.LabelPrint, "INDEX")]
         public ActionResult Reprint(int printerId, int orderDetailId, int quantity)
         {
 

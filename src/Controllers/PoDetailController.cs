@@ -90,6 +90,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission]
         public ActionResult Create(PoDetail podetail)
         {
             var itemMaster = Db.ItemMasters.Find(podetail.ItemMasterId);
@@ -178,6 +179,7 @@ namespace TabletDirector.Controllers
 
 
         [HttpPost, ActionName("DeleteReciept")]
+        [RolePermission]
         public ActionResult DeleteRecieptConfirmed(int id)
         {
             var r = Db.PoDetailReceipts.Find(id);

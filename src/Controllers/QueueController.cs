@@ -162,6 +162,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission]
         [ValidateAntiForgeryToken]
         public ActionResult Create(Queue queue)
         {
@@ -229,6 +230,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission]
         [ValidateAntiForgeryToken]
         public ActionResult Edit(Queue queue)
         {
@@ -279,6 +281,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost, ActionName("Delete")]
+        [RolePermission]
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
