@@ -33,6 +33,8 @@ namespace TabletDirector.Controllers
                 if (!string.IsNullOrEmpty(deviceKey) && !string.IsNullOrEmpty(macAddr))
                 {
                     device = VerifyDevice(deviceKey, macAddr);
+                    if (device.HasError)
+                        return Json(JsonResponse.Error(device.ErrorMessage), JsonRequestBehavior.AllowGet);
                 }
 
                 var mapper = new MapperConfiguration(cfg => cfg.CreateMap<SmPick, OrderDetailPick>()
@@ -85,7 +87,7 @@ namespace TabletDirector.Controllers
                                     };
                                     SiteDb.Carts.Add(cart);
                                 }
-                                orderDetail.OrderHeader.Batch.CartId = cart.Id;
+                                orderDetail.OrderHeader.Batch.Cart = cart;
                             }
                         }
                         if (pick.OverrideLocationId != null)

@@ -38,7 +38,11 @@ namespace TabletDirector.Controllers
             using (var db = new DataContext(site.ConnectionString))
             {
                 if (!string.IsNullOrEmpty(deviceKey) && !string.IsNullOrEmpty(macAddr))
+                {
                     deviceCheck = VerifyDevice(deviceKey, macAddr);
+                    if (deviceCheck.HasError)
+                        return Json(JsonResponse.Error(deviceCheck.ErrorMessage), JsonRequestBehavior.AllowGet);
+                }
 
                 var mapper = new MapperConfiguration(cfg => cfg.CreateMap<SmPick, OrderDetailPick>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.OrderDetailId))).CreateMapper();
@@ -75,6 +79,7 @@ namespace TabletDirector.Controllers
                     var duplicateOd = OrderService.DuplicateOrderLine(pick.OrderDetailId);
                     var modifiedDuplateOd = db.OrderDetails.Find(duplicateOd.Id);
 
+                    var isPartialPick = pick.Quantity < od.Quantity;
                     od.Quantity = pick.Quantity;
 
                     duplicateOd.Quantity -= pick.Quantity;
@@ -312,7 +317,7 @@ namespace TabletDirector.Controllers
                             calcedQty = od.Quantity;
                         }
 
-                        if (calculatedQuantity < calcedQty)
+                        if (isPartialPick)
                         {
                             if (pick.ClearLocation)
                             {

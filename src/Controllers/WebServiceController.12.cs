@@ -478,8 +478,8 @@ namespace TabletDirector.Controllers
                                 newBatch.CartTypeName = ct.Name;
                                 if (ct.Name == "dynamic")
                                 {
-                                    line.Rows = batch.OrderHeaders.Select(oh => oh.CartCompartment).Max(cc => cc.RowIdx);
-                                    line.Cols = batch.OrderHeaders.Select(oh => oh.CartCompartment).Max(cc => cc.ColIdx);
+                                    line.Rows = batch.OrderHeaders.Select(oh => oh.CartCompartment).Where(cc => cc != null).Max(cc => cc.RowIdx);
+                                    line.Cols = batch.OrderHeaders.Select(oh => oh.CartCompartment).Where(cc => cc != null).Max(cc => cc.ColIdx);
                                 }
                                 else
                                 {

@@ -104,6 +104,8 @@ namespace TabletDirector.Controllers
             var settings = (AppSettings)HttpContext.Items["settings"];
 
             var dev = VerifyDevice(deviceKey, macAddr);
+            if (dev.HasError)
+                return Json(JsonResponse.Error(dev.ErrorMessage), JsonRequestBehavior.AllowGet);
 
             bool autoApply = settings.AutoApplyCycleCounts;
 
@@ -391,6 +393,10 @@ namespace TabletDirector.Controllers
         public ActionResult SetCountForLocation(string deviceKey, string macAddr, string locationName)
         {
             var dev = VerifyDevice(deviceKey, macAddr).Data;
+            if (dev == null)
+            {
+                return Json(JsonResponse.Error("Device not found"), JsonRequestBehavior.AllowGet);
+            }
 
             var loc = Db.Locations.FirstOrDefault(l => l.Name == locationName);
             if (loc == null)

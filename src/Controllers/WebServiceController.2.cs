@@ -24,6 +24,10 @@ namespace TabletDirector.Controllers
             List<RestockLocation> restockItems = new List<RestockLocation>();
 
             var device = VerifyDevice(deviceKey, macAddr).Data;
+            if (device == null)
+            {
+                return Json(JsonResponse.Error("Device not found"), JsonRequestBehavior.AllowGet);
+            }
 
             IQueryable<Queue> queue;
             List<Queue> records = null;
@@ -136,6 +140,8 @@ namespace TabletDirector.Controllers
         public ActionResult RemoveQueueItemFromDevice(string deviceKey, string macAddr)
         {
             var device = VerifyDevice(deviceKey, macAddr);
+            if (device.HasError)
+                return Json(JsonResponse.Error(device.ErrorMessage), JsonRequestBehavior.AllowGet);
 
             using (var db = new DataContext(site.ConnectionString))
             {

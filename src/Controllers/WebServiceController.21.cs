@@ -50,7 +50,7 @@ namespace TabletDirector.Controllers
 
                 // Make sure the order is closed in the batch
                 var firstOrder = orders.First();
-                if (firstOrder.Batch.Status != BatchStatus.Closed)
+                if (firstOrder.Batch == null || firstOrder.Batch.Status != BatchStatus.Closed)
                 {
                     return Json(JsonResponse.Error("All orders on the batch need to be picked complete before Pack One is allowed."), JsonRequestBehavior.AllowGet);
                 }
@@ -131,6 +131,9 @@ namespace TabletDirector.Controllers
 
         public ActionResult UnVerifyOrder(string deviceKey, string macAddr, string orderId, int userId)
         {
+            var deviceCheck = VerifyDevice(deviceKey, macAddr);
+            if (deviceCheck.HasError)
+                return Json(JsonResponse.Error(deviceCheck.ErrorMessage), JsonRequestBehavior.AllowGet);
             // Setup the connection
             using (var dbContext = new DataContext(site.ConnectionString))
             {
@@ -157,6 +160,9 @@ namespace TabletDirector.Controllers
 
         public ActionResult RemoveOrderFromCart(string deviceKey, string macAddr, string orderId, int userId)
         {
+            var deviceCheck = VerifyDevice(deviceKey, macAddr);
+            if (deviceCheck.HasError)
+                return Json(JsonResponse.Error(deviceCheck.ErrorMessage), JsonRequestBehavior.AllowGet);
             // Setup the connection
             using (var dbContext = new DataContext(site.ConnectionString))
             {
@@ -183,6 +189,8 @@ namespace TabletDirector.Controllers
             using (var dbContext = new DataContext(site.ConnectionString))
             {
                 var deviceCheck = VerifyDevice(deviceKey, macAddr);
+                if (deviceCheck.HasError)
+                    return Json(JsonResponse.Error(deviceCheck.ErrorMessage), JsonRequestBehavior.AllowGet);
                 var device = deviceCheck.Data.Name;
                 var user = deviceCheck.Data.LastUserName;
 
