@@ -760,7 +760,7 @@ namespace TabletDirector.API
             var dev = db.Devices.FirstOrDefault(d => d.Name.ToUpper() == device.ToUpper());
 
             Models.ImportModels.Printer printer1 = null;
-            if (dev.PrintStation.Printer1 != null)
+            if (dev.PrintStation != null && dev.PrintStation.Printer1 != null)
             {
                var p = dev.PrintStation.Printer1;
                 printer1 = new Models.ImportModels.Printer
@@ -773,7 +773,7 @@ namespace TabletDirector.API
             }
 
             Models.ImportModels.Printer printer2 = null;
-            if (dev.PrintStation.Printer2 != null)
+            if (dev.PrintStation != null && dev.PrintStation.Printer2 != null)
             {
                var p = dev.PrintStation.Printer2;
                 printer2 = new Models.ImportModels.Printer

@@ -38,6 +38,10 @@ namespace TabletDirector.Controllers
             if (packOne)
             {
                 cartType = Db.CartTypes.FirstOrDefault(c => c.Name == "PackOne");
+                if (cartType == null)
+                {
+                    return Json(new { message = "No Batches were created. There is no PackOne cart type." }, JsonRequestBehavior.AllowGet);
+                }
                 AssignCartTypeSelected(orderHeaderIds.Select(o => o.ToString()).ToList(), cartType.Id);
             }
             else
@@ -120,6 +124,10 @@ namespace TabletDirector.Controllers
 
         public ActionResult UnassignCartType(List<int> orderHeaderIds)
         {
+            if (orderHeaderIds == null)
+            {
+                orderHeaderIds = new List<int>();
+            }
             var count =
                 Db.OrderHeaders.Where(oh => orderHeaderIds.Contains(oh.Id))
                     .Update(oh => new OrderHeader {CartTypeId = null});

@@ -17,6 +17,10 @@ namespace TabletDirector.Controllers
     {
         public ActionResult AssignCartTypeSelected(List<string> orderHeaderIds, int cartTypeId)
         {
+            if (orderHeaderIds == null)
+            {
+                orderHeaderIds = new List<string>();
+            }
             using (var db = new DataContext(Site.ConnectionString))
             {
                 var typ = db.CartTypes.First(c => c.Id == cartTypeId);

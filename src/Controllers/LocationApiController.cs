@@ -439,8 +439,19 @@ namespace TabletDirector.Controllers
                     DisplayName = location.DisplayName
                 };
 
-                db.Locations.Add(foundLocation);
-                db.SaveChanges();
+                using (var transaction = db.Database.BeginTransaction())
+                {
+                    db.Locations.Add(foundLocation);
+                    db.SaveChanges();
+
+                    var updateResponse = UpdateLocation(location);
+                    if (updateResponse.ErrorCode == 0)
+                    {
+                        transaction.Commit();
+                    }
+
+                    return updateResponse;
+                }
             }
 
 

@@ -274,14 +274,17 @@ namespace TabletDirector.Controllers
             Settings = Db.AppSettings.First();
             RequestContext = requestContext;
 
-            if (!LocksDictionary.ContainsKey(RequestContext.Request.Url.Host))
+            lock (LocksDictionary)
             {
-                LocksDictionary.Add(RequestContext.Request.Url.Host, new object());
-            }
-            if (!QueLockDictionary.ContainsKey(RequestContext.Request.Url.Host))
-            {
-                QueLockDictionary.Add(RequestContext.Request.Url.Host, new object());
+                if (!LocksDictionary.ContainsKey(RequestContext.Request.Url.Host))
+                {
+                    LocksDictionary.Add(RequestContext.Request.Url.Host, new object());
+                }
+                if (!QueLockDictionary.ContainsKey(RequestContext.Request.Url.Host))
+                {
+                    QueLockDictionary.Add(RequestContext.Request.Url.Host, new object());
 
+                }
             }
 
 

@@ -390,6 +390,7 @@ namespace TabletDirector.LocalServices
                                 var first = groupedLine.First();
                                 var secondLines =
                                     orderHeader.OrderDetails.Where(od => od.Id != first.Id &&
+                                                                         groupedLine.Any(g => g.Id == od.Id) &&
                                                                          od.OrderHeaderId ==
                                                                          groupedLine.Key.OrderHeaderId &&
                                                                          od.LineNumber ==

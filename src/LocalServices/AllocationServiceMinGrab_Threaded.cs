@@ -302,10 +302,10 @@ namespace TabletDirector.LocalServices
                 }
                 catch (Exception e)
                 {
-                    // Any failure in the outer flow returns null rather than a list, so callers
-                    // must handle null.
+                    // Any failure in the outer flow returns an empty list, so a recursive caller
+                    // goes on with the ids it has.
                     Logger.ErrorException("grumble", e);
-                    return null;
+                    return new List<int>();
                 }
             }
         }

@@ -745,7 +745,7 @@ namespace TabletDirector.LocalServices
                         var orders = cbatch.OrderHeaders.Select(o => new OrderComplete
                         {
                             OrderNumber = o.OrderNumber,
-                            Cart = o.OrderDetails.First().CurrentCart != null ? o.OrderDetails.First().CurrentCart.Label : null,
+                            Cart = o.OrderDetails.Any() && o.OrderDetails.First().CurrentCart != null ? o.OrderDetails.First().CurrentCart.Label : null,
                             BatchName = cbatch.Name,
                             CartCompartment = o.CartCompartment == null ? null : o.CartCompartment.CompartmentName,
                             CartType = o.CartType == null ? null : o.CartType.Name,

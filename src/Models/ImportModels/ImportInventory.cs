@@ -48,10 +48,10 @@ namespace TabletDirector.Models.ImportModels
             StringBuilder csvString = new StringBuilder();
             foreach (PropertyInfo pi in type.GetProperties())
             {
-                // Only strings are quoted; embedded quotes are not escaped.
+                // Only strings are quoted; embedded quotes are doubled.
                 if (pi.PropertyType == (typeof(string)))
                 {
-                    csvString.Append("\"" + pi.GetValue(this) + "\",");
+                    csvString.Append("\"" + Convert.ToString(pi.GetValue(this)).Replace("\"", "\"\"") + "\",");
                 }
                 else
                 {

@@ -388,7 +388,7 @@ namespace TabletDirector.Models.ImportModels
             {
                 if (prop.PropertyType == typeof(string))
                 {
-                    sb.Append("\"" + prop.GetValue(this, null) + "\"" + ",");
+                    sb.Append("\"" + Convert.ToString(prop.GetValue(this, null)).Replace("\"", "\"\"") + "\"" + ",");
                 }
                 else
                 {
