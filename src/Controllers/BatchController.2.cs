@@ -183,17 +183,24 @@ namespace TabletDirector.Controllers
             var batchHistory = batch;
             var thread = new Thread(() =>
             {
-                using (var dbx = new DataContext(thisSite.ConnectionString))
+                try
                 {
-                    var historyLog = new HistoryLog
+                    using (var dbx = new DataContext(thisSite.ConnectionString))
                     {
-                        Batch = batchHistory.Name,
-                        DateTime1 = batchHistory.CreateDateTime,
-                        RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        Type = HistoryLogRecordType.ResetPicks
-                    };
-                    dbx.HistoryLogs.Add(historyLog);
-                    dbx.SaveChanges();
+                        var historyLog = new HistoryLog
+                        {
+                            Batch = batchHistory.Name,
+                            DateTime1 = batchHistory.CreateDateTime,
+                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            Type = HistoryLogRecordType.ResetPicks
+                        };
+                        dbx.HistoryLogs.Add(historyLog);
+                        dbx.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             thread.Start();
@@ -243,22 +250,29 @@ namespace TabletDirector.Controllers
             var thisSite = Site;
             var thread = new Thread(() =>
             {
-                using (var dbx = new DataContext(thisSite.ConnectionString))
+                try
                 {
-                    foreach (var number in orderNumbers)
+                    using (var dbx = new DataContext(thisSite.ConnectionString))
                     {
-                        var historyLog = new HistoryLog
+                        foreach (var number in orderNumbers)
                         {
-                            OrderNumber = number,
-                            DateTime1 = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                            Batch = batch.Name,
-                            Type = HistoryLogRecordType.ClearActiveFlag
-                        };
-                        dbx.HistoryLogs.Add(historyLog);
-                    }
+                            var historyLog = new HistoryLog
+                            {
+                                OrderNumber = number,
+                                DateTime1 = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                Batch = batch.Name,
+                                Type = HistoryLogRecordType.ClearActiveFlag
+                            };
+                            dbx.HistoryLogs.Add(historyLog);
+                        }
 
-                    dbx.SaveChanges();
+                        dbx.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             thread.Start();

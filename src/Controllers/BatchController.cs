@@ -254,25 +254,32 @@ namespace TabletDirector.Controllers
                 };
                 System.Threading.Thread thread = new System.Threading.Thread(delegate ()
                 {
-                    using (DataContext db = new DataContext(Site.ConnectionString))
+                    try
                     {
-                        Cart cart = null;
-                        if (batch.OrderHeaders.Any() && batch.OrderHeaders.First().OrderDetails.Any())
+                        using (DataContext db = new DataContext(Site.ConnectionString))
                         {
-                            cart = batch.OrderHeaders.First().OrderDetails.First().CurrentCart;
+                            Cart cart = null;
+                            if (batch.OrderHeaders.Any() && batch.OrderHeaders.First().OrderDetails.Any())
+                            {
+                                cart = batch.OrderHeaders.First().OrderDetails.First().CurrentCart;
+                            }
+                            HistoryLog item = new HistoryLog
+                            {
+                                Batch = batchComplete.BatchNumber ?? null,
+                                DateTime1 = batchComplete.CompletedDateTime,
+                                RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                Type = HistoryLogRecordType.BatchComplete,
+                                Device = "",
+                                User = "",
+                                CartLabel = ((cart != null) ? cart.Label : "")
+                            };
+                            db.HistoryLogs.Add(item);
+                            db.SaveChanges();
                         }
-                        HistoryLog item = new HistoryLog
-                        {
-                            Batch = batchComplete.BatchNumber ?? null,
-                            DateTime1 = batchComplete.CompletedDateTime,
-                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                            Type = HistoryLogRecordType.BatchComplete,
-                            Device = "",
-                            User = "",
-                            CartLabel = ((cart != null) ? cart.Label : "")
-                        };
-                        db.HistoryLogs.Add(item);
-                        db.SaveChanges();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
                 thread.Start();

@@ -110,25 +110,32 @@ namespace TabletDirector.Controllers
             InventoryService.AddInventory(loc.Id, itm.Id, inv.Quantity, null, inv.ProductionDate);
 
             ThreadStart newThreadStart = new ThreadStart(() => {
-
-                using (var newDb = new DataContext(Site.ConnectionString))
+                try
                 {
-                    var hLog = new HistoryLog
-                    {
-                        Type = HistoryLogRecordType.ApiInventoryAdd,
-                        Qty1 = inv.Quantity.ToString(),
-                        Notes = inv.Notes,
-                        Location1 = loc.Name,
-                        ItemNumber = itm.ItemNumber,
-                        Device = "API",
-                        User = "API",
-                        UOM = UOM.Each.ToUOMString(),
-                        ItemDescription = itm.ItemDescription,
-                        RecordDateTime = ConvertToTimeZone(DateTime.Now)
-                    };
 
-                    newDb.HistoryLogs.Add(hLog);
-                    newDb.SaveChanges();
+                    using (var newDb = new DataContext(Site.ConnectionString))
+                    {
+                        var hLog = new HistoryLog
+                        {
+                            Type = HistoryLogRecordType.ApiInventoryAdd,
+                            Qty1 = inv.Quantity.ToString(),
+                            Notes = inv.Notes,
+                            Location1 = loc.Name,
+                            ItemNumber = itm.ItemNumber,
+                            Device = "API",
+                            User = "API",
+                            UOM = UOM.Each.ToUOMString(),
+                            ItemDescription = itm.ItemDescription,
+                            RecordDateTime = ConvertToTimeZone(DateTime.Now)
+                        };
+
+                        newDb.HistoryLogs.Add(hLog);
+                        newDb.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
 
@@ -223,25 +230,32 @@ namespace TabletDirector.Controllers
             }
 
             ThreadStart newThreadStart = new ThreadStart(() => {
-
-                using (var newDb = new DataContext(Site.ConnectionString))
+                try
                 {
-                    var hLog = new HistoryLog
-                    {
-                        Type = HistoryLogRecordType.ApiInventoryRemoved,
-                        Qty1 = inv.Quantity.ToString(),
-                        Notes = inv.Notes,
-                        Location1 = loc.Name,
-                        Device = "API",
-                        User = "API",
-                        UOM = UOM.Each.ToUOMString(),
-                        ItemNumber = itm.ItemNumber,
-                        ItemDescription = itm.ItemDescription,
-                        RecordDateTime = ConvertToTimeZone(DateTime.Now)
-                    };
 
-                    newDb.HistoryLogs.Add(hLog);
-                    newDb.SaveChanges();
+                    using (var newDb = new DataContext(Site.ConnectionString))
+                    {
+                        var hLog = new HistoryLog
+                        {
+                            Type = HistoryLogRecordType.ApiInventoryRemoved,
+                            Qty1 = inv.Quantity.ToString(),
+                            Notes = inv.Notes,
+                            Location1 = loc.Name,
+                            Device = "API",
+                            User = "API",
+                            UOM = UOM.Each.ToUOMString(),
+                            ItemNumber = itm.ItemNumber,
+                            ItemDescription = itm.ItemDescription,
+                            RecordDateTime = ConvertToTimeZone(DateTime.Now)
+                        };
+
+                        newDb.HistoryLogs.Add(hLog);
+                        newDb.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
 
@@ -302,24 +316,31 @@ namespace TabletDirector.Controllers
             InventoryService.ClearInventory(loc.Id, itm.Id);
             
             ThreadStart newThreadStart = new ThreadStart(() => {
-                
-                using (var newDb = new DataContext(Site.ConnectionString))
+                try
                 {
-                    var hLog = new HistoryLog
+                
+                    using (var newDb = new DataContext(Site.ConnectionString))
                     {
-                        Type = HistoryLogRecordType.ApiInventoryRemoved,
-                        Notes = inv.Notes,
-                        Location1 = loc.Name,
-                        ItemNumber = itm.ItemNumber,
-                        Device = "API",
-                        User = "API",
-                        UOM = UOM.Each.ToUOMString(),
-                        ItemDescription = itm.ItemDescription,
-                        RecordDateTime = ConvertToTimeZone(DateTime.Now)
-                    };
+                        var hLog = new HistoryLog
+                        {
+                            Type = HistoryLogRecordType.ApiInventoryRemoved,
+                            Notes = inv.Notes,
+                            Location1 = loc.Name,
+                            ItemNumber = itm.ItemNumber,
+                            Device = "API",
+                            User = "API",
+                            UOM = UOM.Each.ToUOMString(),
+                            ItemDescription = itm.ItemDescription,
+                            RecordDateTime = ConvertToTimeZone(DateTime.Now)
+                        };
 
-                    newDb.HistoryLogs.Add(hLog);
-                    newDb.SaveChanges();
+                        newDb.HistoryLogs.Add(hLog);
+                        newDb.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
 

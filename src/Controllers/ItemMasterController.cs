@@ -624,16 +624,23 @@ namespace TabletDirector.Controllers
 
             Thread t = new Thread(() =>
             {
-                using (DataContext Db = new DataContext(this.site.ConnectionString))
+                try
                 {
-                    Db.HistoryLogs.Add(new HistoryLog()
+                    using (DataContext Db = new DataContext(this.site.ConnectionString))
                     {
-                        ItemNumber = itemmaster.ItemNumber,
-                        Type = HistoryLogRecordType.ItemCreated,
-                        ItemDescription = itemmaster.ItemDescription,
-                        RecordDateTime = DateTime.Now
-                    });
-                    Db.SaveChanges();
+                        Db.HistoryLogs.Add(new HistoryLog()
+                        {
+                            ItemNumber = itemmaster.ItemNumber,
+                            Type = HistoryLogRecordType.ItemCreated,
+                            ItemDescription = itemmaster.ItemDescription,
+                            RecordDateTime = DateTime.Now
+                        });
+                        Db.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             t.Start();
@@ -779,20 +786,27 @@ namespace TabletDirector.Controllers
 
                 Thread t = new Thread(() =>
                 {
-                    using (DataContext Db = new DataContext(this.site.ConnectionString))
+                    try
                     {
-                        Db.HistoryLogs.Add(new HistoryLog()
+                        using (DataContext Db = new DataContext(this.site.ConnectionString))
                         {
-                            ItemNumber = itemmaster.ItemNumber,
-                            Type = HistoryLogRecordType.ItemUpdated,
-                            ItemDescription = itemmaster.ItemDescription,
-                            RecordDateTime = DateTime.Now,
-                            CustomField1 = itemmaster.CustomField1,
-                            CustomField2 = itemmaster.CustomField2,
-                            CustomField3 = itemmaster.CustomField3,
-                            CustomField4 = itemmaster.CustomField4
-                        });
-                        Db.SaveChanges();
+                            Db.HistoryLogs.Add(new HistoryLog()
+                            {
+                                ItemNumber = itemmaster.ItemNumber,
+                                Type = HistoryLogRecordType.ItemUpdated,
+                                ItemDescription = itemmaster.ItemDescription,
+                                RecordDateTime = DateTime.Now,
+                                CustomField1 = itemmaster.CustomField1,
+                                CustomField2 = itemmaster.CustomField2,
+                                CustomField3 = itemmaster.CustomField3,
+                                CustomField4 = itemmaster.CustomField4
+                            });
+                            Db.SaveChanges();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
                 t.Start();
@@ -846,16 +860,23 @@ namespace TabletDirector.Controllers
             Db.ItemMasters.Remove(itemmaster);
             Thread t = new Thread(() =>
             {
-                using (DataContext Db = new DataContext(this.site.ConnectionString))
+                try
                 {
-                    Db.HistoryLogs.Add(new HistoryLog()
+                    using (DataContext Db = new DataContext(this.site.ConnectionString))
                     {
-                        ItemNumber = itemmaster.ItemNumber,
-                        ItemDescription = itemmaster.ItemDescription,
-                        Type = HistoryLogRecordType.ItemDeleted,
-                        RecordDateTime = DateTime.Now
-                    });
-                    Db.SaveChanges();
+                        Db.HistoryLogs.Add(new HistoryLog()
+                        {
+                            ItemNumber = itemmaster.ItemNumber,
+                            ItemDescription = itemmaster.ItemDescription,
+                            Type = HistoryLogRecordType.ItemDeleted,
+                            RecordDateTime = DateTime.Now
+                        });
+                        Db.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             t.Start();
@@ -889,16 +910,23 @@ namespace TabletDirector.Controllers
 
             Thread t = new Thread(() =>
             {
-                using (DataContext Db = new DataContext(this.site.ConnectionString))
+                try
                 {
-                    Db.HistoryLogs.Add(new HistoryLog()
+                    using (DataContext Db = new DataContext(this.site.ConnectionString))
                     {
-                        ItemNumber = itemmaster.ItemNumber,
-                        Type = HistoryLogRecordType.ItemDeleted,
-                        ItemDescription = itemmaster.ItemDescription,
-                        RecordDateTime = DateTime.Now
-                    });
-                    Db.SaveChanges();
+                        Db.HistoryLogs.Add(new HistoryLog()
+                        {
+                            ItemNumber = itemmaster.ItemNumber,
+                            Type = HistoryLogRecordType.ItemDeleted,
+                            ItemDescription = itemmaster.ItemDescription,
+                            RecordDateTime = DateTime.Now
+                        });
+                        Db.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             t.Start();

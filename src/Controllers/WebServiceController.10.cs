@@ -164,37 +164,44 @@ namespace TabletDirector.Controllers
 
                         var trd = new Thread(() =>
                         {
-                            using (var historyDb = new DataContext(site.ConnectionString))
+                            try
                             {
-                                var log = new HistoryLog
+                                using (var historyDb = new DataContext(site.ConnectionString))
                                 {
-                                    OrderNumber = newOrder.OrderNumber,
-                                    Location1 = newOrder.PickLocation,
-                                    Qty1 = newOrder.Quantity.ToString()
-                                };
-                                log.UOM = ((int)newOrder.UOM) == 0 ? "EA" : "CS";
-                                log.CartLabel = newOrder.CartLabel;
-                                log.ItemNumber = newOrder.ItemNumber;
-                                log.ItemDescription = orderDetail.ItemMaster.ItemDescription;
-                                log.User = newOrder.UserId;
-                                log.Device = devName;
-                                log.Batch = newOrder.BatchName;
-                                log.Serial = newOrder.Details != null ? newOrder.Details.Select(d => d.SerialNumber).Aggregate((c, n) => c + ", " + n) : "";
-                                log.Lot = newOrder.Details != null ? newOrder.Details.Select(d => d.LotNumber).Aggregate((c, n) => c + ", " + n) : "";
-                                log.DateTime1 = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, this.Settings);
-                                log.RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, this.Settings);
-                                log.Type = HistoryLogRecordType.PickComplete;
-                                log.Attributes = newOrder.HostId;
-                                log.CustomField1 = orderDetail.OrderHeader.CustomField1;
-                                log.CustomField2 = orderDetail.OrderHeader.CustomField2;
-                                log.CustomField3 = orderDetail.OrderHeader.CustomField3;
-                                log.CustomField4 = orderDetail.OrderHeader.CustomField4;
-                                log.CustomField5 = orderDetail.OrderHeader.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone(orderDetail.OrderHeader.CustomField5.Value, this.Settings).ToString();
+                                    var log = new HistoryLog
+                                    {
+                                        OrderNumber = newOrder.OrderNumber,
+                                        Location1 = newOrder.PickLocation,
+                                        Qty1 = newOrder.Quantity.ToString()
+                                    };
+                                    log.UOM = ((int)newOrder.UOM) == 0 ? "EA" : "CS";
+                                    log.CartLabel = newOrder.CartLabel;
+                                    log.ItemNumber = newOrder.ItemNumber;
+                                    log.ItemDescription = orderDetail.ItemMaster.ItemDescription;
+                                    log.User = newOrder.UserId;
+                                    log.Device = devName;
+                                    log.Batch = newOrder.BatchName;
+                                    log.Serial = newOrder.Details != null ? newOrder.Details.Select(d => d.SerialNumber).Aggregate((c, n) => c + ", " + n) : "";
+                                    log.Lot = newOrder.Details != null ? newOrder.Details.Select(d => d.LotNumber).Aggregate((c, n) => c + ", " + n) : "";
+                                    log.DateTime1 = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, this.Settings);
+                                    log.RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, this.Settings);
+                                    log.Type = HistoryLogRecordType.PickComplete;
+                                    log.Attributes = newOrder.HostId;
+                                    log.CustomField1 = orderDetail.OrderHeader.CustomField1;
+                                    log.CustomField2 = orderDetail.OrderHeader.CustomField2;
+                                    log.CustomField3 = orderDetail.OrderHeader.CustomField3;
+                                    log.CustomField4 = orderDetail.OrderHeader.CustomField4;
+                                    log.CustomField5 = orderDetail.OrderHeader.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone(orderDetail.OrderHeader.CustomField5.Value, this.Settings).ToString();
 
-                                historyDb.HistoryLogs.Add(log);
-                                historyDb.SaveChanges();
+                                    historyDb.HistoryLogs.Add(log);
+                                    historyDb.SaveChanges();
+                                }
+
                             }
-
+                            catch (Exception ex)
+                            {
+                                System.Diagnostics.Trace.TraceError(ex.ToString());
+                            }
                         });
                         //Create OrderDetailPick
                         var odPick = mapper.Map<SmPick, OrderDetailPick>(pick);

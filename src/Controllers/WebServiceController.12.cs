@@ -259,41 +259,48 @@ namespace TabletDirector.Controllers
 
                     new Thread(() =>
                     {
-                        using (var td = new DataContext(site.ConnectionString))
+                        try
                         {
-
-                            var log = new HistoryLog()
+                            using (var td = new DataContext(site.ConnectionString))
                             {
-                                OrderNumber = pickComplete.OrderNumber,
-                                Location1 = pickComplete.PickLocation,
-                                Qty1 = pickComplete.Quantity.ToString(),
-                                UOM = pickComplete.UOM.ToUOMString(),
-                                CartLabel = pickComplete.CartLabel,
-                                ItemNumber = pickComplete.ItemNumber,
-                                User = pickComplete.UserId,
-                                Device = devName,
-                                Batch = pickComplete.BatchName,
-                                Serial = pickComplete.Details != null
-                                    ? string.Join(", ", pickComplete.Details.Select(d => d.SerialNumber))
-                                    : "",
-                                Lot = pickComplete.Details != null
-                                    ? string.Join(", ", pickComplete.Details.Select(d => d.LotNumber))
-                                    : "",
-                                DateTime1 = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                Type = HistoryLogRecordType.PickComplete,
-                                Attributes = pickComplete.HostId,
-                                CustomField1 = odv.OrderHeader.CustomField1,
-                                CustomField2 = odv.OrderHeader.CustomField2,
-                                CustomField3 = odv.OrderHeader.CustomField3,
-                                CustomField4 = odv.OrderHeader.CustomField4,
-                                CustomField5 = odv.OrderHeader.CustomField5 == null
-                                    ? ""
-                                    : DateTimeHelper.ConvertToTimeZone(odv.OrderHeader.CustomField5.Value, Settings)
-                                        .ToString()
-                            };
-                            td.HistoryLogs.Add(log);
-                            td.SaveChanges();
+
+                                var log = new HistoryLog()
+                                {
+                                    OrderNumber = pickComplete.OrderNumber,
+                                    Location1 = pickComplete.PickLocation,
+                                    Qty1 = pickComplete.Quantity.ToString(),
+                                    UOM = pickComplete.UOM.ToUOMString(),
+                                    CartLabel = pickComplete.CartLabel,
+                                    ItemNumber = pickComplete.ItemNumber,
+                                    User = pickComplete.UserId,
+                                    Device = devName,
+                                    Batch = pickComplete.BatchName,
+                                    Serial = pickComplete.Details != null
+                                        ? string.Join(", ", pickComplete.Details.Select(d => d.SerialNumber))
+                                        : "",
+                                    Lot = pickComplete.Details != null
+                                        ? string.Join(", ", pickComplete.Details.Select(d => d.LotNumber))
+                                        : "",
+                                    DateTime1 = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                    RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                    Type = HistoryLogRecordType.PickComplete,
+                                    Attributes = pickComplete.HostId,
+                                    CustomField1 = odv.OrderHeader.CustomField1,
+                                    CustomField2 = odv.OrderHeader.CustomField2,
+                                    CustomField3 = odv.OrderHeader.CustomField3,
+                                    CustomField4 = odv.OrderHeader.CustomField4,
+                                    CustomField5 = odv.OrderHeader.CustomField5 == null
+                                        ? ""
+                                        : DateTimeHelper.ConvertToTimeZone(odv.OrderHeader.CustomField5.Value, Settings)
+                                            .ToString()
+                                };
+                                td.HistoryLogs.Add(log);
+                                td.SaveChanges();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceError(ex.ToString());
                         }
                     }).Start();
 

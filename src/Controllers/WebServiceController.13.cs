@@ -99,23 +99,30 @@ namespace TabletDirector.Controllers
 
             new Thread((() =>
                    {
-                       using (var db = new DataContext(site.ConnectionString))
+                       try
                        {
-                           var log = new HistoryLog
+                           using (var db = new DataContext(site.ConnectionString))
                            {
-                               Device = dev.Name,
-                               User = dev.LastUserName,
-                               Location1 = stageItem.LocationScan,
-                               CartLabel = stageItem.CartLabel,
-                               BoxLabel = stageItem.BoxLPN,
-                               RecordDateTime =
-                                   DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                               OrderNumber = string.Join(", ", stageItem.OrderNumbers),
-                               Batch = string.Join(", ", batches),
-                               Type = HistoryLogRecordType.StageItem
-                           };
-                           db.HistoryLogs.Add(log);
-                           db.SaveChanges();
+                               var log = new HistoryLog
+                               {
+                                   Device = dev.Name,
+                                   User = dev.LastUserName,
+                                   Location1 = stageItem.LocationScan,
+                                   CartLabel = stageItem.CartLabel,
+                                   BoxLabel = stageItem.BoxLPN,
+                                   RecordDateTime =
+                                       DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                   OrderNumber = string.Join(", ", stageItem.OrderNumbers),
+                                   Batch = string.Join(", ", batches),
+                                   Type = HistoryLogRecordType.StageItem
+                               };
+                               db.HistoryLogs.Add(log);
+                               db.SaveChanges();
+                           }
+                       }
+                       catch (Exception ex)
+                       {
+                           System.Diagnostics.Trace.TraceError(ex.ToString());
                        }
                    })).Start();
             return Json(new JsonResponse { ErrorCode = 0, Message = "Success" }, JsonRequestBehavior.AllowGet);
@@ -197,25 +204,32 @@ namespace TabletDirector.Controllers
 
             var th = new Thread(() =>
             {
-                using (var db = new DataContext(site.ConnectionString))
+                try
                 {
-                    var log = new HistoryLog
+                    using (var db = new DataContext(site.ConnectionString))
                     {
-                        OrderNumber = wc.OrderNumber,
-                        Device = wc.Device,
-                        User = wc.User,
-                        CustomField1 = wc.Weight.ToString(),
-                        DateTime1 = DateTimeHelper.ConvertToTimeZone(wc.TimeCalculated, Settings),
-                        RecordDateTime = DateTimeHelper.ConvertToTimeZone(wc.TimeCalculated, Settings),
-                        Type = HistoryLogRecordType.CalculatedWeight,
-                        CartLabel = wc.Cart
-                    };
+                        var log = new HistoryLog
+                        {
+                            OrderNumber = wc.OrderNumber,
+                            Device = wc.Device,
+                            User = wc.User,
+                            CustomField1 = wc.Weight.ToString(),
+                            DateTime1 = DateTimeHelper.ConvertToTimeZone(wc.TimeCalculated, Settings),
+                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(wc.TimeCalculated, Settings),
+                            Type = HistoryLogRecordType.CalculatedWeight,
+                            CartLabel = wc.Cart
+                        };
 
-                    db.HistoryLogs.Add(log);
-                    db.SaveChanges();
+                        db.HistoryLogs.Add(log);
+                        db.SaveChanges();
+                    }
+
+
                 }
-
-
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
+                }
             });
             th.Start();
 

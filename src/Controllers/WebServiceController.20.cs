@@ -84,24 +84,31 @@ namespace TabletDirector.Controllers
 
         new Thread(() =>
         {
-          using (DataContext db2 = new DataContext(site.ConnectionString))
+          try
           {
-            var log = new HistoryLog
-            {
-              Type = HistoryLogRecordType.VerifyComplete,
-              Device = dev.Data.Name,
-              User = dev.Data.LastUserName,
-              OrderNumber = orderCompleteMsg.OrderNumber,
-              Batch = orderCompleteMsg.BatchName,
-              RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-              CustomField1 = orderCompleteMsg.CustomField1,
-              CustomField2 = orderCompleteMsg.CustomField2,
-              CustomField3 = orderCompleteMsg.CustomField3,
-              CustomField4 = orderCompleteMsg.CustomField4,
-              CustomField5 = orderCompleteMsg.CustomField5.ToString()
-            };
-            db2.HistoryLogs.Add(log);
-            db2.SaveChanges();
+              using (DataContext db2 = new DataContext(site.ConnectionString))
+              {
+                var log = new HistoryLog
+                {
+                  Type = HistoryLogRecordType.VerifyComplete,
+                  Device = dev.Data.Name,
+                  User = dev.Data.LastUserName,
+                  OrderNumber = orderCompleteMsg.OrderNumber,
+                  Batch = orderCompleteMsg.BatchName,
+                  RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                  CustomField1 = orderCompleteMsg.CustomField1,
+                  CustomField2 = orderCompleteMsg.CustomField2,
+                  CustomField3 = orderCompleteMsg.CustomField3,
+                  CustomField4 = orderCompleteMsg.CustomField4,
+                  CustomField5 = orderCompleteMsg.CustomField5.ToString()
+                };
+                db2.HistoryLogs.Add(log);
+                db2.SaveChanges();
+              }
+          }
+          catch (Exception ex)
+          {
+              System.Diagnostics.Trace.TraceError(ex.ToString());
           }
         }).Start();
 
@@ -239,31 +246,38 @@ namespace TabletDirector.Controllers
 
         new Thread(() =>
         {
-          using (DataContext db2 = new DataContext(site.ConnectionString))
+          try
           {
-            var log = new HistoryLog
-            {
-              Type = HistoryLogRecordType.PackOne,
-              Device = dev.Data.Name,
-              User = dev.Data.LastUserName,
-              OrderNumber = orderCompleteMsg.OrderNumber,
-              Batch = orderCompleteMsg.BatchName,
-              CartLabel = cartLabel,
-              UOM = UOM.Each.ToUOMString(),
-              RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-              CustomField1 = orderCompleteMsg.CustomField1,
-              CustomField2 = orderCompleteMsg.CustomField2,
-              CustomField3 = orderCompleteMsg.CustomField3,
-              CustomField4 = orderCompleteMsg.CustomField4,
-              CustomField5 = orderCompleteMsg.CustomField5.ToString(),
-              ItemNumber = orderCompleteMsg.Item,
-              ItemDescription = orderCompleteMsg.ItemDescription,
-              Qty1 = orderCompleteMsg.PickedQty.ToString(),
-              Qty2 = orderCompleteMsg.RequestedQty.ToString(),
-              Status = statusString
-            };
-            db2.HistoryLogs.Add(log);
-            db2.SaveChanges();
+              using (DataContext db2 = new DataContext(site.ConnectionString))
+              {
+                var log = new HistoryLog
+                {
+                  Type = HistoryLogRecordType.PackOne,
+                  Device = dev.Data.Name,
+                  User = dev.Data.LastUserName,
+                  OrderNumber = orderCompleteMsg.OrderNumber,
+                  Batch = orderCompleteMsg.BatchName,
+                  CartLabel = cartLabel,
+                  UOM = UOM.Each.ToUOMString(),
+                  RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                  CustomField1 = orderCompleteMsg.CustomField1,
+                  CustomField2 = orderCompleteMsg.CustomField2,
+                  CustomField3 = orderCompleteMsg.CustomField3,
+                  CustomField4 = orderCompleteMsg.CustomField4,
+                  CustomField5 = orderCompleteMsg.CustomField5.ToString(),
+                  ItemNumber = orderCompleteMsg.Item,
+                  ItemDescription = orderCompleteMsg.ItemDescription,
+                  Qty1 = orderCompleteMsg.PickedQty.ToString(),
+                  Qty2 = orderCompleteMsg.RequestedQty.ToString(),
+                  Status = statusString
+                };
+                db2.HistoryLogs.Add(log);
+                db2.SaveChanges();
+              }
+          }
+          catch (Exception ex)
+          {
+              System.Diagnostics.Trace.TraceError(ex.ToString());
           }
         }).Start();
 

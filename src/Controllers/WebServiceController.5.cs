@@ -100,29 +100,36 @@ namespace TabletDirector.Controllers
                     // runs.
                     Thread historyTh = new Thread(() =>
                     {
-                        using (var db2 = new DataContext(site.ConnectionString))
+                        try
                         {
-                            var ol = new HistoryLog
+                            using (var db2 = new DataContext(site.ConnectionString))
                             {
-                                OrderNumber = orderComplete.OrderNumber,
-                                Batch = orderComplete.BatchName ?? null,
-                                DateTime1 = orderHeader.CompletedDateTime,
-                                RecordDateTime =
-                                    DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                Type = HistoryLogRecordType.OrderComplete,
-                                Device = device,
-                                User = user,
-                                CartLabel = cart != null ? cart.Label : "",
-                                CustomField1 = orderComplete.CustomField1,
-                                CustomField2 = orderComplete.CustomField2,
-                                CustomField3 = orderComplete.CustomField3,
-                                CustomField4 = orderComplete.CustomField4,
-                                CustomField5 = orderComplete.CustomField5.ToString(),
-                                Attributes = orderComplete.HostId
+                                var ol = new HistoryLog
+                                {
+                                    OrderNumber = orderComplete.OrderNumber,
+                                    Batch = orderComplete.BatchName ?? null,
+                                    DateTime1 = orderHeader.CompletedDateTime,
+                                    RecordDateTime =
+                                        DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                    Type = HistoryLogRecordType.OrderComplete,
+                                    Device = device,
+                                    User = user,
+                                    CartLabel = cart != null ? cart.Label : "",
+                                    CustomField1 = orderComplete.CustomField1,
+                                    CustomField2 = orderComplete.CustomField2,
+                                    CustomField3 = orderComplete.CustomField3,
+                                    CustomField4 = orderComplete.CustomField4,
+                                    CustomField5 = orderComplete.CustomField5.ToString(),
+                                    Attributes = orderComplete.HostId
 
-                            };
-                            db2.HistoryLogs.Add(ol);
-                            db2.SaveChanges();
+                                };
+                                db2.HistoryLogs.Add(ol);
+                                db2.SaveChanges();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceError(ex.ToString());
                         }
                     });
 
@@ -276,21 +283,28 @@ namespace TabletDirector.Controllers
                         // check, not a batch-wide value.
                         Thread historyTh = new Thread(() =>
                         {
-                            using (var db2 = new DataContext(site.ConnectionString))
+                            try
                             {
-                                var ol = new HistoryLog
+                                using (var db2 = new DataContext(site.ConnectionString))
                                 {
-                                    Batch = batchCompleted.BatchNumber ?? null,
-                                    DateTime1 = batchCompleted.CompletedDateTime,
-                                    RecordDateTime =
-                                        DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                    Type = HistoryLogRecordType.BatchComplete,
-                                    Device = device,
-                                    User = user,
-                                    CartLabel = cart != null ? cart.Label : ""
-                                };
-                                db2.HistoryLogs.Add(ol);
-                                db2.SaveChanges();
+                                    var ol = new HistoryLog
+                                    {
+                                        Batch = batchCompleted.BatchNumber ?? null,
+                                        DateTime1 = batchCompleted.CompletedDateTime,
+                                        RecordDateTime =
+                                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                        Type = HistoryLogRecordType.BatchComplete,
+                                        Device = device,
+                                        User = user,
+                                        CartLabel = cart != null ? cart.Label : ""
+                                    };
+                                    db2.HistoryLogs.Add(ol);
+                                    db2.SaveChanges();
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Diagnostics.Trace.TraceError(ex.ToString());
                             }
                         });
 

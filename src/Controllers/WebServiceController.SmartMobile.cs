@@ -136,25 +136,32 @@ namespace TabletDirector.Controllers
                 //create history log
                 var th = new Thread(() =>
                 {
-                    using (var contextThread = new DataContext(site.ConnectionString))
+                    try
                     {
-                        var historyLog = new HistoryLog
+                        using (var contextThread = new DataContext(site.ConnectionString))
                         {
-                            OrderNumber = boxAdded.OrderNumber,
-                            BoxLabel = boxAdded.Label,
-                            Location1 = boxAdded.ShippingLocation,
-                            Device = boxAdded.Device,
-                            User = boxAdded.User,
-                            Type = HistoryLogRecordType.PackingBoxAdded,
-                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                            CustomField1 = oh.CustomField1,
-                            CustomField2 = oh.CustomField2,
-                            CustomField3 = oh.CustomField3,
-                            CustomField4 = oh.CustomField4,
-                            CustomField5 = oh.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone((DateTime)oh.CustomField5, Settings).ToString()
-                        };
-                        contextThread.HistoryLogs.Add(historyLog);
-                        contextThread.SaveChanges();
+                            var historyLog = new HistoryLog
+                            {
+                                OrderNumber = boxAdded.OrderNumber,
+                                BoxLabel = boxAdded.Label,
+                                Location1 = boxAdded.ShippingLocation,
+                                Device = boxAdded.Device,
+                                User = boxAdded.User,
+                                Type = HistoryLogRecordType.PackingBoxAdded,
+                                RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                CustomField1 = oh.CustomField1,
+                                CustomField2 = oh.CustomField2,
+                                CustomField3 = oh.CustomField3,
+                                CustomField4 = oh.CustomField4,
+                                CustomField5 = oh.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone((DateTime)oh.CustomField5, Settings).ToString()
+                            };
+                            contextThread.HistoryLogs.Add(historyLog);
+                            contextThread.SaveChanges();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
                 th.Start();

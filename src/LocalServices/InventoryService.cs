@@ -215,9 +215,16 @@ namespace TabletDirector.LocalServices
                         Thread worker1 = new Thread(
                         () => 
                         {
-                            foreach (var rep in queRecordsList)
+                            try
                             {
-                                AddRestockQueueRecord(rep);
+                                foreach (var rep in queRecordsList)
+                                {
+                                    AddRestockQueueRecord(rep);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Diagnostics.Trace.TraceError(ex.ToString());
                             }
                         });
                         worker1.Start();
@@ -228,13 +235,20 @@ namespace TabletDirector.LocalServices
                     // not tied to _db.
                     Thread worker = new Thread(
                         () => {
-                            using (var histDb = new DataContext(site.ConnectionString))
+                            try
                             {
-                                foreach (var hlr in histLogList)
+                                using (var histDb = new DataContext(site.ConnectionString))
                                 {
-                                    histDb.HistoryLogs.Add(hlr);
+                                    foreach (var hlr in histLogList)
+                                    {
+                                        histDb.HistoryLogs.Add(hlr);
+                                    }
+                                    histDb.SaveChanges();
                                 }
-                                histDb.SaveChanges();
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Diagnostics.Trace.TraceError(ex.ToString());
                             }
                         });
                     worker.Start();
@@ -334,9 +348,16 @@ namespace TabletDirector.LocalServices
                         Thread worker1 = new Thread(
                         () =>
                         {
-                            foreach (var rep in queRecordsList)
+                            try
                             {
-                                AddRestockQueueRecord(rep);
+                                foreach (var rep in queRecordsList)
+                                {
+                                    AddRestockQueueRecord(rep);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Diagnostics.Trace.TraceError(ex.ToString());
                             }
                         });
                         worker1.Start();
@@ -391,13 +412,20 @@ namespace TabletDirector.LocalServices
             Db.SaveChanges();
             Thread worker = new Thread(
                 () => {
-                    using (var _db = new DataContext(site.ConnectionString))
+                    try
                     {
-                        foreach (var hlr in histLogList)
+                        using (var _db = new DataContext(site.ConnectionString))
                         {
-                            _db.HistoryLogs.Add(hlr);
+                            foreach (var hlr in histLogList)
+                            {
+                                _db.HistoryLogs.Add(hlr);
+                            }
+                            _db.SaveChanges();
                         }
-                        _db.SaveChanges();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
             worker.Start();
@@ -436,13 +464,20 @@ namespace TabletDirector.LocalServices
 
             Thread worker = new Thread(
                 () => {
-                    using (var _db = new DataContext(site.ConnectionString))
+                    try
                     {
-                        foreach (var hlr in histLogList)
+                        using (var _db = new DataContext(site.ConnectionString))
                         {
-                            _db.HistoryLogs.Add(hlr);
+                            foreach (var hlr in histLogList)
+                            {
+                                _db.HistoryLogs.Add(hlr);
+                            }
+                            _db.SaveChanges();
                         }
-                        _db.SaveChanges();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
             worker.Start();

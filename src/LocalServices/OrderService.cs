@@ -119,20 +119,27 @@ namespace TabletDirector.LocalServices
             // context.
             var threadOrderHold = new Thread(() =>
             {
-                using (var masterServiceDb = new DataContext(site.ConnectionString))
+                try
                 {
-                    var log = new HistoryLog
+                    using (var masterServiceDb = new DataContext(site.ConnectionString))
                     {
-                        OrderNumber = orderHeader.OrderNumber,
-                        DateTime1 =
-                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        Type = HistoryLogRecordType.OrderHold,
-                        Batch = orderHeader.BatchId != null ? orderHeader.Batch.Name : null,
-                        Attributes = orderHeader.ExternalId
-                    };
-                    masterServiceDb.HistoryLogs.Add(log);
-                    masterServiceDb.SaveChanges();
+                        var log = new HistoryLog
+                        {
+                            OrderNumber = orderHeader.OrderNumber,
+                            DateTime1 =
+                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            Type = HistoryLogRecordType.OrderHold,
+                            Batch = orderHeader.BatchId != null ? orderHeader.Batch.Name : null,
+                            Attributes = orderHeader.ExternalId
+                        };
+                        masterServiceDb.HistoryLogs.Add(log);
+                        masterServiceDb.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             threadOrderHold.Start();
@@ -180,20 +187,27 @@ namespace TabletDirector.LocalServices
 
             var threadOrderRelease = new Thread(() =>
             {
-                using (var masterServiceDb = new DataContext(site.ConnectionString))
+                try
                 {
-                    var log = new HistoryLog
+                    using (var masterServiceDb = new DataContext(site.ConnectionString))
                     {
-                        OrderNumber = orh.OrderNumber,
-                        DateTime1 =
-                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        Type = HistoryLogRecordType.OrderRelease,
-                        Batch = orh.Batch == null ? null : orh.Batch.Name,
-                        Attributes = orh.ExternalId
-                    };
-                    masterServiceDb.HistoryLogs.Add(log);
-                    masterServiceDb.SaveChanges();
+                        var log = new HistoryLog
+                        {
+                            OrderNumber = orh.OrderNumber,
+                            DateTime1 =
+                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            RecordDateTime = DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            Type = HistoryLogRecordType.OrderRelease,
+                            Batch = orh.Batch == null ? null : orh.Batch.Name,
+                            Attributes = orh.ExternalId
+                        };
+                        masterServiceDb.HistoryLogs.Add(log);
+                        masterServiceDb.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             threadOrderRelease.Start();
@@ -312,31 +326,38 @@ namespace TabletDirector.LocalServices
                             // iteration, and it may run after the host send below.
                             var threadPickComplete = new Thread(() =>
                             {
-                                using (var historyLogDb = new DataContext(site.ConnectionString))
+                                try
                                 {
-                                    var log = new HistoryLog
+                                    using (var historyLogDb = new DataContext(site.ConnectionString))
                                     {
-                                        OrderNumber = pickComplete.OrderNumber,
-                                        Location1 = pickComplete.PickLocation,
-                                        Qty1 = pickComplete.Quantity.ToString(),
-                                        UOM = pickComplete.UOM.ToUOMString(),
-                                        CartLabel = pickComplete.CartLabel,
-                                        ItemNumber = pickComplete.ItemNumber,
-                                        ItemDescription = detail.ItemMaster.ItemDescription,
-                                        User = pickComplete.UserId,
-                                        Batch = pickComplete.BatchName,
-                                        Serial = pickComplete.Details != null ? pickComplete.Details.Select(d => d.SerialNumber).Aggregate((c, n) => c + ", " + n) : "",
-                                        Lot = pickComplete.Details != null ? pickComplete.Details.Select(d => d.LotNumber).Aggregate((c, n) => c + ", " + n) : "",
+                                        var log = new HistoryLog
+                                        {
+                                            OrderNumber = pickComplete.OrderNumber,
+                                            Location1 = pickComplete.PickLocation,
+                                            Qty1 = pickComplete.Quantity.ToString(),
+                                            UOM = pickComplete.UOM.ToUOMString(),
+                                            CartLabel = pickComplete.CartLabel,
+                                            ItemNumber = pickComplete.ItemNumber,
+                                            ItemDescription = detail.ItemMaster.ItemDescription,
+                                            User = pickComplete.UserId,
+                                            Batch = pickComplete.BatchName,
+                                            Serial = pickComplete.Details != null ? pickComplete.Details.Select(d => d.SerialNumber).Aggregate((c, n) => c + ", " + n) : "",
+                                            Lot = pickComplete.Details != null ? pickComplete.Details.Select(d => d.LotNumber).Aggregate((c, n) => c + ", " + n) : "",
 
-                                        DateTime1 =
-                                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                        RecordDateTime =
-                                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                        Type = HistoryLogRecordType.PickComplete,
-                                        Attributes = pickComplete.HostId
-                                    };
-                                    historyLogDb.HistoryLogs.Add(log);
-                                    historyLogDb.SaveChanges();
+                                            DateTime1 =
+                                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                            RecordDateTime =
+                                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                            Type = HistoryLogRecordType.PickComplete,
+                                            Attributes = pickComplete.HostId
+                                        };
+                                        historyLogDb.HistoryLogs.Add(log);
+                                        historyLogDb.SaveChanges();
+                                    }
+                                }
+                                catch (Exception ex)
+                                {
+                                    System.Diagnostics.Trace.TraceError(ex.ToString());
                                 }
                             });
                             threadPickComplete.Start();
@@ -373,27 +394,34 @@ namespace TabletDirector.LocalServices
                     // same completion time stored on the order.
                     var thread = new Thread(() =>
                     {
-                        using (var historyLogDb = new DataContext(site.ConnectionString))
+                        try
                         {
-                            var log = new HistoryLog
+                            using (var historyLogDb = new DataContext(site.ConnectionString))
                             {
-                                OrderNumber = orderComplete.OrderNumber,
-                                Batch = orderComplete.BatchName ?? null,
-                                DateTime1 =
-                                    order.CompletedDateTime.Value,
-                                RecordDateTime =
-                                    DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                Type = HistoryLogRecordType.OrderComplete,
-                                CartLabel = orderComplete.Cart,
-                                CustomField1 = orderComplete.CustomField1,
-                                CustomField2 = orderComplete.CustomField2,
-                                CustomField3 = orderComplete.CustomField3,
-                                CustomField4 = orderComplete.CustomField4,
-                                CustomField5 = orderComplete.CustomField5.ToString(),
-                                Attributes = orderComplete.HostId
-                            };
-                            historyLogDb.HistoryLogs.Add(log);
-                            historyLogDb.SaveChanges();
+                                var log = new HistoryLog
+                                {
+                                    OrderNumber = orderComplete.OrderNumber,
+                                    Batch = orderComplete.BatchName ?? null,
+                                    DateTime1 =
+                                        order.CompletedDateTime.Value,
+                                    RecordDateTime =
+                                        DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                    Type = HistoryLogRecordType.OrderComplete,
+                                    CartLabel = orderComplete.Cart,
+                                    CustomField1 = orderComplete.CustomField1,
+                                    CustomField2 = orderComplete.CustomField2,
+                                    CustomField3 = orderComplete.CustomField3,
+                                    CustomField4 = orderComplete.CustomField4,
+                                    CustomField5 = orderComplete.CustomField5.ToString(),
+                                    Attributes = orderComplete.HostId
+                                };
+                                historyLogDb.HistoryLogs.Add(log);
+                                historyLogDb.SaveChanges();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceError(ex.ToString());
                         }
                     });
                     thread.Start();
@@ -610,26 +638,33 @@ namespace TabletDirector.LocalServices
 
             var threadInProcessReset = new Thread(() =>
             {
-                using (var masterServiceDb = new DataContext(site.ConnectionString))
+                try
                 {
-                    var log = new HistoryLog
+                    using (var masterServiceDb = new DataContext(site.ConnectionString))
                     {
-                        OrderNumber = orderHeader.OrderNumber,
-                        DateTime1 =
-                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        RecordDateTime =
-                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        Type = HistoryLogRecordType.ResetInProcess,
-                        Batch = batchName,
-                        Attributes = orderHeader.ExternalId,
-                        CustomField1 = orderHeader.CustomField1,
-                        CustomField2 = orderHeader.CustomField2,
-                        CustomField3 = orderHeader.CustomField3,
-                        CustomField4 = orderHeader.CustomField4,
-                        CustomField5 = orderHeader.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone(orderHeader.CustomField5.Value, Settings).ToString()
-                    };
-                    masterServiceDb.HistoryLogs.Add(log);
-                    masterServiceDb.SaveChanges();
+                        var log = new HistoryLog
+                        {
+                            OrderNumber = orderHeader.OrderNumber,
+                            DateTime1 =
+                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            RecordDateTime =
+                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            Type = HistoryLogRecordType.ResetInProcess,
+                            Batch = batchName,
+                            Attributes = orderHeader.ExternalId,
+                            CustomField1 = orderHeader.CustomField1,
+                            CustomField2 = orderHeader.CustomField2,
+                            CustomField3 = orderHeader.CustomField3,
+                            CustomField4 = orderHeader.CustomField4,
+                            CustomField5 = orderHeader.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone(orderHeader.CustomField5.Value, Settings).ToString()
+                        };
+                        masterServiceDb.HistoryLogs.Add(log);
+                        masterServiceDb.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             threadInProcessReset.Start();
@@ -682,21 +717,28 @@ namespace TabletDirector.LocalServices
 
                 var threadRemoveFromBatch = new Thread(() =>
                 {
-                    using (var masterServiceDb = new DataContext(site.ConnectionString))
+                    try
                     {
-                        var log = new HistoryLog
+                        using (var masterServiceDb = new DataContext(site.ConnectionString))
                         {
-                            OrderNumber = oh.OrderNumber,
-                            DateTime1 =
-                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                            RecordDateTime =
-                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                            Type = HistoryLogRecordType.RemoveFromBatch,
-                            Batch = oldBatchName,
-                            Attributes = oh.ExternalId
-                        };
-                        masterServiceDb.HistoryLogs.Add(log);
-                        masterServiceDb.SaveChanges();
+                            var log = new HistoryLog
+                            {
+                                OrderNumber = oh.OrderNumber,
+                                DateTime1 =
+                                    DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                RecordDateTime =
+                                    DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                Type = HistoryLogRecordType.RemoveFromBatch,
+                                Batch = oldBatchName,
+                                Attributes = oh.ExternalId
+                            };
+                            masterServiceDb.HistoryLogs.Add(log);
+                            masterServiceDb.SaveChanges();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError(ex.ToString());
                     }
                 });
                 threadRemoveFromBatch.Start();
@@ -805,27 +847,34 @@ namespace TabletDirector.LocalServices
                             // one exists.
                             var threadOrderRemoveFromBatchComplete = new Thread(() =>
                             {
-                                using (var historyLogDb = new DataContext(site.ConnectionString))
+                                try
                                 {
-                                    Cart cart = null;
-                                    if (cbatch.OrderHeaders.Any() && cbatch.OrderHeaders.First().OrderDetails.Any())
+                                    using (var historyLogDb = new DataContext(site.ConnectionString))
                                     {
-                                        cart = cbatch.OrderHeaders.First().OrderDetails.First().CurrentCart;
+                                        Cart cart = null;
+                                        if (cbatch.OrderHeaders.Any() && cbatch.OrderHeaders.First().OrderDetails.Any())
+                                        {
+                                            cart = cbatch.OrderHeaders.First().OrderDetails.First().CurrentCart;
+                                        }
+                                        var log = new HistoryLog
+                                        {
+                                            Batch = batchComplete.BatchNumber ?? null,
+                                            DateTime1 =
+                                                batchComplete.CompletedDateTime,
+                                            RecordDateTime =
+                                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                                            Type = HistoryLogRecordType.BatchComplete,
+                                            Device = "",
+                                            User = "",
+                                            CartLabel = cart == null ? "" : cart.Label
+                                        };
+                                        historyLogDb.HistoryLogs.Add(log);
+                                        historyLogDb.SaveChanges();
                                     }
-                                    var log = new HistoryLog
-                                    {
-                                        Batch = batchComplete.BatchNumber ?? null,
-                                        DateTime1 =
-                                            batchComplete.CompletedDateTime,
-                                        RecordDateTime =
-                                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                                        Type = HistoryLogRecordType.BatchComplete,
-                                        Device = "",
-                                        User = "",
-                                        CartLabel = cart == null ? "" : cart.Label
-                                    };
-                                    historyLogDb.HistoryLogs.Add(log);
-                                    historyLogDb.SaveChanges();
+                                }
+                                catch (Exception ex)
+                                {
+                                    System.Diagnostics.Trace.TraceError(ex.ToString());
                                 }
                             });
                             threadOrderRemoveFromBatchComplete.Start();
@@ -884,24 +933,31 @@ namespace TabletDirector.LocalServices
             // still unsaved.
             var threadResetPicks = new Thread(() =>
             {
-                using (var masterServiceDb = new DataContext(site.ConnectionString))
+                try
                 {
-                    var log = new HistoryLog
+                    using (var masterServiceDb = new DataContext(site.ConnectionString))
                     {
-                        OrderNumber = orderHeader.OrderNumber,
-                        Batch = orderHeader.Batch == null ? null : orderHeader.Batch.Name,
-                        RecordDateTime =
-                            DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
-                        Type = HistoryLogRecordType.ResetPicks,
-                        Attributes = orderHeader.ExternalId,
-                        CustomField1 = orderHeader.CustomField1,
-                        CustomField2 = orderHeader.CustomField2,
-                        CustomField3 = orderHeader.CustomField3,
-                        CustomField4 = orderHeader.CustomField4,
-                        CustomField5 = orderHeader.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone(orderHeader.CustomField5.Value, Settings).ToString()
-                    };
-                    masterServiceDb.HistoryLogs.Add(log);
-                    masterServiceDb.SaveChanges();
+                        var log = new HistoryLog
+                        {
+                            OrderNumber = orderHeader.OrderNumber,
+                            Batch = orderHeader.Batch == null ? null : orderHeader.Batch.Name,
+                            RecordDateTime =
+                                DateTimeHelper.ConvertToTimeZone(DateTime.UtcNow, Settings),
+                            Type = HistoryLogRecordType.ResetPicks,
+                            Attributes = orderHeader.ExternalId,
+                            CustomField1 = orderHeader.CustomField1,
+                            CustomField2 = orderHeader.CustomField2,
+                            CustomField3 = orderHeader.CustomField3,
+                            CustomField4 = orderHeader.CustomField4,
+                            CustomField5 = orderHeader.CustomField5 == null ? "" : DateTimeHelper.ConvertToTimeZone(orderHeader.CustomField5.Value, Settings).ToString()
+                        };
+                        masterServiceDb.HistoryLogs.Add(log);
+                        masterServiceDb.SaveChanges();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
                 }
             });
             threadResetPicks.Start();
