@@ -127,6 +127,9 @@ namespace TabletDirector.Tests
             StringAssert.Contains("Updated 1 Messages", Uri.UnescapeDataString(r.Header("Location")).Replace('+', ' '));
             Assert.That(SiteRows.Rows("SELECT url, httpmethod FROM hostmessages WHERE id = @p0", a)[0], Is.EqualTo(new object[] { "http://127.0.0.1/new", 2 }));
             Assert.That(Rows.Scalar("SELECT count(*) FROM hostmessages WHERE id = @p0", new { p0 = b }), Is.EqualTo(0L));
+
+            Web.Send("POST", "/HostMessage/UpdateSelectedMessages", "HostMessageId=" + a + "&SetHttpMethod=POST&SetUrl=", SiteRows.Form, true, Web.Admin);
+            Assert.That(SiteRows.Rows("SELECT url, httpmethod FROM hostmessages WHERE id = @p0", a)[0], Is.EqualTo(new object[] { "http://127.0.0.1/new", 1 }));
         }
 
         [Test]

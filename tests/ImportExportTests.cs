@@ -32,10 +32,12 @@ namespace TabletDirector.Tests
             StringAssert.Contains("\"isError\":false", r.Body);
             Assert.AreEqual(11, Rows.Scalar("SELECT quantity FROM inventories v JOIN itemmasters i ON i.id = v.itemmasterid WHERE i.itemnumber = @i", new { i = item }));
 
+            var quoted = Rows.Item("CSVQ", new { itemdescription = "12\" bolt" });
             var items = Web.Send("GET", "/ImportExport/Download?dataType=Item", withoutLicenseGate: true);
             StringAssert.Contains("text/csv", items.Header("Content-Type"));
             StringAssert.StartsWith("ItemNumber,ItemDescription,", items.Body);
             StringAssert.Contains("\"" + item + "\",\"Round trip\"", items.Body);
+            StringAssert.Contains("\"" + quoted.Item2 + "\",\"12\"\" bolt\"", items.Body);
             StringAssert.Contains("\"" + loc + "\",\"" + loc + "-D\"", Web.Send("GET", "/ImportExport/Download?dataType=Location", withoutLicenseGate: true).Body);
             StringAssert.Contains("\"" + item + "\",\"" + loc + "\",11", Web.Send("GET", "/ImportExport/Download?dataType=Inventory", withoutLicenseGate: true).Body);
         }

@@ -70,6 +70,11 @@ namespace TabletDirector.Tests
             StringAssert.EndsWith("/Inventory/Edit/" + id, Rows.Redirect(r));
             Assert.AreEqual(8, Rows.Scalar("SELECT quantity FROM inventories WHERE id = @i", new { i = id }));
 
+            Rows.Insert("inventories", new { locationid = loc, itemmasterid = item.Item1, quantity = 5 });
+            using (Rows.Settings(new { storeinventoryrecords = true, trackinventory = true }))
+                Rows.Post("/Inventory/Edit/" + id, "Id=" + id + "&LocationId=" + loc + "&ItemMasterId=" + item.Item1 + "&Quantity=20", Web.Admin);
+            Assert.AreEqual(20L, Rows.Scalar("SELECT sum(quantity) FROM inventories WHERE locationid = @l AND itemmasterid = @i", new { l = loc, i = item.Item1 }));
+
             Rows.Post("/Inventory/Delete/" + id, "id=" + id, Web.Admin);
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM inventories WHERE id = @i", new { i = id }));
         }

@@ -107,6 +107,8 @@ namespace TabletDirector.Tests
             var name = Rows.Unique("US");
             var z1 = Rows.Insert("zones", new { name = Rows.Unique("UZ"), type = 0 });
             var z2 = Rows.Insert("zones", new { name = Rows.Unique("UZ"), type = 0 });
+            StringAssert.StartsWith("/Home/Error?alertError=You do not have permission", Location(Rows.Post("/User/Create", "UserName=" + name + "&Passkey=" + name)));
+            Assert.AreEqual(0L, Count("SELECT count(*) FROM users WHERE username = @name", new { name }));
             Assert.AreEqual("/User", Location(Rows.Post("/User/Create", "UserName=" + name + "&Passkey=" + name + "&selectedZoneIds=" + z1 + "&selectedZoneIds=" + z2, Web.Admin)));
             var id = Id("SELECT id FROM users WHERE username = @name", new { name });
             Assert.AreEqual(2L, Count("SELECT count(*) FROM userzones WHERE userid = @id", new { id }));
@@ -261,7 +263,7 @@ namespace TabletDirector.Tests
             Assert.AreEqual("/CartCompartment/Delete/" + cc + "?message=Compartment assigned to order.", Location(SignIn.As(SignIn.Admin, "POST", "/CartCompartment/Delete/" + cc, "id=" + cc)));
             Rows.Exec("UPDATE orderheaders SET orderstatus = 2 WHERE id = @order", new { order });
             Assert.AreEqual("/CartCompartment/TypeEdit/" + type, Location(SignIn.As(SignIn.Admin, "POST", "/CartCompartment/Delete/" + cc, "id=" + cc)));
-            Assert.AreEqual(1L, Count("SELECT count(*) FROM orderheaders WHERE id = @order AND cartcompartmentid IS NULL", new { order }));
+            Assert.AreEqual(1L, Count("SELECT count(*) FROM orderheaders WHERE id = @order AND cartcompartmentid IS NULL AND orderstatus = 2", new { order }));
 
             Assert.AreEqual("/CartCompartment", Location(SignIn.As(SignIn.Admin, "POST", "/CartCompartment/TypeDelete/" + type, "id=" + type)));
             Assert.AreEqual(0L, Count("SELECT count(*) FROM carttypes WHERE id = @type", new { type }));

@@ -103,6 +103,11 @@ namespace TabletDirector.Tests
             }
             Assert.AreEqual(30, Int("SELECT quantity FROM inventories WHERE locationid = @p0", loc));
             History(2, "SLITEM");
+
+            var other = JObject.FromObject(new { deviceKey = "D1", macAddr = "M2", op = new { UserId = user, Item = "SLITEM", Location = "SL1", Quantity = 20 } });
+            var refused = Web.Send("POST", "/WebService/SlotPull", other.ToString(), new Dictionary<string, string> { { "Content-Type", "application/json" } }, true);
+            Assert.AreEqual(1, (int)JToken.Parse(refused.Body)["ErrorCode"], refused.Body);
+            Assert.AreEqual(30, Int("SELECT quantity FROM inventories WHERE locationid = @p0", loc));
         }
 
         [Test]
