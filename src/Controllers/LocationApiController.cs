@@ -122,6 +122,12 @@ namespace TabletDirector.Controllers
                 DisplayName = location.DisplayName
             };
 
+            return AddWithUpdate(newLocation, location);
+        }
+
+        /// <summary>Saves a new location and fills it from the import row; a failed update leaves no bare location.</summary>
+        private ImportResponse AddWithUpdate(Location newLocation, ImportLocation location)
+        {
             using (var transaction = db.Database.BeginTransaction())
             {
                 db.Locations.Add(newLocation);
@@ -439,19 +445,7 @@ namespace TabletDirector.Controllers
                     DisplayName = location.DisplayName
                 };
 
-                using (var transaction = db.Database.BeginTransaction())
-                {
-                    db.Locations.Add(foundLocation);
-                    db.SaveChanges();
-
-                    var updateResponse = UpdateLocation(location);
-                    if (updateResponse.ErrorCode == 0)
-                    {
-                        transaction.Commit();
-                    }
-
-                    return updateResponse;
-                }
+                return AddWithUpdate(foundLocation, location);
             }
 
 
