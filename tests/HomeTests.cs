@@ -110,11 +110,15 @@ namespace TabletDirector.Tests
         [Test]
         public void ChartSettingsAreAddedThenUpdatedBySequence()
         {
-            Func<string, string> post = title => Rows.Post("/Home/SaveChartSettings", "data[0].ChartSequence=5&data[0].Title=" + title + "&data[0].Source=PicksTodayUser&data[0].ChartType=pieChart&data[0].RefreshTime=30").Body;
-            post("Picks");
-            post("Picks2");
+            var dashboard = SignIn.User("Admin");
+            Rows.Exec("UPDATE aspnetusers SET username = 'DashboardAdmin' WHERE id = @dashboard", new { dashboard });
+            Func<string, string> form = title => "data[0].ChartSequence=5&data[0].Title=" + title + "&data[0].Source=PicksTodayUser&data[0].ChartType=pieChart&data[0].RefreshTime=30";
+            Rows.PostForm("/Home/Dashboard2", "/Home/SaveChartSettings", form("Picks"), dashboard);
+            Rows.PostForm("/Home/Dashboard2", "/Home/SaveChartSettings", form("Picks2"), dashboard);
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM chartsettings WHERE chartsequence = 5"));
             Assert.AreEqual("Picks2", Rows.Scalar("SELECT title FROM chartsettings WHERE chartsequence = 5 AND refreshtime = 30 AND charttype = 3"));
+            Rows.Post("/Home/SaveChartSettings", form("Forged"), dashboard);
+            Assert.AreEqual("Picks2", Rows.Scalar("SELECT title FROM chartsettings WHERE chartsequence = 5"));
         }
 
         [Test]
@@ -172,7 +176,9 @@ namespace TabletDirector.Tests
 
             var to = Location(Rows.Post("/AppSettings/EditLabel/" + id, "Id=" + id + "&FieldType=OrderHeader&Field=3&DisplayName=Route"));
             StringAssert.Contains("value=\"Route\"", Get(to).Body);
-            Assert.AreEqual("/AppSettings/CustomLabels", Location(Get("/AppSettings/DeleteLabel/" + id)));
+            Get("/AppSettings/DeleteLabel/" + id);
+            Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM customfieldlabels WHERE id = @id", new { id }));
+            Assert.AreEqual("/AppSettings/CustomLabels", Location(Rows.PostForm("/AppSettings/EditLabel/" + id, "/AppSettings/DeleteLabel/" + id, "id=" + id)));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM customfieldlabels WHERE id = @id", new { id }));
         }
 

@@ -6,12 +6,12 @@ namespace TabletDirector.Tests
     [TestFixture]
     public class ImportExportTests
     {
-        static WebResponse Upload(string dataType, string fileName, string csv)
+        static WebResponse Upload(string dataType, string fileName, string csv, string user = null)
         {
             var body = "--XyZ\r\nContent-Disposition: form-data; name=\"dataType\"\r\n\r\n" + dataType + "\r\n"
                 + "--XyZ\r\nContent-Disposition: form-data; name=\"connId\"\r\n\r\nc1\r\n"
                 + "--XyZ\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\nContent-Type: text/csv\r\n\r\n" + csv + "\r\n--XyZ--\r\n";
-            return Web.Send("POST", "/ImportExport/Upload", body, new Dictionary<string, string> { { "Content-Type", "multipart/form-data; boundary=XyZ" } }, true);
+            return Web.Send("POST", "/ImportExport/Upload", body, new Dictionary<string, string> { { "Content-Type", "multipart/form-data; boundary=XyZ" } }, true, user ?? Web.Admin);
         }
 
         [Test]
@@ -65,6 +65,9 @@ namespace TabletDirector.Tests
         {
             StringAssert.Contains("is not a valid extenstion", Upload("ImportItemMaster", "items.txt", "x").Body);
             StringAssert.Contains("is not a valid message type", Upload("Nothing", "items.csv", "x").Body);
+            var item = Rows.Unique("CSVR");
+            StringAssert.StartsWith("/Home/Error", Upload("ImportItemMaster", "items.csv", "ItemNumber,ItemDescription\n" + item + ",x\n", SignIn.User("Viewer")).Header("Location"));
+            Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemmasters WHERE itemnumber = @i", new { i = item }));
         }
 
         [Test]

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
 
@@ -38,37 +36,26 @@ namespace TabletDirector.Tests
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM itemaliasitemmasters WHERE itemalias_id = @a", new { a = alias }));
         }
 
-        /// <summary>Posts the form of a page with its anti-forgery token and cookie.</summary>
-        static WebResponse PostForm(string page, string url, string form)
-        {
-            var r = Rows.Get(page);
-            Assert.AreEqual(200, r.Status, r.Body);
-            var token = Regex.Match(r.Body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
-            var cookie = r.Headers.Where(h => h.Key == "Set-Cookie").Select(h => h.Value.Split(';')[0]).First(c => c.StartsWith("__RequestVerificationToken"));
-            return Web.Send("POST", url, form + "&__RequestVerificationToken=" + System.Uri.EscapeDataString(token),
-                new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" }, { "Cookie", cookie } }, true, Web.Admin);
-        }
-
         [Test]
         public void CreateEditAndDeleteAnAlias()
         {
             var item = Rows.Item("CRA");
             var value = Rows.Unique("crv");
-            var r = PostForm("/ItemAlias/Create/" + item.Item1, "/ItemAlias/Create", "ItemMasterId=" + item.Item1 + "&ItemAliasSuggest=" + value + "&Description=UPC");
+            var r = Rows.PostForm("/ItemAlias/Create/" + item.Item1, "/ItemAlias/Create", "ItemMasterId=" + item.Item1 + "&ItemAliasSuggest=" + value + "&Description=UPC");
             StringAssert.EndsWith("/ItemMaster/Edit/" + item.Item1, Rows.Redirect(r));
             var alias = Rows.Scalar("SELECT id FROM itemalias WHERE value = @v", new { v = value.ToUpper() });
             var meta = Rows.Scalar("SELECT id FROM itemmetadatas WHERE itemmasterid = @i AND itemaliasid = @a", new { i = item.Item1, a = alias });
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM itemaliasitemmasters WHERE itemalias_id = @a AND itemmaster_id = @i", new { a = alias, i = item.Item1 }));
 
             StringAssert.Contains(value.ToUpper(), Rows.Get("/ItemAlias/Edit/" + meta + "?sourceItemId=" + item.Item1).Body);
-            r = PostForm("/ItemAlias/Edit/" + meta + "?sourceItemId=" + item.Item1, "/ItemAlias/Edit/" + meta, "ItemMetadataId=" + meta + "&ItemMasterId=" + item.Item1 + "&ItemAliasId=" + alias + "&ItemAliasSuggest=" + value + "&Description=Case+code");
+            r = Rows.PostForm("/ItemAlias/Edit/" + meta + "?sourceItemId=" + item.Item1, "/ItemAlias/Edit/" + meta, "ItemMetadataId=" + meta + "&ItemMasterId=" + item.Item1 + "&ItemAliasId=" + alias + "&ItemAliasSuggest=" + value + "&Description=Case+code");
             StringAssert.EndsWith("/ItemMaster/Edit/" + item.Item1, Rows.Redirect(r));
             Assert.AreEqual("Case code", Rows.Scalar("SELECT description FROM itemmetadatas WHERE id = @m", new { m = meta }));
 
             StringAssert.Contains(value.ToUpper(), Rows.Get("/ItemAlias/Delete/" + meta).Body);
             Assert.AreNotEqual(302, Rows.Post("/ItemAlias/Delete/" + meta, "id=" + meta, Web.Admin).Status);
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM itemmetadatas WHERE id = @m", new { m = meta }));
-            StringAssert.EndsWith("/ItemMaster/Edit/" + item.Item1, Rows.Redirect(PostForm("/ItemAlias/Delete/" + meta, "/ItemAlias/Delete/" + meta, "id=" + meta)));
+            StringAssert.EndsWith("/ItemMaster/Edit/" + item.Item1, Rows.Redirect(Rows.PostForm("/ItemAlias/Delete/" + meta, "/ItemAlias/Delete/" + meta, "id=" + meta)));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemmetadatas WHERE id = @m", new { m = meta }));
             Assert.AreEqual(0L, Rows.Scalar("SELECT count(*) FROM itemaliasitemmasters WHERE itemmaster_id = @i", new { i = item.Item1 }));
         }
@@ -80,12 +67,12 @@ namespace TabletDirector.Tests
             var b = Rows.Item("CSB");
             var value = Rows.Unique("CSV");
             var alias = Rows.Alias(value, a.Item1);
-            var r = PostForm("/ItemAlias/Create/" + b.Item1, "/ItemAlias/Create", "ItemMasterId=" + b.Item1 + "&ItemAliasSuggest=" + value + "&Description=UPC");
+            var r = Rows.PostForm("/ItemAlias/Create/" + b.Item1, "/ItemAlias/Create", "ItemMasterId=" + b.Item1 + "&ItemAliasSuggest=" + value + "&Description=UPC");
             Rows.Redirect(r);
             Assert.AreEqual(2L, Rows.Scalar("SELECT count(*) FROM itemaliasitemmasters WHERE itemalias_id = @a", new { a = alias }));
             Assert.AreEqual(1L, Rows.Scalar("SELECT count(*) FROM itemalias WHERE value = @v", new { v = value }));
 
-            r = PostForm("/ItemAlias/Create/" + b.Item1, "/ItemAlias/Create", "ItemMasterId=" + b.Item1 + "&ItemAliasSuggest=" + a.Item2 + "&Description=UPC");
+            r = Rows.PostForm("/ItemAlias/Create/" + b.Item1, "/ItemAlias/Create", "ItemMasterId=" + b.Item1 + "&ItemAliasSuggest=" + a.Item2 + "&Description=UPC");
             StringAssert.Contains("Alias Value is used by an Item.", r.Body);
         }
 

@@ -24,14 +24,16 @@ namespace TabletDirector.Tests
             var id = (int)Rows.Scalar("SELECT id FROM queues WHERE locationid = @p0 AND operation = 0", new { p0 = location });
             StringAssert.Contains("\"Id\":" + id + ",", Web.Send("GET", "/Queue/QueueItems?type=0", null, null, true).Body);
 
-            Web.Send("POST", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=assign&device=" + device, SiteRows.Form, true);
+            Web.Send("POST", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=assign&device=" + device, SiteRows.Form, true, Web.Admin);
+            Assert.That(SiteRows.Rows("SELECT deviceid, status FROM queues WHERE id = @p0", id)[0], Is.EqualTo(new object[] { null, 0 }));
+            Rows.PostForm("/Queue/Index", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=assign&device=" + device);
             Assert.That(SiteRows.Rows("SELECT deviceid, status FROM queues WHERE id = @p0", id)[0], Is.EqualTo(new object[] { device, 1 }));
 
             Rows.Exec("UPDATE queues SET ondevice = true WHERE id = @p0", new { p0 = id });
             Web.Send("GET", "/Queue/ClearActiveFlag/" + id, null, null, true);
             Assert.That(Rows.Scalar("SELECT ondevice FROM queues WHERE id = @p0", new { p0 = id }), Is.EqualTo(false));
 
-            Web.Send("POST", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=delete", SiteRows.Form, true);
+            Rows.PostForm("/Queue/Index", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=delete");
             Assert.That(Rows.Scalar("SELECT count(*) FROM queues WHERE id = @p0", new { p0 = id }), Is.EqualTo(0L));
         }
 

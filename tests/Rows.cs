@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Npgsql;
 using NUnit.Framework;
@@ -30,6 +31,17 @@ namespace TabletDirector.Tests
         public static WebResponse Post(string url, string form, string user = null)
         {
             return Web.Send("POST", url, form, new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }, true, user);
+        }
+
+        /// <summary>Posts the form of a page with its anti-forgery token and cookie, signed in as user (else the Admin user).</summary>
+        public static WebResponse PostForm(string page, string url, string form, string user = null)
+        {
+            var r = Web.Send("GET", page, withoutLicenseGate: true, user: user ?? Web.Admin);
+            Assert.AreEqual(200, r.Status, r.Body);
+            var token = Regex.Match(r.Body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+            var cookie = r.Headers.Where(h => h.Key == "Set-Cookie").Select(h => h.Value.Split(';')[0]).First(c => c.StartsWith("__RequestVerificationToken"));
+            return Web.Send("POST", url, form + "&__RequestVerificationToken=" + Uri.EscapeDataString(token),
+                new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" }, { "Cookie", cookie } }, true, user ?? Web.Admin);
         }
 
         /// <summary>A GET signed in as the Admin user.</summary>

@@ -146,6 +146,9 @@ namespace TabletDirector.Controllers
             return View(label);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        [RolePermission("APPSETTINGS", "EDIT", SecurityLevel.Edit)]
         public ActionResult DeleteLabel(int id)
         {
             var label = Db.CustomFieldLabels.Find(id);

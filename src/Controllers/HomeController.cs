@@ -253,6 +253,8 @@ namespace TabletDirector.Controllers
         }
         
         [HttpPost]
+        [ValidateAntiForgeryToken]
+        [RolePermission("HOME", "DASHBOARD", SecurityLevel.Edit)]
         public ActionResult SaveChartSettings(List<ChartSettings> data)
         {
             if (ModelState.IsValid)

@@ -387,6 +387,7 @@ namespace TabletDirector.Controllers
         }
 
         [HttpPost]
+        [RolePermission("IMPORTEXPORT", "INDEX", SecurityLevel.Edit)]
         public ActionResult Upload(HttpPostedFileBase file, string dataType, string connId)
         {
             if (ModelState.IsValid)

@@ -294,6 +294,9 @@ namespace TabletDirector.Controllers
             return RedirectToAction("Index");
         }
 
+        [HttpPost]
+        [RolePermission("QUEUE", "INDEX", SecurityLevel.Edit)]
+        [ValidateAntiForgeryToken]
         public ActionResult SaveAction(SaveQueueActionData data)
         {
             var tenantDb = new DataContext(site.ConnectionString);
