@@ -138,6 +138,16 @@ namespace TabletDirector.Tests
             Assert.AreEqual(0, (int)r["ErrorCode"], r.ToString());
             Assert.AreEqual(7, Int("SELECT quantity FROM inventories WHERE locationid = @p0", loc));
             StringAssert.Contains("\"NewQuantity\":7", (string)Sql("SELECT message FROM hostmessages WHERE messagetype = 8 AND ordernumber = 'CCITEM'"));
+
+            // A full count of the location keeps the counted item's quantity and empties the item not counted.
+            var other = Item("CCITEM2");
+            Inv(loc, other, 3);
+            using (HostTests.Trigger(8, 2, ""))
+            using (Rows.Settings(new { autoapplycyclecounts = true }))
+                r = Post("CompleteCount", new { complete = new { UserId = user, LocationId = loc, ByItem = false, Items = new[] { new { ItemMasterId = item, Quantity = 9, UOM = 0 } } } });
+            Assert.AreEqual(0, (int)r["ErrorCode"], r.ToString());
+            Assert.AreEqual(9, Int("SELECT coalesce(sum(quantity), 0) FROM inventories WHERE locationid = @p0 AND itemmasterid = @p1", loc, item));
+            Assert.AreEqual(0, Int("SELECT coalesce(sum(quantity), 0) FROM inventories WHERE locationid = @p0 AND itemmasterid = @p1", loc, other));
         }
 
         [Test]
@@ -263,10 +273,22 @@ namespace TabletDirector.Tests
             using (var host = new HostTests.HostListener())
             using (HostTests.Trigger(107, 1, host.Url + "weight"))
             {
+                StringAssert.Contains("doesn't match", (string)Post("SendOrderWeightTrigger", new { weight = w }, "OTHERMAC")["Message"]);
                 Assert.AreEqual(0, (int)Post("SendOrderWeightTrigger", new { weight = w })["ErrorCode"]);
                 StringAssert.IsMatch("^POST /host/weight .*\"OrderNumber\":\"WO1\",\"Cart\":\"WCART\",\"Weight\":36(\\.0)?,.*\"Device\":\"D1\"", host.Next());
             }
             History(28, "WO1", "ordernumber");
+        }
+
+        [Test]
+        public void CaseLineConvertedToEaches()
+        {
+            var line = Ins("orderdetails", new { OrderHeaderId = Order("CEO1", 0), ItemMasterId = Item("CEITEM"), Quantity = 2, LineNumber = 1, UnitOfMeasure = 1, PickLocationId = Loc("CEL1") });
+            var picks = new { pickHeader = new { Picks = new[] { new { OrderDetailId = line } } } };
+            StringAssert.Contains("doesn't match", (string)Post("ConvertLineToEaches", picks, "OTHERMAC")["Message"]);
+            Assert.AreEqual(1, Int("SELECT unitofmeasure FROM orderdetails WHERE id = @p0", line));
+            Assert.AreEqual(24, (int)Post("ConvertLineToEaches", picks)["data"][0]["RequestedQuantity"]);
+            Assert.AreEqual(0, Int("SELECT unitofmeasure FROM orderdetails WHERE id = @p0 AND quantity = 24", line));
         }
 
         [Test]
@@ -336,11 +358,11 @@ namespace TabletDirector.Tests
             return JToken.Parse(r.Body);
         }
 
-        static JToken Post(string action, object body)
+        static JToken Post(string action, object body, string mac = "M1")
         {
             var json = JObject.FromObject(body);
             json["deviceKey"] = "D1";
-            json["macAddr"] = "M1";
+            json["macAddr"] = mac;
             var r = Web.Send("POST", "/WebService/" + action, json.ToString(), new Dictionary<string, string> { { "Content-Type", "application/json" } }, true);
             Assert.AreEqual(200, r.Status, r.Body);
             return JToken.Parse(r.Body);

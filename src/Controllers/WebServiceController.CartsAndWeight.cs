@@ -195,6 +195,11 @@ namespace TabletDirector.Controllers
         }
         public ActionResult SendOrderWeightTrigger(string deviceKey, string macAddr, WeightCalculated weight)
         {
+            var errorCheck = VerifyDevice(deviceKey, macAddr);
+            if (errorCheck.HasError)
+            {
+                return Json(JsonResponse.Error(errorCheck.ErrorMessage), JsonRequestBehavior.AllowGet);
+            }
             var wc = weight;
             var calculateWeightResult = HostService.SendWeightCalculated(wc);
             if (!calculateWeightResult.Successful)

@@ -327,8 +327,8 @@ namespace TabletDirector.Controllers
 
             if (!complete.ByItem)
             {
-                // then create a 0 quantity cycle count record for each item that was in this location before the cycle count
-                foreach (var inv in locInvs)
+                // then create a 0 quantity cycle count record for each item that was in this location before the cycle count and was not counted
+                foreach (var inv in locInvs.Where(i => !complete.Items.Any(c => c.ItemMasterId == i.ItemMasterId)))
                 {
                     var oldQty = inv.Quantity;
 

@@ -372,7 +372,11 @@ namespace TabletDirector.Controllers
         public ActionResult ConvertLineToEaches(string deviceKey, string macAddr, SmPickHeader pickHeader)
         {
             if (!string.IsNullOrEmpty(deviceKey) && !string.IsNullOrEmpty(macAddr))
-                VerifyDevice(deviceKey, macAddr);
+            {
+                var deviceCheck = VerifyDevice(deviceKey, macAddr);
+                if (deviceCheck.HasError)
+                    return Json(JsonResponse.Error(deviceCheck.ErrorMessage), JsonRequestBehavior.AllowGet);
+            }
 
             var orderLines = new List<SmOrderLine>();
 
