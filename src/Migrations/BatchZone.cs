@@ -26,7 +26,7 @@ namespace TabletDirector.Migrations
         
         public override void Up()
         {
-            AddColumn("dbo.Batches", "ZoneId", c => c.Int(nullable: false));
+            AddColumn("dbo.Batches", "ZoneId", c => c.Int());
             CreateIndex("dbo.Batches", "ZoneId");
             AddForeignKey("dbo.Batches", "ZoneId", "dbo.Zones", "Id");
         }

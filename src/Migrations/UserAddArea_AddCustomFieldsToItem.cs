@@ -4,15 +4,15 @@ namespace TabletDirector.Migrations {
     
     public partial class UserAddArea_AddCustomFieldsToItem : DbMigration {
         /// <summary>
-        /// AreaId is not nullable, so every existing user row must end up pointing at an Areas row
-        /// for the foreign key to be created.
+        /// AreaId is nullable (no area), so existing user rows keep null and the foreign key can be
+        /// created.
         /// </summary>
         public override void Up() {
             AddColumn("dbo.ItemMasters", "CustomField1", c => c.String());
             AddColumn("dbo.ItemMasters", "CustomField2", c => c.String());
             AddColumn("dbo.ItemMasters", "CustomField3", c => c.String());
             AddColumn("dbo.ItemMasters", "CustomField4", c => c.String());
-            AddColumn("dbo.Users", "AreaId", c => c.Int(nullable: false));
+            AddColumn("dbo.Users", "AreaId", c => c.Int());
             CreateIndex("dbo.Users", "AreaId");
             AddForeignKey("dbo.Users", "AreaId", "dbo.Areas", "Id");
         }

@@ -4,7 +4,7 @@ namespace TabletDirector.Migrations {
     
     public partial class convertHostIdToStringAddHostIdToPoAddAreaToBatch : DbMigration {
         public override void Up() {
-            AddColumn("dbo.Batches", "AreaId", c => c.Int(nullable: false));
+            AddColumn("dbo.Batches", "AreaId", c => c.Int());
             AddColumn("dbo.PoDetails", "HostId", c => c.String());
             AddColumn("dbo.PoHeaders", "HostId", c => c.String());
             AddColumn("dbo.PoHeaders", "CustomField1", c => c.String());
@@ -14,8 +14,7 @@ namespace TabletDirector.Migrations {
             AddColumn("dbo.PoHeaders", "CustomField5", c => c.DateTime());
             AlterColumn("dbo.OrderDetails", "HostId", c => c.String());
             CreateIndex("dbo.Batches", "AreaId");
-            // As with users, every existing batch needs an AreaId matching an Areas row, or adding
-            // this constraint fails.
+            // Existing batches keep a null AreaId (no area), so adding this constraint succeeds.
             AddForeignKey("dbo.Batches", "AreaId", "dbo.Areas", "Id");
         }
         
