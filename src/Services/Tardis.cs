@@ -133,7 +133,8 @@ namespace TabletDirector.Services
             var jobKey = _scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result
                                    .FirstOrDefault(j => j.Name == jobName);
 
-            _scheduler.DeleteJob(jobKey).Wait();
+            if (jobKey != null)
+                _scheduler.DeleteJob(jobKey).Wait();
         }
 
         public void ExecuteNow(string jobName)

@@ -35,6 +35,7 @@ namespace TabletDirector.Services.AllocationServices
                 return new List<int>();
             }
 
+            var undoItems = new ConcurrentBag<int>();
             try
             {
                 using (var db = new DataContext(Site.ConnectionString))
@@ -51,8 +52,6 @@ namespace TabletDirector.Services.AllocationServices
 
                     if (entities.Any())
                     {
-                        var undoItems = new ConcurrentBag<int>();
-
                         // Every selected id is returned, including lines that end up on the
                         // placeholder location or are left unchanged.
                         entities.Select(i => i.Id).ToList().ForEach(id => undoItems.Add(id));
@@ -453,9 +452,10 @@ namespace TabletDirector.Services.AllocationServices
             }
             catch (Exception ex)
             {
-                // Errors are logged and an empty list is returned. Changes already saved by
-                // finished workers stay in the database but are not reported to the caller.
+                // Errors are logged and the lines gathered so far are returned, so changes already
+                // saved by finished workers are reported to the caller.
                 Logger.ErrorException("Error Allocating", ex);
+                return undoItems;
             }
 
             return new List<int>();
