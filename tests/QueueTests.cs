@@ -33,6 +33,7 @@ namespace TabletDirector.Tests
             Web.Send("GET", "/Queue/ClearActiveFlag/" + id, null, null, true);
             Assert.That(Rows.Scalar("SELECT ondevice FROM queues WHERE id = @p0", new { p0 = id }), Is.EqualTo(false));
 
+            Assert.AreEqual(200, Rows.PostForm("/Queue/Index", "/Queue/SaveAction", "actionMethod=delete").Status);
             Rows.PostForm("/Queue/Index", "/Queue/SaveAction", "queueId=" + id + "&actionMethod=delete");
             Assert.That(Rows.Scalar("SELECT count(*) FROM queues WHERE id = @p0", new { p0 = id }), Is.EqualTo(0L));
         }

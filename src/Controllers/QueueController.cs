@@ -302,7 +302,7 @@ namespace TabletDirector.Controllers
             var tenantDb = new DataContext(site.ConnectionString);
             var errs = new List<ErrorCheck>();
 
-            foreach (var queueId in data.queueId)
+            foreach (var queueId in data.queueId ?? new int[0])
             {
                 var record = tenantDb.QueueRecords.Find(queueId);
                 if (record != null)
