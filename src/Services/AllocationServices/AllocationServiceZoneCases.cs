@@ -455,10 +455,9 @@ namespace TabletDirector.Services.AllocationServices
                 // Errors are logged and the lines gathered so far are returned, so changes already
                 // saved by finished workers are reported to the caller.
                 Logger.ErrorException("Error Allocating", ex);
-                return undoItems;
             }
 
-            return new List<int>();
+            return undoItems;
         }
     }
 }
